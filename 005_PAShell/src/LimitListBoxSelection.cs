@@ -1,0 +1,54 @@
+using System.Collections.Generic;
+using System.Windows.Controls;
+using System.Windows.Input;
+
+/*** 
+ * 
+ * This class limits user selection.
+ * 
+ * *
+ */
+public class LimitListBoxSelection
+{
+    /// <summary>
+    /// Caps how many items a list box can have selected at once. DoLimit must be called after each
+    /// selection change.
+    /// </summary>
+    int _maxCount;
+    bool _suspendEvent;
+    ListBox _list;
+
+    public LimitListBoxSelection(ListBox lstBox, int maxCount)
+    {
+        _list = lstBox;
+        _maxCount = maxCount;
+        // Ctrl+A is bound to NotACommand so that select-all cannot bypass the cap.
+        KeyBinding key = new KeyBinding(ApplicationCommands.NotACommand, Key.A, ModifierKeys.Control);
+        _list.InputBindings.Add(key);
+    }
+
+    public void DoLimit()
+    {
+        // _suspendEvent ignores the re-entrant calls caused by deselecting items below.
+        if (_list.SelectedItems.Count > _maxCount && !_suspendEvent)
+        {
+            List<ListBoxItem> itemsSelected = new List<ListBoxItem>();
+            this._suspendEvent = true;
+
+            //take the later seleted items
+            for (int i = _maxCount; i <= _list.SelectedItems.Count - 1; i++)
+            {
+                // Returns null for items that have no generated container, and setting IsSelected
+                // on that null throws.
+                ListBoxItem itemSelected = _list.ItemContainerGenerator.ContainerFromItem(_list.SelectedItems[i]) as ListBoxItem;
+                itemsSelected.Add(itemSelected);
+            }
+
+            foreach (ListBoxItem item in itemsSelected)
+            {
+                item.IsSelected = false;
+            }
+            this._suspendEvent = false;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace PelbeTro.Plugin
+{
+    /// <summary>
+    /// Marker attribute that carries only the PluginAttribute name, version, author and
+    /// description.
+    /// </summary>
+    public class MediaImportPluginAttribute : PluginAttribute
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+using System.Collections.Generic;
+
+namespace PelbeTro.Math
+{
+    public interface IEnvelope
+    {
+        List<double> Eval(double time);
+    }
+}

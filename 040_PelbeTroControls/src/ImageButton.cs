@@ -1,0 +1,85 @@
+namespace PelbeTro.Controls
+{
+  using System;
+  using System.Windows.Controls;
+  using System.Windows;
+  using System.ComponentModel;
+  using System.Windows.Input;
+  using System.Globalization;
+  using PelbeTro.Controls;
+
+  /// <summary>
+  /// Button that adds an icon, a corner radius and shortcut text, and takes its caption and
+  /// shortcut from the command assigned to it.
+  /// </summary>
+  public class ImageButton : Button
+  {
+    static ImageButton()
+    {
+      DefaultStyleKeyProperty.OverrideMetadata(typeof(ImageButton), new FrameworkPropertyMetadata(typeof(ImageButton)));
+      System.Windows.Controls.Primitives.ButtonBase.CommandProperty.OverrideMetadata(typeof(ImageButton), new FrameworkPropertyMetadata(null, OnCommandChanged));
+    }
+
+    /// <summary>
+    /// Content and InputGestureText are filled only while still null, so values set before the
+    /// command keep precedence. The command is cast to RoutedUICommand, so it must be one.
+    /// </summary>
+    private static void OnCommandChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+    {
+      if (e.NewValue != null)
+      {
+        ImageButton btn = (ImageButton)d;
+
+        if (btn.Content == null)
+        {
+          btn.Content = (btn.Command as RoutedUICommand).Text;
+        }
+
+        // Only the first gesture is shown, and it must be a KeyGesture; its display string follows
+        // the current culture.
+        if (btn.InputGestureText == null && (btn.Command as RoutedUICommand).InputGestures.Count > 0)
+        {
+          btn.InputGestureText = ((btn.Command as RoutedUICommand).InputGestures[0] as KeyGesture).GetDisplayStringForCulture(CultureInfo.CurrentCulture);
+        }
+      }
+    }
+
+    public static readonly DependencyProperty CornerRadiusProperty = DependencyProperty.Register("CornerRadius", typeof(CornerRadius), typeof(ImageButton), new UIPropertyMetadata(new CornerRadius()));
+
+
+    public CornerRadius CornerRadius
+    {
+      get { return (CornerRadius)GetValue(CornerRadiusProperty); }
+      set { SetValue(CornerRadiusProperty, value); }
+    }
+
+    public static readonly DependencyProperty IconProperty = DependencyProperty.Register("Icon", typeof(Object), typeof(ImageButton), new UIPropertyMetadata((Object)null));
+
+    [Bindable(true)]
+    public Object Icon
+    {
+      get
+      {
+        return GetValue(IconProperty);
+      }
+      set
+      {
+        SetValue(IconProperty, value);
+      }
+    }
+
+    public static readonly DependencyProperty InputGestureTextProperty = DependencyProperty.Register("InputGestureText", typeof(string), typeof(ImageButton), new UIPropertyMetadata((string)null));
+    [Bindable(true)]
+    public string InputGestureText
+    {
+      get
+      {
+        return (string)GetValue(InputGestureTextProperty);
+      }
+      set
+      {
+        SetValue(InputGestureTextProperty, value);
+      }
+    }
+  }
+}

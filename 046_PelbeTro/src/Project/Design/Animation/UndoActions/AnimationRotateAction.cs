@@ -1,0 +1,24 @@
+using System.Windows;
+using PelbeTro.Utilities;
+using Microsoft.Windows.Controls;
+using PelbeTro.Photos;
+using PelbeTro.Design.Interfaces;
+
+namespace PelbeTro.Project.Design.Animation.UndoActions
+{
+    /// <summary>
+    /// Placement undo whose name is shown as "AnimationRotate".
+    /// </summary>
+    public class AnimationRotateAction : AnimationPlacementAction
+    {
+        public AnimationRotateAction(Actor[] items) : base(items)
+        {
+
+        }
+
+        public override string ToString()
+        {
+            return "AnimationRotate";
+        }
+    }
+}

@@ -1,0 +1,291 @@
+using Microsoft.VisualC;
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+
+namespace PelbeTro.Wrappers
+{
+	/// <summary>
+	/// Owns a native eraser object and several native pixel buffers, all released through Dispose.
+	/// </summary>
+	public class SmartEraser : IDisposable
+	{
+		private unsafe void FreeUnmanagedResources()
+		{
+			// Each pointer is set to null after release, so a second call frees nothing twice.
+			SmartEraserObject* eraser = this._eraser;
+			bool flag = eraser != null;
+			if (flag)
+			{
+				SmartEraserObject* eraserToFree = eraser;
+				// The eraser is passed to wg before its memory is deleted.
+				Module1.wg(eraserToFree);
+				Module1.delete((void*)eraserToFree);
+			}
+			this._eraser = null;
+			byte* unmanagedBuffer = this._unmanagedBuffer;
+			bool flag2 = unmanagedBuffer != null;
+			if (flag2)
+			{
+				byte* block = unmanagedBuffer;
+				Module1.delete((void*)block);
+			}
+			this._unmanagedBuffer = null;
+			byte* unmanagedMask = this._unmanagedMask;
+			bool flag3 = unmanagedMask != null;
+			if (flag3)
+			{
+				byte* block = unmanagedMask;
+				Module1.delete((void*)block);
+			}
+			this._unmanagedMask = null;
+			byte* subSource = this._subSource;
+			bool flag4 = subSource != null;
+			if (flag4)
+			{
+				byte* block = subSource;
+				Module1.delete((void*)block);
+				this._subSource = null;
+			}
+			byte* binarSubMask = this._binarSubMask;
+			bool flag5 = binarSubMask != null;
+			if (flag5)
+			{
+				byte* block = binarSubMask;
+				Module1.delete((void*)block);
+				this._binarSubMask = null;
+			}
+			byte* subSource_at_original_resolution_buffer = this._subSource_at_original_resolution_buffer; 
+			bool flag6 = subSource_at_original_resolution_buffer != null;
+			if (flag6)
+			{
+				byte* block = subSource_at_original_resolution_buffer;
+				Module1.delete((void*)block);
+				this._subSource_at_original_resolution_buffer = null;
+			}
+			byte* binarSubMaskAtOriginalResolution = this._binarSubMaskAtOriginalResolution;
+			bool flag7 = binarSubMaskAtOriginalResolution != null;
+			if (flag7)
+			{
+				byte* block = binarSubMaskAtOriginalResolution;
+				Module1.delete((void*)block);
+				this._binarSubMaskAtOriginalResolution = null;
+			}
+			byte* subSource_at_original_resolution_buffer2 = this._subSource_at_original_resolution_buffer;
+			bool flag8 = subSource_at_original_resolution_buffer2 != null;
+			if (flag8)
+			{
+				byte* block = subSource_at_original_resolution_buffer2;
+				Module1.delete((void*)block);
+				this._subSource_at_original_resolution_buffer = null;
+			}
+		}
+
+		public unsafe int Erase()
+		{
+			SmartEraserObject* eraser = this._eraser;
+			int result;
+			// Without a native eraser this returns 0, and TraceEdge and DoAnIteration return
+			// false.
+			bool flag = (IntPtr)eraser == (IntPtr)0;
+			bool flag2 = flag;
+			if (flag2)
+			{
+				result = 0;
+			}
+			else
+			{
+				result = Module1.xd(eraser);
+			}
+			return result;
+		}
+
+		public unsafe byte[] GetResult()
+		{
+			SmartEraserObject* eraser = this._eraser;
+			// Chooses between drawing the original-resolution sub-image at its float origin and
+			// converting the native working buffer back to 32-bit pixels.
+			bool flag = *(float*)((byte*)eraser + 124) != 1f && *(int*)((byte*)eraser + 128) != 0;
+			bool flag2 = flag;
+			// Both branches return a copy of the first _length bytes of the native buffer.
+			byte[] array;
+			if (flag2)
+			{
+				Graphics.FromImage(this._pOriginalSource).DrawImage(this._subSource_at_original_resolution, (int)this._bigOrigX, (int)this._bigOrigY, this._bigMinW, this._bigMinH);
+				array = new byte[this._length];
+				byte* unmanagedBuffer = this._unmanagedBuffer;
+				IntPtr source = new IntPtr((void*)unmanagedBuffer);
+				Marshal.Copy(source, array, 0, this._length); 
+			}
+			else
+			{
+				array = new byte[this._length];
+				byte* rgbPixels = Module1.CIELABtoRGB_3_floats_to32bits(*(int*)((byte*)eraser + 8), *(int*)((byte*)eraser + 76), (PixelOrder)(*(int*)((byte*)eraser + 80)));
+				IntPtr scan = new IntPtr((void*)rgbPixels);
+				int workW = this._workW;
+				// Stride is four bytes per pixel, so a width of 300 gives 1200 bytes per row.
+				Bitmap image = new Bitmap(workW, this._workH, workW << 2, PixelFormat.Format32bppArgb, scan);
+				Graphics.FromImage(this._pOriginalSource).DrawImage(image, this._originX, this._originY, this._workW, this._workH);
+				byte* unmanagedBuffer = this._unmanagedBuffer;
+				IntPtr source2 = new IntPtr((void*)unmanagedBuffer);
+				Marshal.Copy(source2, array, 0, this._length);
+				// Deleted only after drawing, because the bitmap built on rgbPixels reads these
+				// pixels directly and holds no copy of them.
+				Module1.delete((void*)rgbPixels);
+			}
+			return array;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool TraceEdge(byte regionColor)
+		{
+			SmartEraserObject* eraser = this._eraser;
+			bool flag = (IntPtr)eraser == (IntPtr)0;
+			bool flag2 = flag;
+			bool result;
+			if (flag2)
+			{
+				result = false;
+			}
+			else
+			{
+				result = Module1.wn(eraser, regionColor);
+			}
+			return result;
+		}
+
+		public unsafe int HowManyPixelToFill()
+		{
+			SmartEraserObject* eraser = this._eraser;
+			int result;
+			bool flag = (IntPtr)eraser == (IntPtr)0;
+			bool flag2 = flag;
+			if (flag2)
+			{
+				result = 0;
+			}
+			else
+			{
+				// The total count is read from offset 88 of the native object, and HowManyLeft
+				// reads the remaining count at offset 84.
+				result = *(int*)((byte*)eraser + 88);
+			}
+			return result;
+		}
+
+		public unsafe int HowManyLeft()
+		{
+			SmartEraserObject* eraser = this._eraser;
+			int result;
+			bool flag = (IntPtr)eraser == (IntPtr)0;
+			bool flag2 = flag;
+			if (flag2)
+			{
+				result = 0;
+			}
+			else
+			{
+				result = *(int*)((byte*)eraser + 84);
+			}
+			return result;
+		}
+
+		public unsafe double Progress()
+		{
+			SmartEraserObject* eraser = this._eraser;
+			bool flag = (IntPtr)eraser == (IntPtr)0;
+			bool flag2 = flag;
+			double result;
+			if (flag2)
+			{
+				result = 100.0;
+			}
+			else
+			{
+				int num = *(int*)((byte*)eraser + 84);
+				int num2 = *(int*)((byte*)eraser + 88);
+				// Fraction filled, from 0 to 1: 250 left of 1000 gives 0.75. With a total of zero
+				// the division yields NaN or infinity.
+				result = 1.0 - (double)num / (double)num2;
+			}
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public unsafe bool DoAnIteration()
+		{
+			SmartEraserObject* eraser = this._eraser;
+			bool flag = (IntPtr)eraser == (IntPtr)0;
+			bool flag2 = flag;
+			bool result;
+			if (flag2)
+			{
+				result = false;
+			}
+			else
+			{
+				result = Module1.wy(eraser);
+			}
+			return result;
+		}
+
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+		{
+			bool flag = disposing;
+			// Dispose(false) frees nothing.
+			if (flag)
+			{
+				this.FreeUnmanagedResources();
+			}
+		}
+
+		public void Dispose()
+		{
+			this.Dispose(true);
+			// Suppresses finalization because Dispose(true) has already freed the native memory.
+			GC.SuppressFinalize(this);
+		}
+
+		private unsafe SmartEraserObject* _eraser;
+
+		private unsafe byte* _unmanagedBuffer;
+
+		private unsafe byte* _unmanagedMask;
+
+		private unsafe byte* _subSource;
+
+		private unsafe byte* _binarSubMask;
+
+		private unsafe byte* _subSource_at_original_resolution_buffer;
+
+		private unsafe byte* _binarSubMaskAtOriginalResolution;
+
+		private int _length;
+
+		private int _workLength;
+
+		private Bitmap _pOriginalSource;
+
+		private Bitmap _subSource_at_original_resolution;
+
+		private int _workW;
+
+		private int _workH;
+
+		private float _bigOrigX;
+
+		private float _bigOrigY;
+
+		private int _originX;
+
+		private int _originY;
+
+		private int _bigMinW;
+
+		private int _bigMinH;
+
+		private int m_left;
+	}
+}

@@ -1,0 +1,11 @@
+namespace PelbeTro.Utilities
+{
+    /// <summary>
+    /// Two calls, Reload and CleanUp; nothing here fixes their call order.
+    /// </summary>
+    public interface ICleanUp
+    {
+        void Reload();
+        void CleanUp();
+    }
+}

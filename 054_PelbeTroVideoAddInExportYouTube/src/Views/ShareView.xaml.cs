@@ -1,0 +1,20 @@
+using System.Windows;
+using System.Windows.Controls;
+using PelbeTro.Video.AddIn.Export.YouTube.ViewModels;
+
+namespace PelbeTro.Video.AddIn.Export.YouTube.Views
+{
+    /// <summary>
+    /// Interaction logic for ShareView.xaml
+    /// </summary>
+    public partial class ShareView : UserControl
+    {
+        /// <summary>
+        /// Its markup holds only an empty Grid; no logic lives here.
+        /// </summary>
+        public ShareView()
+        {
+            InitializeComponent();
+        }
+    }
+}

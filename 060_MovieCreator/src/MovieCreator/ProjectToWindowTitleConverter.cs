@@ -1,0 +1,35 @@
+using System;
+using System.Windows;
+using System.Windows.Data;
+using System.Globalization;
+
+namespace MovieCreator
+{
+    /// <summary>
+    /// Converts project into window title
+    /// </summary>
+    class ProjectToWindowTitleConverter : IValueConverter
+    {
+
+        #region IValueConverter Members
+
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            // The format string is the title itself, so braces in the name or value make Format
+            // throw. A null value gives "Name - ".
+            return string.Format(
+                MovieCreator.Properties.Settings.Default.ApplicationName +
+                " - " + value);
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            // One-way binding only.
+            throw new NotSupportedException();
+        }
+
+        #endregion
+
+    }
+
+}
