@@ -472,7 +472,7 @@ namespace PelbeTro.Math
                         break;
                     case Behavior.Oscillate:
                         time = MathHelper.Range(time, StartTime, EndTime, out numCycles);
-                        if (numCycles % 2 != 0) { time = EndTime - StartTime - time; }
+                        if (numCycles % 2 != 0) { time = EndTime - (time - StartTime); }
                         break;
                     case Behavior.OffsetRepeat:
                         time = MathHelper.Range(time, StartTime, EndTime, out numCycles);

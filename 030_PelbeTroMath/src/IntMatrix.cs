@@ -82,9 +82,9 @@ namespace PelbeTro.Math
                 for (int i = 0; i < result.Width; i++)
                 {
                     prod = 0;
-                    for (int n = 0; n < result.Width; n++)
+                    for (int n = 0; n < Width; n++)
                     {
-                        prod += values[n, i] * other[j, n];
+                        prod += values[n, j] * other[i, n];
                     }
 
                     result[i, j] = prod;

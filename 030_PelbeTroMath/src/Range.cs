@@ -63,10 +63,8 @@ namespace PelbeTro.Math
             if (minLimit == RangeLimitType.None && maxLimit == RangeLimitType.None)
                 return true;
 
-            // A minimum limit of None only passes through the first check; if it is None while the
-            // maximum is set, neither branch runs and the result is false.
-            if (minLimit == RangeLimitType.Include)
-                if (min.CompareTo(value) <= 0)
+            if (minLimit == RangeLimitType.None || minLimit == RangeLimitType.Include)
+                if (minLimit == RangeLimitType.None || min.CompareTo(value) <= 0)
                     if (maxLimit == RangeLimitType.None || (maxLimit == RangeLimitType.Exclude && max.CompareTo(value) > 0) || (maxLimit == RangeLimitType.Include && max.CompareTo(value) >= 0))
                         return true;
 
