@@ -8,13 +8,13 @@ using PelbeTro.Video.AddIn.View;
 namespace PelbeTro.Video.AddIn.Adapters
 {
     [AddInAdapter]
-    public partial class ExportModuleAddInViewToContract : ContractBase, IContract
+    public partial class ExportModuleAddInViewToContractAdapter : ContractBase, IContract
     {
         /// <summary>
         /// Wraps the export view; each member passes straight through with no caching or validation
         /// here.
         /// </summary>
-        public ExportModuleAddInViewToContract(ExportModuleAddInView view)
+        public ExportModuleAddInViewToContractAdapter(ExportModuleAddInView view)
         {
             _view = view;
         }
