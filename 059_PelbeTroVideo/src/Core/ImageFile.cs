@@ -6,7 +6,7 @@ using System.Windows.Media.Imaging;
 
 namespace PelbeTro.Video.Core
 {
-    public class ImageFile : MediaFile
+    public partial class ImageFile : MediaFile
     {
         #region Prop, Fields etc...
         /// <summary>

@@ -14,6 +14,10 @@ namespace PelbeTro.Video.Core
 	public enum InterpolationModeEnum
 	{
 		Jump = 1,
-		Linear = 0
+		Linear = 0,
+		// Names the callers use for the same modes; left out of XML, which keeps Jump and Linear.
+		[System.Xml.Serialization.XmlIgnore] None = Jump,
+		[System.Xml.Serialization.XmlIgnore] NONE = Jump,
+		[System.Xml.Serialization.XmlIgnore] LINEAR = Linear
 	}
 }

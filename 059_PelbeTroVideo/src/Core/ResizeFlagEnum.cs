@@ -17,6 +17,13 @@ namespace PelbeTro.Video.Core
 		PreserveAspectRatioNoLetterBox = 3,
 		PreserveAspectRatio = 2,
 		Crop = 1,
-		Stretch = 0
+		Stretch = 0,
+		// Names the callers use for fitting the whole picture in the frame; left out of XML.
+		[System.Xml.Serialization.XmlIgnore] PreserveAR = PreserveAspectRatio,
+		[System.Xml.Serialization.XmlIgnore] Letterbox = PreserveAspectRatio,
+		[System.Xml.Serialization.XmlIgnore] BestFit = PreserveAspectRatio,
+		[System.Xml.Serialization.XmlIgnore] Center = PreserveAspectRatio,
+		[System.Xml.Serialization.XmlIgnore] Original = PreserveAspectRatio,
+		[System.Xml.Serialization.XmlIgnore] Freeze = PreserveAspectRatio
 	}
 }

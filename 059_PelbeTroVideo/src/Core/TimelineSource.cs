@@ -88,9 +88,9 @@ namespace PelbeTro.Video.Core
         private TimelineFilterList _filters;
         private TimelineDynamicEffectList _effects;
         
-        internal abstract unsafe source_info* ToSourceInfo();
+        internal virtual unsafe source_info* ToSourceInfo() { return null; }
         
-        internal abstract unsafe void FreeSourceInfo(source_info** Info);
+        internal virtual unsafe void FreeSourceInfo(source_info** Info) { }
         
         /// <summary>Gets or sets a list of filters to be applied to this source.</summary>
         public TimelineFilterList Filters
@@ -380,7 +380,7 @@ namespace PelbeTro.Video.Core
     }
     
     /// <summary>Defines a timeline animation source.</summary>
-    public class TimelineAnimSource : TimelineSource
+    public partial class TimelineAnimSource : TimelineSource
     {
         private System.String _path;
         private System.String[] _images;

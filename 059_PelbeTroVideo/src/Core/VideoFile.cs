@@ -4,7 +4,7 @@ using System.Windows;
 
 namespace PelbeTro.Video.Core
 {
-    public unsafe class VideoFile : MediaFile
+    public unsafe partial class VideoFile : MediaFile
     {
         #region Prop, Fields etc...
 

@@ -3,7 +3,7 @@ using System.Xml.Serialization;
 
 namespace PelbeTro.Video.Core
 {
-public	class	WmvEncodingProfile : EncodingProfile
+public	partial class	WmvEncodingProfile : EncodingProfile
 {
 	private string _profileString;
 	private int    _profileId;
