@@ -136,8 +136,8 @@ namespace PelbeTro.ObjectRemover
                     if (corruption > maxiCorruption)
                     {
                         // Right and bottom are clamped to ActualWidth and ActualHeight, not
-                        // ActualWidth-1 and ActualHeight-1. The window width is later taken as
-                        // right - left.
+                        // ActualWidth-1 and ActualHeight-1. The window size is later taken as
+                        // right - left + 1, clamped to the image.
                         window_right = Math.Min(window_right + _patchSize, Parameters.ActualWidth);
                         corruption = CalcCorruption(window_left, window_top, window_right, window_bottom, badPixels);
                     }
@@ -210,8 +210,8 @@ namespace PelbeTro.ObjectRemover
             }
 
             // Save params
-            Parameters.WorkingWidth = window_right - window_left;
-            Parameters.WorkingHeight = window_bottom - window_top;
+            Parameters.WorkingWidth = Math.Min(window_right + 1, Parameters.ActualWidth) - window_left;
+            Parameters.WorkingHeight = Math.Min(window_bottom + 1, Parameters.ActualHeight) - window_top;
 
             _subOrigine_x = window_left;
             _subOrigine_y = window_top;
@@ -242,11 +242,12 @@ namespace PelbeTro.ObjectRemover
 
             // Calc TARGET maximum unknown area to work on
             int currentArea = CalcArea(this.Mask);
-            // Ratio is clamped to [0.05, 1] so the scaled mask holds about 30000 pixels at most,
+            // Ratio is clamped to [0.05, 1] so the scaled mask holds about MaximumRemovableArea
+            // (30000 by default) pixels at most,
             // and the image is never upscaled. Example: a 120000-pixel mask gives 30000/120000 =
             // 0.25. A mask of 30000 pixels or fewer gives 1. An empty mask gives 30000/0 =
             // +Infinity, which clamps to 1.
-            this.Ratio = Math.Min(Math.Max(30000d / currentArea, 0.05), 1d);
+            this.Ratio = Math.Min(Math.Max(Parameters.MaximumRemovableArea / currentArea, 0.05), 1d);
 
             // Actual work on the image will be done in world pixel
             // So we need to resize it

@@ -12,6 +12,34 @@ namespace PelbeTro.Wrappers
 	/// </summary>
 	public class SmartEraser : IDisposable
 	{
+		/// <summary>
+		/// Keeps a native copy of the BGRA pixels as the original picture and builds the managed
+		/// eraser, which does the erasing, over the pixels and the 32-bit mask, whose pixels with
+		/// a first byte of 255 are erased. The native object only keeps the pixel counts. The
+		/// managed eraser works with 9x9 patches and its own working window, so searchFactor, the
+		/// 0..1 factor and patchSize are not used; limit is the largest masked area worked on at
+		/// full resolution.
+		/// </summary>
+		public unsafe SmartEraser(int width, int height, byte[] pixels, byte[] mask, int searchFactor, float factor, int patchSize, int limit)
+		{
+			this._length = pixels.Length;
+			this._unmanagedBuffer = (byte*)Marshal.AllocHGlobal(this._length).ToPointer();
+			Marshal.Copy(pixels, 0, new IntPtr((void*)this._unmanagedBuffer), this._length);
+			this._pOriginalSource = new Bitmap(width, height, width << 2, PixelFormat.Format32bppArgb, new IntPtr((void*)this._unmanagedBuffer));
+			this._workW = width;
+			this._workH = height;
+			this._limit = limit;
+			this._objectRemover = PelbeTro.ObjectRemover.SmartEraser.Create(pixels, mask, width, height, 1);
+			this._eraser = (SmartEraserObject*)Marshal.AllocHGlobal(sizeof(SmartEraserObject)).ToPointer();
+			this._eraser->PixelsToFill = 0;
+			foreach (byte m in this._objectRemover.Mask)
+			{
+				if (m == 255)
+					this._eraser->PixelsToFill++;
+			}
+			this._eraser->PixelsLeft = this._eraser->PixelsToFill;
+		}
+
 		private unsafe void FreeUnmanagedResources()
 		{
 			// Each pointer is set to null after release, so a second call frees nothing twice.
@@ -22,6 +50,7 @@ namespace PelbeTro.Wrappers
 				SmartEraserObject* eraserToFree = eraser;
 				// The eraser is passed to wg before its memory is deleted.
 				Module1.wg(eraserToFree);
+				this._objectRemover.Stop();
 				Module1.delete((void*)eraserToFree);
 			}
 			this._eraser = null;
@@ -88,7 +117,8 @@ namespace PelbeTro.Wrappers
 			SmartEraserObject* eraser = this._eraser;
 			int result;
 			// Without a native eraser this returns 0, and TraceEdge and DoAnIteration return
-			// false.
+			// false. The managed eraser fills the whole area in one run; the number of patches it
+			// used is returned.
 			bool flag = (IntPtr)eraser == (IntPtr)0;
 			bool flag2 = flag;
 			if (flag2)
@@ -97,7 +127,8 @@ namespace PelbeTro.Wrappers
 			}
 			else
 			{
-				result = Module1.xd(eraser);
+				result = this._objectRemover.Start(this._limit, this._objectRemover.Parameters.MaximumDataCorruption, 0, 0, 1) ? this._objectRemover.Result.Operations.Count : 0;
+				eraser->PixelsLeft = 0;
 			}
 			return result;
 		}
@@ -105,15 +136,15 @@ namespace PelbeTro.Wrappers
 		public unsafe byte[] GetResult()
 		{
 			SmartEraserObject* eraser = this._eraser;
-			// Chooses between drawing the original-resolution sub-image at its float origin and
-			// converting the native working buffer back to 32-bit pixels.
-			bool flag = *(float*)((byte*)eraser + 124) != 1f && *(int*)((byte*)eraser + 128) != 0;
+			// Chooses between writing the managed eraser's merged result over the original pixels,
+			// once it has run, and drawing the untouched working area back.
+			bool flag = this._objectRemover.IsStarted;
 			bool flag2 = flag;
 			// Both branches return a copy of the first _length bytes of the native buffer.
 			byte[] array;
 			if (flag2)
 			{
-				Graphics.FromImage(this._pOriginalSource).DrawImage(this._subSource_at_original_resolution, (int)this._bigOrigX, (int)this._bigOrigY, this._bigMinW, this._bigMinH);
+				Marshal.Copy(this._objectRemover.GetResult(), 0, new IntPtr((void*)this._unmanagedBuffer), this._length);
 				array = new byte[this._length];
 				byte* unmanagedBuffer = this._unmanagedBuffer;
 				IntPtr source = new IntPtr((void*)unmanagedBuffer);
@@ -122,7 +153,7 @@ namespace PelbeTro.Wrappers
 			else
 			{
 				array = new byte[this._length];
-				byte* rgbPixels = Module1.CIELABtoRGB_3_floats_to32bits(*(int*)((byte*)eraser + 8), *(int*)((byte*)eraser + 76), (PixelOrder)(*(int*)((byte*)eraser + 80)));
+				byte* rgbPixels = Module1.CIELABtoRGB_3_floats_to32bits(0, this._workW * this._workH, PixelOrder.BGRA);
 				IntPtr scan = new IntPtr((void*)rgbPixels);
 				int workW = this._workW;
 				// Stride is four bytes per pixel, so a width of 300 gives 1200 bytes per row.
@@ -151,7 +182,7 @@ namespace PelbeTro.Wrappers
 			}
 			else
 			{
-				result = Module1.wn(eraser, regionColor);
+				result = !this._objectRemover.IsStarted && Array.IndexOf(this._objectRemover.Mask, regionColor) >= 0;
 			}
 			return result;
 		}
@@ -168,9 +199,9 @@ namespace PelbeTro.Wrappers
 			}
 			else
 			{
-				// The total count is read from offset 88 of the native object, and HowManyLeft
-				// reads the remaining count at offset 84.
-				result = *(int*)((byte*)eraser + 88);
+				// The native object keeps the total count, and the count left, which drops to zero
+				// once the managed eraser has run.
+				result = eraser->PixelsToFill;
 			}
 			return result;
 		}
@@ -187,7 +218,7 @@ namespace PelbeTro.Wrappers
 			}
 			else
 			{
-				result = *(int*)((byte*)eraser + 84);
+				result = eraser->PixelsLeft;
 			}
 			return result;
 		}
@@ -204,8 +235,8 @@ namespace PelbeTro.Wrappers
 			}
 			else
 			{
-				int num = *(int*)((byte*)eraser + 84);
-				int num2 = *(int*)((byte*)eraser + 88);
+				int num = eraser->PixelsLeft;
+				int num2 = eraser->PixelsToFill;
 				// Fraction filled, from 0 to 1: 250 left of 1000 gives 0.75. With a total of zero
 				// the division yields NaN or infinity.
 				result = 1.0 - (double)num / (double)num2;
@@ -226,7 +257,7 @@ namespace PelbeTro.Wrappers
 			}
 			else
 			{
-				result = Module1.wy(eraser);
+				result = this.Erase() != 0;
 			}
 			return result;
 		}
@@ -287,5 +318,9 @@ namespace PelbeTro.Wrappers
 		private int _bigMinH;
 
 		private int m_left;
+
+		private PelbeTro.ObjectRemover.SmartEraser _objectRemover;
+
+		private int _limit;
 	}
 }

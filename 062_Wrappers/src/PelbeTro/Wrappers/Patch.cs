@@ -47,6 +47,59 @@ namespace PelbeTro.Wrappers {
         }
 
         /// <summary>
+        /// Places the 9x9 patch centred on pixel (i, j) of the full image: bounds, row and column
+        /// masks (bit c of _lines[r] set where the mask marks pixel (c, r) of the patch, or where
+        /// it lies outside the image) and, when a source is given, its L, A and B values, row by
+        /// row.
+        /// </summary>
+        public void Set(float* fullSourceL, float* fullSourceA, float* fullSourceB, byte* fullMask, int pictWidth, int pictHeight, int i, int j) {
+            if (_lines == null)
+                _lines = (int*)ObjectRemoverWrapperCLR.NativeMemory.NativeSpace.Alloc(36);
+            if (_cols == null)
+                _cols = (int*)ObjectRemoverWrapperCLR.NativeMemory.NativeSpace.Alloc(36);
+            ClearPatchValues();
+
+            _srcL = fullSourceL;
+            _srcA = fullSourceA;
+            _srcB = fullSourceB;
+            m_pMask = fullMask;
+            m_pixWidth = pictWidth;
+            m_pixHeight = pictHeight;
+            CurrentI = i;
+            CurrentJ = j;
+
+            int half = GetPatchSize() / 2;
+            m_boundsLeft = i - half;
+            m_boundsRight = i + half;
+            m_boundsTop = j - half;
+            m_boundsBottom = j + half;
+
+            if (fullSourceL != null) {
+                _patchL = (float*)ObjectRemoverWrapperCLR.NativeMemory.NativeSpace.Alloc(324);
+                _patchA = (float*)ObjectRemoverWrapperCLR.NativeMemory.NativeSpace.Alloc(324);
+                _patchB = (float*)ObjectRemoverWrapperCLR.NativeMemory.NativeSpace.Alloc(324);
+            }
+
+            for (int r = 0; r < 9; r++) {
+                _cols[r] = 1 << r;
+                _lines[r] = 0;
+                int y = m_boundsTop + r;
+                for (int c = 0; c < 9; c++) {
+                    int x = m_boundsLeft + c;
+                    bool inside = x >= 0 && x < pictWidth && y >= 0 && y < pictHeight;
+                    if (!inside || (fullMask != null && fullMask[y * pictWidth + x] != 0))
+                        _lines[r] |= 1 << c;
+                    if (_patchL != null) {
+                        _patchL[r * 9 + c] = inside ? fullSourceL[y * pictWidth + x] : 0f;
+                        _patchA[r * 9 + c] = inside ? fullSourceA[y * pictWidth + x] : 0f;
+                        _patchB[r * 9 + c] = inside ? fullSourceB[y * pictWidth + x] : 0f;
+                    }
+                }
+            }
+            m_bIsReliable = IsReliable();
+        }
+
+        /// <summary>
         /// Nulls each pointer after freeing it, so a second Dispose frees nothing twice and IsValid
         /// then returns false.
         /// </summary>

@@ -9,6 +9,24 @@ namespace PelbeTro.Wrappers
 {
 	public class ToReplacePatch : Patch
 	{
+		public ToReplacePatch()
+		{
+		}
+
+		/// <summary>
+		/// Pins the given buffers for the patch's lifetime (Dispose frees the handles) and places
+		/// the patch on pixel (pixelPosX, pixelPosY); null sources give a mask-only patch.
+		/// </summary>
+		public ToReplacePatch(float[] srcL, float[] srcA, float[] srcB, byte[] mask, int pixelWidth, int pixelHeight, int pixelPosX, int pixelPosY)
+		{
+			m_gchL = GCHandle.Alloc(srcL, GCHandleType.Pinned);
+			m_gchA = GCHandle.Alloc(srcA, GCHandleType.Pinned);
+			m_gchB = GCHandle.Alloc(srcB, GCHandleType.Pinned);
+			m_gchM = GCHandle.Alloc(mask, GCHandleType.Pinned);
+			Set(m_gchL.AddrOfPinnedObject(), m_gchA.AddrOfPinnedObject(), m_gchB.AddrOfPinnedObject(), m_gchM.AddrOfPinnedObject(), pixelWidth, pixelHeight, pixelPosX, pixelPosY);
+			m_bAutoFreeHandles = true;
+		}
+
 		#region Assemblies
 		/// <summary>
 		/// Returns a per-thread copy that shares the row and column tables' values but owns
@@ -101,5 +119,7 @@ namespace PelbeTro.Wrappers
 		protected IntPtr m_pA;
 		protected IntPtr m_pB;
 		protected IntPtr m_pM;
+		protected int m_i;
+		protected int m_j;
 	}
 }
