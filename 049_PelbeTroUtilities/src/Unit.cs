@@ -272,10 +272,10 @@ namespace PelbeTro.Utilities {
                 }
                 if (numerator) {
                     // The prefix is raised to the exponent: "cm^2" gives 0.01^2 = 1e-4.
-                    resUnit.Factor *= Math.Pow(prefixscalefactor, (double)pow);
+                    resUnit.Factor *= System.Math.Pow(prefixscalefactor, (double)pow);
                 }
                 else {
-                    resUnit.Factor *= Math.Pow(1.0 / prefixscalefactor, (double)pow);
+                    resUnit.Factor *= System.Math.Pow(1.0 / prefixscalefactor, (double)pow);
                 }
                 if (ur.IsPrimitive == true) {
                     for (int p = 0; p < pow; p++) {

@@ -1,10 +1,25 @@
 using System.Xml;
 using System.Diagnostics;
 
-namespace PelbeTro.Utilities
+namespace PelbeTro.Net
 {
     public class Update
     {
+        /// <summary>
+        /// Gets or sets the folder where updates are staged before they are installed.
+        /// </summary>
+        public static string TemporaryUpdatePath { get; set; }
+
+        /// <summary>
+        /// Runs a staged update of the application at applicationPath. Returns true when an
+        /// updater took over and the application must exit.
+        /// </summary>
+        public static bool DoUpdate(string applicationPath)
+        {
+            // Stand-in for the update service: no updater runs here, so the application goes on.
+            return false;
+        }
+
         private string _localInfoPath;
         public string LocalInfoPath
         {

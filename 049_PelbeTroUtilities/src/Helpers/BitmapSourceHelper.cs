@@ -10,7 +10,7 @@ namespace PelbeTro.Utilities.Helpers
         {
             var xscale = ((double)longEdge) / (double)source.PixelWidth;
             var yscale = ((double)longEdge) /  (double)source.PixelHeight;
-            var scale = Math.Min(xscale, yscale);
+            var scale = System.Math.Min(xscale, yscale);
             if (dontEnlarge && scale > 1.0)
                 scale = 1.0;
             return TransformBitmap(source, new ScaleTransform(scale, scale));

@@ -350,7 +350,7 @@ namespace PelbeTro.Utilities.Helpers
                     {
                         Point curDist = pls.Points[i];
                         Vector dist = new Vector(curDist.X - curPoint.X, pls.Points[i].Y - curPoint.Y);
-                        curSize1 += Math.Sqrt((dist.X * dist.X) + (dist.Y * dist.Y));
+                        curSize1 += System.Math.Sqrt((dist.X * dist.X) + (dist.Y * dist.Y));
                         // This divides by the total length, so a figure of zero length yields NaN
                         // fractions.
                         list.Add(curSize1 / size1);
@@ -374,7 +374,7 @@ namespace PelbeTro.Utilities.Helpers
                     {
                         Point curDist = pls.Points[i];
                         Vector dist = new Vector(curDist.X - curPoint.X, pls.Points[i].Y - curPoint.Y);
-                        curSize2 += Math.Sqrt((dist.X * dist.X) + (dist.Y * dist.Y));
+                        curSize2 += System.Math.Sqrt((dist.X * dist.X) + (dist.Y * dist.Y));
                         list.Add(curSize2 / size2);
                         curPoint = pls.Points[i];
                     }
