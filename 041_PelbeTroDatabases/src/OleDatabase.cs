@@ -196,9 +196,13 @@ namespace PelbeTro.Databases
 				// gives as the Data Source.
 				if (!System.IO.File.Exists(_oleConnection.StringConnectionDB))
 				{
-					// Writes a zero-byte file and returns true; no Jet schema is written here. An
-					// existing file is left untouched and gives false.
-					System.IO.File.Create(_oleConnection.StringConnectionDB).Close();
+					// Writes an empty Jet database through ADOX, which Windows' data access
+					// components hold, with the provider OpenConnection uses. No table is written
+					// here. An existing file is left untouched and gives false.
+					object catalog = Activator.CreateInstance(Type.GetTypeFromProgID("ADOX.Catalog", true));
+					object connection = catalog.GetType().InvokeMember("Create", System.Reflection.BindingFlags.InvokeMethod, null, catalog,
+						new object[] { "Provider=Microsoft.Jet.OLEDB.4.0; Data Source=" + _oleConnection.StringConnectionDB + ";" });
+					connection.GetType().InvokeMember("Close", System.Reflection.BindingFlags.InvokeMethod, null, connection, null);
 					return true;
 				}
 				return false;

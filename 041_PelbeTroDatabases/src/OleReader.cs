@@ -89,11 +89,11 @@ namespace PelbeTro.Databases
 		public OleReader(DbDataReader oleDataReader)
 		{
 			// The constructor reads the first row at once, so the indexers can be used straight
-			// away.
+			// away. Whether that row exists is kept for the caller's first NextRow.
 			this._boolFirstRow = true;
 			this._boolNextRow = false;
 			this._oleDataReader = oleDataReader;
-			this.NextRow();
+			this._boolNextRow = this.NextRow();
 		}
 
 		/// <summary>
@@ -118,7 +118,8 @@ namespace PelbeTro.Databases
 				else
 				{
 					// The second call, which is the caller's first, returns true without
-					// advancing. This lets a while (NextRow()) loop see the row already read.
+					// advancing when the first row exists. This lets a while (NextRow()) loop see
+					// the row already read, and an empty result give false.
 					if (this._boolNextRow == true)
 					{
 						this._boolNextRow = false;
