@@ -7,7 +7,7 @@ namespace PelbeTro.Utilities
     /// Two lists of actions. Undo pops the end of the undo list and inserts at the front of the
     /// redo list, and Redo reverses that, so each action is in at most one list.
     /// </summary>
-    public partial class UndoManager
+    public class UndoManager
     {
         #region 静态属性
         private static UndoManager s_current;

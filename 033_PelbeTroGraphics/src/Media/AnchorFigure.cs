@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using PelbeTro.Graphics.Effects;
-using PelbeTro.Graphics.Media.Effects;
 
 namespace PelbeTro.Graphics.Media
 {

@@ -265,7 +265,7 @@ namespace PelbeTro.Graphics.Media
 
             // Capped so the whole picture at this scale never exceeds the path length. This keeps
             // head plus tail within the path.
-            dh = Math.Min(c.Length / Length, dh);
+            dh = System.Math.Min(c.Length / Length, dh);
 
             int iSegment = 1;
 
@@ -311,8 +311,8 @@ namespace PelbeTro.Graphics.Media
                     double vt1 = start.Fraction / (double)BeginNewStroke;
                     double vt2 = endFraction / (double)BeginNewStroke;
                     // Clamps so rounding above 1 does not push the head into a second tile.
-                    vt1 = Math.Min(vt1, 1);
-                    vt2 = Math.Min(vt2, 1);
+                    vt1 = System.Math.Min(vt1, 1);
+                    vt2 = System.Math.Min(vt2, 1);
 
                     AddSegment(mesh, startPosition, startVertical * dhw, vt1, endPosition, endVertical * dhw, vt2, 0, _headSectionLength / (double)Length, 0);
 
@@ -322,17 +322,17 @@ namespace PelbeTro.Graphics.Media
 
             // BodySection
             int repeatTimes = 1;
-            // NoRepeat keeps the single zero offset set for the head.
+            // DoNotRepeat keeps the single zero offset set for the head.
             switch (BodySection)
             {
-                case BodySectionRepeatMode.NoRepeat:
+                case BodySectionRepeatMode.DoNotRepeat:
                     break;
                 case BodySectionRepeatMode.SimpleRepeat:
                     {
                         double bodyNum = (BeginTailStroke - BeginNewStroke) / (Body * dh);
                         // Rounded to the nearest whole count, at least 1. Example: body path 230
                         // with a scaled piece of 100 gives 2.3, so 2 repeats.
-                        repeatTimes = Math.Max(1, (int)(bodyNum + 0.5));
+                        repeatTimes = System.Math.Max(1, (int)(bodyNum + 0.5));
                         uvoffsets = new double[repeatTimes];
                         for (int i = 0; i < repeatTimes; i++)
                         {
@@ -344,7 +344,7 @@ namespace PelbeTro.Graphics.Media
                     {
                         int BodySectionSeparateNum = (int)BodySection;
                         double bodyNum = (BeginTailStroke - BeginNewStroke) / (Body * dh);
-                        repeatTimes = Math.Max(1, (int)(bodyNum + 0.5));
+                        repeatTimes = System.Math.Max(1, (int)(bodyNum + 0.5));
                         uvoffsets = new double[repeatTimes];
 
                         SFMT sfmt = new SFMT();
@@ -441,8 +441,8 @@ namespace PelbeTro.Graphics.Media
                         if (start.Fraction > startFraction) {
                             double u1 = (startFraction - BeginTailStroke) / (_tailSectionLength * dh);
                             double u2 = (start.Fraction - BeginTailStroke) / (_tailSectionLength * dh);
-                            u1 = Math.Min(u1, 1);
-                            u2 = Math.Min(u2, 1);
+                            u1 = System.Math.Min(u1, 1);
+                            u2 = System.Math.Min(u2, 1);
 
                             AddSegment(mesh, startPosition, startVertical * dhw, u1, endPosition, endVertical * dhw, u2, (Length - _tailSectionLength) / (double)Length, 1, 0);
                         }
@@ -452,8 +452,8 @@ namespace PelbeTro.Graphics.Media
             }
 
             // ImageBrush
-            int width2 = (int)Math.Ceiling(mesh.Bounds.SizeX);
-            int height = (int)Math.Ceiling(mesh.Bounds.SizeY);
+            int width2 = (int)System.Math.Ceiling(mesh.Bounds.SizeX);
+            int height = (int)System.Math.Ceiling(mesh.Bounds.SizeY);
 
             // The viewport is sized to the mesh bounds, in path units.
             vp.Width = width2;
@@ -486,8 +486,8 @@ namespace PelbeTro.Graphics.Media
             Rect rect;
             Update2(path, width, ref vp, out rect);
 
-            int width2 = (int)Math.Ceiling(rect.Width);
-            int height2 = (int)Math.Ceiling(rect.Height);
+            int width2 = (int)System.Math.Ceiling(rect.Width);
+            int height2 = (int)System.Math.Ceiling(rect.Height);
             // The viewport is not in a visual tree, so it needs an explicit layout pass before
             // RenderTargetBitmap can draw it.
             vp.Measure(new Size(width2, height2));

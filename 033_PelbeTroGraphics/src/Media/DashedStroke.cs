@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using PelbeTro.Graphics.Effects;
-using PelbeTro.Graphics.Media.Effects;
 using PelbeTro.Utilities.Extensions;
 using PelbeTro.Utilities.Helpers;
 

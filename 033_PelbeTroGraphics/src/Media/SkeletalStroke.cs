@@ -5,8 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
 using System.Xml;
-using PelbeTro.Graphics.Effects;
-using PelbeTro.Graphics.Media.Effects;
 using PelbeTro.Utilities.Extensions;
 using PelbeTro.Utilities.Helpers;
 using SWMI = System.Windows.Media.Imaging;
@@ -333,7 +331,7 @@ namespace PelbeTro.Graphics.Media
             // Rounds to the nearest count, with at least one copy even when the span is shorter
             // than a step. Example: span 70, step 20 gives r=3.5, so 4 copies at scaleX 0.875,
             // each 17.5 wide.
-            int repeats = Math.Max(1, (int)(r + 0.5));
+            int repeats = System.Math.Max(1, (int)(r + 0.5));
             double scaleX = r / repeats;
 
             for (int count = 0; count < repeats; ++count)

@@ -105,7 +105,7 @@ namespace PelbeTro.Graphics.Media {
 			if(range <= 0f)
 				throw new ArgumentException("Invalid range.");
 
-			return x - (range * Math.Floor((x - min) / range));
+			return x - (range * System.Math.Floor((x - min) / range));
 		}
 
 		public static double Range(double x, double min, double max, out int i) {
@@ -113,10 +113,10 @@ namespace PelbeTro.Graphics.Media {
 			if(range <= 0f)
 				throw new ArgumentException("Invalid range.");
 
-			double result = x - (range * Math.Floor((x - min) / range));
+			double result = x - (range * System.Math.Floor((x - min) / range));
 			// Counts how many whole ranges were subtracted. For x 25 in [0, 10), i is 2, and for x
 			// -3 it is -1.
-			i = (int)Math.Round((x - result) / range);
+			i = (int)System.Math.Round((x - result) / range);
 			return result;
 		}
 
@@ -159,7 +159,7 @@ namespace PelbeTro.Graphics.Media {
 			if(bevel) {
 				// Reaches the bevel corner, which lies diagonally at half the width along both
 				// axes.
-				double width2 = width * Math.Sqrt(2f);
+				double width2 = width * System.Math.Sqrt(2f);
 
 				for(int i = 1; i < length; i++) {
 					Vector vector3 = points[i + 2] - points[i + 1];

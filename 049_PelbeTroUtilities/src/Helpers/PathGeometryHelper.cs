@@ -173,6 +173,77 @@ namespace PelbeTro.Utilities.Helpers
             return res.ToArray();
         }
 
+        /// <summary>
+        /// Splits a flattened geometry into pieces at the joints where the path turns by more than
+        /// smoothingAngle degrees; 180 or more never splits. Each piece is one open figure, except
+        /// a closed figure that has no such joint, which stays whole.
+        /// </summary>
+        public static PathGeometry[] BreakAtJoints(this PathGeometry geometry, double smoothingAngle)
+        {
+            List<PathGeometry> res = new List<PathGeometry>();
+            // Cosine of the largest turn kept inside one piece.
+            double minDot = System.Math.Cos(smoothingAngle * System.Math.PI / 180.0);
+            foreach (PathFigure figure in geometry.Figures)
+            {
+                List<Point> points = new List<Point>();
+                points.Add(figure.StartPoint);
+                foreach (PathSegment segment in figure.Segments)
+                {
+                    if (segment is PolyLineSegment)
+                        points.AddRange((segment as PolyLineSegment).Points);
+                    else if (segment is LineSegment)
+                        points.Add((segment as LineSegment).Point);
+                    else
+                        points.Add(PathFigureHelper.LastPoint(segment));
+                }
+                if (figure.IsClosed && points[points.Count - 1] != points[0])
+                    points.Add(points[0]);
+
+                List<int> joints = new List<int>();
+                Vector direction = new Vector();
+                bool hasDirection = false;
+                for (int i = 1; i < points.Count; i++)
+                {
+                    Vector newDirection = points[i] - points[i - 1];
+                    if (newDirection.LengthSquared == 0)
+                        continue;
+                    newDirection.Normalize();
+                    if (hasDirection && smoothingAngle < 180 && VectorExtensions.Dot(direction, newDirection) < minDot)
+                        joints.Add(i - 1);
+                    direction = newDirection;
+                    hasDirection = true;
+                }
+
+                if (joints.Count == 0)
+                {
+                    PathGeometry whole = new PathGeometry();
+                    whole.Figures.Add(figure.Clone());
+                    res.Add(whole);
+                    continue;
+                }
+
+                joints.Add(points.Count - 1);
+                int start = 0;
+                foreach (int joint in joints)
+                {
+                    if (joint > start)
+                    {
+                        PathFigure piece = new PathFigure();
+                        piece.StartPoint = points[start];
+                        PolyLineSegment pls = new PolyLineSegment();
+                        for (int i = start + 1; i <= joint; i++)
+                            pls.Points.Add(points[i]);
+                        piece.Segments.Add(pls);
+                        PathGeometry pg = new PathGeometry();
+                        pg.Figures.Add(piece);
+                        res.Add(pg);
+                    }
+                    start = joint;
+                }
+            }
+            return res.ToArray();
+        }
+
         public static double GetLength(PathGeometry geometry)
         {
             double res = 0;
