@@ -100,7 +100,7 @@ namespace PelbeTro.Plugin
                             Exception[] ex2Array = ex.LoaderExceptions;
                             if (ex2Array != null)
                             {
-                                MessageBox.Show(ex2Array[0].Message);
+                                ShowLoaderError(ex2Array[0].Message);
                             }
                             throw;
                         }
@@ -109,6 +109,16 @@ namespace PelbeTro.Plugin
                 return pc;
             }
             return null;
+        }
+
+        /// <summary>
+        /// Kept apart so that FindPlugins itself holds no WPF type: a runtime without
+        /// PresentationFramework (Mono) can then scan folders; only this error path needs WPF.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static void ShowLoaderError(string message)
+        {
+            MessageBox.Show(message);
         }
 
         /// <summary>

@@ -10,5 +10,12 @@ namespace PelbeTro.Print.Plugin
         public ModulePluginAttribute()
         {
         }
+
+        public int ZIndex { get { return _zIndex; } set { _zIndex = value; } }
+        public string ToolTip { get; set; }
+        public string CategoryId { get; set; }
+        public string Icon { get; set; }
+
+        private int _zIndex = 10;
     }
 }

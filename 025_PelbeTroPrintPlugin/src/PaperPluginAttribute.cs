@@ -14,6 +14,10 @@ namespace PelbeTro.Print.Plugin
         {
         }
 
+        public string ToolTip { get; set; }
+        public string Icon { get; set; }
+        public int Priority { get; set; }
+
     
     }
 }
