@@ -500,7 +500,7 @@ namespace PelbeTro.Video.Project
 				if ((source is Video) && ((source as Video).AudioTrack != null))
 				{
 					(source as Video).AudioTrack.AddToTimeline(timeline, TimelineTrack.AudioTrackIndexFromIndex(trackContainer,
-						nextTrackIndex - videoTrackIndex));
+						currentTrackIndex - videoTrackIndex));
 				}
 
 				i++;

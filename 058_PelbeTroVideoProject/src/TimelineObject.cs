@@ -33,7 +33,8 @@ public abstract class TimelineObject
     Source,
     Transition,
     Effect,
-    Text
+    Text,
+    Title
   }
 
   [XmlIgnore]

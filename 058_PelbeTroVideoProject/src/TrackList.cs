@@ -24,6 +24,11 @@ namespace PelbeTro.Video.Project
      */
     public class TrackList : TimelineObjectList<TimelineTrack>
     {
+        public TrackList()
+            : this(null)
+        {
+        }
+
         public TrackList(TimelineObject parent)
             : base(parent)
         {

@@ -1,4 +1,5 @@
 using System;
+using System.Text;
 using System.Xml.Serialization;
 using System.Windows;
 
@@ -165,6 +166,28 @@ namespace PelbeTro.Video.Project
             TimelineObject clone = base.Clone();
             clone.Name = Name;
             return clone;
+        }
+        #endregion
+
+        #region Static Methods
+        /// <summary>
+        /// Key made of the transition type and what picks it within the type (index, mask or 3D
+        /// source); null for no transition.
+        /// </summary>
+        public static string GetHash(TimelineTransition transition)
+        {
+            if (transition == null)
+                return null;
+
+            StringBuilder str = new StringBuilder(transition.GetType().ToString() + ":");
+            if (transition is MaTransition)
+                str.Append((transition as MaTransition).Index);
+            else if (transition is SmpteTransition)
+                str.Append((transition as SmpteTransition).MaskNum).Append((transition as SmpteTransition).MaskName);
+            else if (transition is Ma3DTransition)
+                str.Append((transition as Ma3DTransition).SourcePath);
+
+            return str.ToString();
         }
         #endregion
 
