@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using PelbeTro.Plugins;
 using System.Windows;
 using PelbeTro.Utilities.Helpers;
 using System.Windows.Controls;
@@ -148,7 +147,7 @@ namespace PelbeTro.IO {
         public void Assign(string id, Uri uri) {
             switch (uri.Scheme) {
                 case "file":
-                    switch (Path.GetExtension(uri.AbsolutePath))
+                    switch (System.IO.Path.GetExtension(uri.AbsolutePath))
                     {
                         case ".zip":
                             Assign(id, new ZipFileSystem(uri));

@@ -284,13 +284,13 @@ namespace PelbeTro.IO
 				if (pathLength > 0 && Uri.LocalPath[pathLength - 1] != '\\')
 					pathLength++;
 			}
-			DirectoryInfo dirInfo = new DirectoryInfo(searchPath);
+			System.IO.DirectoryInfo dirInfo = new System.IO.DirectoryInfo(searchPath);
 
-			DirectoryInfo[] dirInfos = dirInfo.GetDirectories("*", recursion ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly);
+			System.IO.DirectoryInfo[] dirInfos = dirInfo.GetDirectories("*", recursion ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly);
 
 			List<string> subDirList = new List<string>();
 
-			foreach (DirectoryInfo di in dirInfos)
+			foreach (System.IO.DirectoryInfo di in dirInfos)
 			{
                 try
                 {
@@ -315,8 +315,8 @@ namespace PelbeTro.IO
 				throw new DirectoryNotFoundException(path + " not found.");
 
 			List<string> fileList = new List<string>();
-			DirectoryInfo dirInfo = new DirectoryInfo(searchPath);
-			FileInfo[] fileInfos = dirInfo.GetFiles("*", recursion ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly);
+			System.IO.DirectoryInfo dirInfo = new System.IO.DirectoryInfo(searchPath);
+			System.IO.FileInfo[] fileInfos = dirInfo.GetFiles("*", recursion ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly);
 			// The pattern is a case-insensitive regex that is tested against the file name only,
 			// not the path.
 			Regex regex = new Regex(pattern, RegexOptions.IgnoreCase);
@@ -329,7 +329,7 @@ namespace PelbeTro.IO
 				if (pathLength > 0 && Uri.LocalPath[pathLength - 1] != '\\')
 					pathLength++;
 			}
-			foreach (FileInfo fileInfo in fileInfos)
+			foreach (System.IO.FileInfo fileInfo in fileInfos)
 			{
 				if (regex.IsMatch(fileInfo.Name))
 					fileList.Add(fileInfo.FullName.Substring(pathLength));
@@ -948,7 +948,7 @@ namespace PelbeTro.IO
 						// end up shorter than declared.
 						while (ziped.Length < zipFile.UncompressedSize && !decompresser.IsFinished)
 						{
-							int count = decompresser.Inflate(buffer, 0, (int)Math.Min(buffer.Length, zipFile.UncompressedSize - ziped.Length));
+							int count = decompresser.Inflate(buffer, 0, (int)System.Math.Min(buffer.Length, zipFile.UncompressedSize - ziped.Length));
 							if (count <= 0)
 								break;
 							ziped.Write(buffer, 0, count);

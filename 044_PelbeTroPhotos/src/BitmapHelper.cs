@@ -27,10 +27,10 @@ namespace PelbeTro.Photos {
         
         switch (stretch) {
           case Stretch.Uniform:
-            scaleX = (scaleY = Math.Min(scaleX, scaleY));
+            scaleX = (scaleY = System.Math.Min(scaleX, scaleY));
             break;
           case Stretch.UniformToFill:
-            scaleX = (scaleY = Math.Max(scaleX, scaleY));
+            scaleX = (scaleY = System.Math.Max(scaleX, scaleY));
             break;
           case Stretch.Fill:
             break;

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Windows;
 using System.Windows.Media.Effects;
-using PelbeTro.FileManager.TypeAdapters;
 using PelbeTro.Plugin;
 using PelbeTro.Utilities.Helpers;
 

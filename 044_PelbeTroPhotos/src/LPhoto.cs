@@ -11,7 +11,6 @@ using System.Windows.Media.Imaging;
 using Leadtools;
 using Leadtools.Codecs;
 using Leadtools.ImageProcessing;
-using WinMRU;
 using System.Windows.Threading;
 using PelbeTro.Utilities.Extensions;
 

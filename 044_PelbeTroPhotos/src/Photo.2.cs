@@ -8,6 +8,7 @@ namespace PelbeTro.Photos
     [Flags]
     public enum PhotoFlags
     {
+        None = 0,
         IsLargeImageDisposed = 1,
         IsImageDisposed = 2
 

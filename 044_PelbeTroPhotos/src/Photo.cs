@@ -89,7 +89,7 @@ namespace PelbeTro.Photos
 
 		void _imageResource_UriSourceChanged(object sender, EventArgs e)
 		{
-			Filename = (sender as ResourceManager.Resource).UriSource;
+			Filename = (sender as Utilities.ResourceManager.Resource).UriSource;
 		}
 
 		public string Filename
@@ -119,7 +119,7 @@ namespace PelbeTro.Photos
 
 		public string Filetitle
 		{
-			get { return Path.GetFileName(_filename); }
+			get { return System.IO.Path.GetFileName(_filename); }
 		}
 
 		public Metadata Metadata
@@ -545,7 +545,7 @@ namespace PelbeTro.Photos
 					{
 						// Only the part after "://" is a local path. Without that separator, index
 						// 1 throws, the exception is caught and Size stays 0.
-						FileInfo fileInfo = new FileInfo(_filename.Split(new string[] { "://" }, StringSplitOptions.RemoveEmptyEntries)[1]);
+						System.IO.FileInfo fileInfo = new System.IO.FileInfo(_filename.Split(new string[] { "://" }, StringSplitOptions.RemoveEmptyEntries)[1]);
 
 						if (fileInfo != null)
 						{
@@ -777,9 +777,9 @@ namespace PelbeTro.Photos
 							if (type == typeof(System.Byte[]))
 							{
 								byte[] intro = (byte[])obj;
-								string[] stringArr = new string[Math.Min(intro.Length, 10)];
+								string[] stringArr = new string[System.Math.Min(intro.Length, 10)];
 
-								for (int c = 0; c < Math.Min(intro.Length, 10); c++)
+								for (int c = 0; c < System.Math.Min(intro.Length, 10); c++)
 								{
 									stringArr[c] = intro[c].ToString();
 								}
@@ -790,9 +790,9 @@ namespace PelbeTro.Photos
 							else if (type == typeof(System.String[]))
 							{
 								string[] intro = (string[])obj;
-								string[] stringArr = new string[Math.Min(intro.Length, 10)];
+								string[] stringArr = new string[System.Math.Min(intro.Length, 10)];
 
-								for (int c = 0; c < Math.Min(intro.Length, 10); c++)
+								for (int c = 0; c < System.Math.Min(intro.Length, 10); c++)
 								{
 									stringArr[c] = intro[c];
 								}

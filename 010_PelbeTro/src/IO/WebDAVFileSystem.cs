@@ -11,7 +11,7 @@ namespace PelbeTro.IO
   /// Reaches the hosting service over HTTP, with each account's files under the service root
   /// followed by the account ID.
   /// </summary>
-  public class WebDAVFileSystem : FileSystem
+  public partial class WebDAVFileSystem : FileSystem
   {
     const string _serviceRoot = "https://silverlight.services.live.com/";
 
@@ -313,7 +313,7 @@ namespace PelbeTro.IO
           int offset = 0;
           while (offset < bytes.Length)
           {
-            int count = Math.Min(bytes.Length - offset, output.Length);
+            int count = System.Math.Min(bytes.Length - offset, output.Length);
             stream.Write(bytes, offset, count);
             offset += count;
           }
@@ -397,7 +397,7 @@ namespace PelbeTro.IO
       }
       else if (path.EndsWith(".wmv"))
       {
-        httpRequest.ContentType = "audio/x-ms-wmv";
+        httpRequest.ContentType = "video/x-ms-wmv";
       }
       else
       {
@@ -412,7 +412,7 @@ namespace PelbeTro.IO
           int offset = 0;
           while (offset < bytes.Length)
           {
-            int size = Math.Min(bytes.Length - offset, output.Length);
+            int size = System.Math.Min(bytes.Length - offset, output.Length);
             stream.Write(bytes, offset, size);
             offset += size;
           }
