@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Input;
-using PelbeTro.Utilities.ViewModels;
 using PelbeTro.Video.Core;
 using PelbeTro.Video.Project;
 using Microsoft.Practices.Composite.Events;

@@ -30,7 +30,7 @@ namespace PelbeTro.Video.AddIn.Export.YouTube.ViewModels
         }
 
 
-        private string _message;
+        private string _message = "";
         public string Message
         {
             get { return _message; }
