@@ -6,7 +6,6 @@ using System.Windows.Media;
 using System.Windows.Threading;
 
 using PelbeTro.Plugin;
-using PelbeTro.Utilities.Cache;
 using Leadtools;
 using Leadtools.ImageProcessing.Effects;
 using PelbeTro.Utilities.Helpers;

@@ -8,7 +8,6 @@ using System.Runtime.InteropServices;
 using System.Windows.Threading;
 using PelbeTro.Utilities.Helpers;
 using System.Windows.Media;
-using PelbeTro.Plugin.Annotations.Shapes;
 using System.Drawing;
 
 namespace PelbeTro.Plugins.BitmapEffects
@@ -259,7 +258,7 @@ namespace PelbeTro.Plugins.BitmapEffects
 			// another thread, and a DependencyObject may only be read on its own thread. Invoke
 			// blocks until the values are copied. Angle is passed in hundredths of a degree, so
 			// 12.34 becomes 1234 and the range -360..360 becomes -36000..36000.
-			Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new NoArgumentDelegate(() => { dim = Dimension; angle = (int)Math.Round(Angle * 100d); unidir = UniDirectional; }));
+			Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, new NoArgumentDelegate(() => { dim = Dimension; angle = (int)System.Math.Round(Angle * 100d); unidir = UniDirectional; }));
 
 			RasterImage image = ToRaster(width, height, pixels, null);
 			IRasterCommand command = new MotionBlurCommand(dim, angle ,unidir);

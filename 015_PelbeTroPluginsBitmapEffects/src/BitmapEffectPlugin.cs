@@ -99,7 +99,7 @@ namespace PelbeTro.Plugins.BitmapEffects
             {
                 // The mask replaces any existing region, so later commands touch only pixels
                 // inside the path.
-                img.AddGdiPlusRegionToRegion(null, new System.Drawing.Region(mask.GetGraphicsPath()), RasterRegionCombineMode.Set);
+                img.AddGdiPlusRegionToRegion(null, new System.Drawing.Region(PathGeometryHelper.GetGraphicsPath(mask)), RasterRegionCombineMode.Set);
                 
             }
             return img;

@@ -83,7 +83,7 @@ namespace PelbeTro.Plugins.BitmapEffects
             // by 30.
             if (destX < 0) { rect.X += -destX; rect.Width -= -destX; destX = 0; }
             if (destY < 0) { rect.Y += -destY; rect.Height -= -destY; destY = 0; }
-            int destHeight = dest.Length / destWidth;
+            int destHeight = dest.Length / (destWidth << 2);
             int h1 = destWidth - (destX + rect.Width);
             int h2 = destHeight - (destY + rect.Height);
             if (h1 < 0) rect.Width += h1;
@@ -167,7 +167,7 @@ namespace PelbeTro.Plugins.BitmapEffects
                 color = Color;
                 // Transparency 0 gives alpha 255 and 1 gives 0. For 0.5, Math.Round(127.5) rounds
                 // to even, giving 128, so alpha is 127.
-                color.A = (byte)(255.0 - Math.Round(Transparency * 255.0));
+                color.A = (byte)(255.0 - System.Math.Round(Transparency * 255.0));
 
             }));
 
@@ -198,8 +198,8 @@ namespace PelbeTro.Plugins.BitmapEffects
                         // before Render, otherwise the block has no layout.
                         tb.Measure(new Size(Double.PositiveInfinity, Double.PositiveInfinity));
                         tb.Arrange(new Rect(tb.DesiredSize));
-                        w = (int)Math.Round(tb.DesiredSize.Width);
-                        h = (int)Math.Round(tb.DesiredSize.Height);
+                        w = (int)System.Math.Round(tb.DesiredSize.Width);
+                        h = (int)System.Math.Round(tb.DesiredSize.Height);
                         // At 96 DPI one device-independent unit is one pixel, so the measured size
                         // maps directly to the bitmap size.
                         RenderTargetBitmap rtb = new RenderTargetBitmap(w, h, 96.0, 96.0, PixelFormats.Pbgra32);
@@ -240,8 +240,8 @@ namespace PelbeTro.Plugins.BitmapEffects
                         {
                             // src.X - test.X is where the visible part starts inside the rendered
                             // text. For test.X = -30, copying starts at column 30.
-                            Blit(Pixels, (int)Math.Round(src.X), (int)Math.Round(src.Y), W,//destination
-                                pxls, new Int32Rect((int)Math.Round(src.X - test.X), (int)Math.Round(src.Y - test.Y), (int)Math.Round(src.Width), (int)Math.Round(src.Height)), w, true);
+                            Blit(Pixels, (int)System.Math.Round(src.X), (int)System.Math.Round(src.Y), W,//destination
+                                pxls, new Int32Rect((int)System.Math.Round(src.X - test.X), (int)System.Math.Round(src.Y - test.Y), (int)System.Math.Round(src.Width), (int)System.Math.Round(src.Height)), w, true);
                         }
                     }
                     catch (Exception ex) { System.Diagnostics.Trace.WriteLine(ex.Message); }

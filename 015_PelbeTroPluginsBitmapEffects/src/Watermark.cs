@@ -109,20 +109,18 @@ namespace PelbeTro.Plugins.BitmapEffects
                 rect.Height -= -destY;
                 destY = 0;
             }
-            // dest.Length is in bytes while destWidth is in pixels, so this is four times the row
-            // count; the bottom clip relies on it.
-            int destHeight = dest.Length / destWidth;
+            // dest.Length is in bytes while destWidth is in pixels, hence the 4 bytes per pixel.
+            int destHeight = dest.Length / (destWidth * 4);
             int hangOffX = destWidth - (destX + rect.Width);
             int hangOffY = destHeight - (destY + rect.Height);
             if (hangOffX < 0)
             {
-                // hangOffX is negative here, so subtracting it makes the width larger rather than
-                // clipping it.
-                rect.Width -= hangOffX;
+                // hangOffX is negative here, so adding it clips the width.
+                rect.Width += hangOffX;
             }
             if (hangOffY < 0)
             {
-                rect.Height -= hangOffY;
+                rect.Height += hangOffY;
             }
             // An image that lies entirely off the target, or a zero-size rectangle, ends here
             // without touching memory.
@@ -261,10 +259,10 @@ namespace PelbeTro.Plugins.BitmapEffects
                 if (paste.Width > 0.5 && paste.Height > 0.5)
                 {
                     Blit(pixels,
-                        (int)Math.Round(paste.X), (int)Math.Round(paste.Y), width,
+                        (int)System.Math.Round(paste.X), (int)System.Math.Round(paste.Y), width,
                         data,
-                        new Int32Rect((int)Math.Round(paste.X - source.X), (int)Math.Round(paste.Y - source.Y),
-                                      (int)Math.Round(paste.Width), (int)Math.Round(paste.Height)), w, true);
+                        new Int32Rect((int)System.Math.Round(paste.X - source.X), (int)System.Math.Round(paste.Y - source.Y),
+                                      (int)System.Math.Round(paste.Width), (int)System.Math.Round(paste.Height)), w, true);
                 }
             }
             catch (Exception)

@@ -1,13 +1,10 @@
 using System;
 using System.Linq;
 using System.Windows;
-using PelbeTro.Effects;
 using PelbeTro.Plugin;
-using PelbeTro.Plugin.Effects;
 using PelbeTro.Utilities;
 using System.Windows.Threading;
 using Point = System.Windows.Point;
-using PelbeTro.Imaging;
 
 namespace PelbeTro.Plugins.BitmapEffects
 {
@@ -30,6 +27,10 @@ namespace PelbeTro.Plugins.BitmapEffects
         public int Top { get { return (int)GetValue(TopProperty); } set { SetValue(TopProperty, value); } }
         public int Right { get { return (int)GetValue(RightProperty); } set { SetValue(RightProperty, value); } }
         public int Bottom { get { return (int)GetValue(BottomProperty); } set { SetValue(BottomProperty, value); } }
+
+        public override void Apply(int width, int height, IntPtr pixels)
+        {
+        }
 
         public override void Apply(ref int width, ref int height, ref byte[] pixels)
         {
@@ -62,19 +63,19 @@ namespace PelbeTro.Plugins.BitmapEffects
             width = oldPixWidth - l - r;
             // If the margins would leave fewer than 32 px, a centred 32 px strip is kept instead.
             // For example, width 100 with l=r=40 gives 20, which becomes 32 with l=34 and r=34.
-            if (width < Math.Min(32, oldPixWidth))
+            if (width < System.Math.Min(32, oldPixWidth))
             {
-                width = Math.Min(32, oldPixWidth);
-                l = (oldPixWidth - Math.Min(32, oldPixWidth)) / 2;
-                r = oldPixWidth - Math.Min(32, oldPixWidth) - l;
+                width = System.Math.Min(32, oldPixWidth);
+                l = (oldPixWidth - System.Math.Min(32, oldPixWidth)) / 2;
+                r = oldPixWidth - System.Math.Min(32, oldPixWidth) - l;
 
             }
             height = oldPixHeight - t - b;
-            if (height < Math.Min(32, oldPixHeight))
+            if (height < System.Math.Min(32, oldPixHeight))
             {
-                height = Math.Min(32, oldPixHeight);
-                t = (oldPixHeight - Math.Min(32, oldPixHeight)) / 2;
-                b = oldPixHeight - Math.Min(32, oldPixHeight) - t;
+                height = System.Math.Min(32, oldPixHeight);
+                t = (oldPixHeight - System.Math.Min(32, oldPixHeight)) / 2;
+                b = oldPixHeight - System.Math.Min(32, oldPixHeight) - t;
             }
             // oldPixels keeps the source while the new buffer is filled.
             pixels = new byte[width * height * 4];

@@ -2,12 +2,9 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
-using PelbeTro.Effects;
 using PelbeTro.Plugin;
-using PelbeTro.Plugin.Effects;
 using PelbeTro.Utilities;
 using System.Windows.Threading;
-using PelbeTro.Imaging;
 using PelbeTro.Utilities.Extensions;
 using PelbeTro.Utilities.Helpers;
 
@@ -34,7 +31,7 @@ namespace PelbeTro.Plugins.BitmapEffects
             IsUnionEnabled = false,
             IsRatioOneOneButtonEnabled = false,
             IsFeatherEnabled = false,
-            SelectionMode = InnerSelectionToolMode.OnAfterFilter,
+            SelectionMode = InnerSelectionToolMode.None,
             SelectionOptions = InnerSelectionOptions.None,
             CircleOrSquare = false,
             IsIntersectEnabled = false
@@ -62,6 +59,10 @@ namespace PelbeTro.Plugins.BitmapEffects
             get;
             set;
         }
+        public override void Apply(int width, int height, IntPtr pixels)
+        {
+        }
+
         public override void Apply(ref int width, ref int height, ref byte[] pixels)
         {
             if (CroppingGeometry == null)
@@ -151,16 +152,16 @@ namespace PelbeTro.Plugins.BitmapEffects
                         for (int x = 0; x < (int)rects[i].Width; x++)
                         {
                             // Source offset in the old buffer at 4 bytes per pixel. It is clamped
-                            // to oldSize - 5 so that reading bytes j = 0..3 stays inside the
+                            // to oldSize - 4 so that reading bytes j = 0..3 stays inside the
                             // array.
                             int offset1 = (int)(y + rects[i].Top) * oldPixWidth * 4;
                             offset1 = offset1 + ((x + (int)rects[i].Left) * 4);
-                            offset1 = Math.Min(Math.Max(0, offset1), oldSize - 5);
+                            offset1 = System.Math.Min(System.Math.Max(0, offset1), oldSize - 4);
                             // Destination offset inside the cropped buffer, clamped the same way
                             // against size.
                             int offset2 = (y + (int)(rects[i].Top - geoTop + 0.5)) * width * 4;
                             offset2 = offset2 + (x + (int)(rects[i].Left - geoLeft + 0.5)) * 4;
-                            offset2 = Math.Min(Math.Max(0, offset2), size - 5);
+                            offset2 = System.Math.Min(System.Math.Max(0, offset2), size - 4);
                             for (int j = 0; j < 4; j++)
                             {
                                 data[offset2 + j] = pixels[offset1 + j];

@@ -48,6 +48,10 @@ namespace PelbeTro.Plugins.BitmapEffects
 
         #endregion
 
+        public override void Apply(int width, int height, IntPtr pixels)
+        {
+        }
+
         /// <summary>
         /// Width, height and pixels are replaced with the centred crop. The fill colour and fit
         /// mode are read but do not change the result here.
@@ -101,13 +105,13 @@ namespace PelbeTro.Plugins.BitmapEffects
                 // In landscape the ratio is width over height, so the height is derived from the
                 // width. For example, 4000 wide at 4:3 gives 3000. Max keeps it at least 1 for
                 // very wide, thin images.
-                height = (int)Math.Max(1, Math.Round(actualWidth / ratio));
+                height = (int)System.Math.Max(1, System.Math.Round(actualWidth / ratio));
 
                 // If the derived height exceeds the source, the width is cut instead. For example,
                 // 4000x2000 at 4:3 becomes 2667x2000.
                 if (height > actualHeight)
                 {
-                    width = (int)Math.Round(actualHeight * ratio);
+                    width = (int)System.Math.Round(actualHeight * ratio);
                     height = actualHeight;
                 }
             }
@@ -115,11 +119,11 @@ namespace PelbeTro.Plugins.BitmapEffects
             {
                 // Square and portrait images take the ratio as height over width, so the width is
                 // derived from the height.
-                width = (int)Math.Max(1, Math.Round(actualHeight / ratio));
+                width = (int)System.Math.Max(1, System.Math.Round(actualHeight / ratio));
 
                 if (width > actualWidth)
                 {
-                    height = (int)Math.Round(actualWidth * ratio);
+                    height = (int)System.Math.Round(actualWidth * ratio);
                     width = actualWidth;
                 }
             }

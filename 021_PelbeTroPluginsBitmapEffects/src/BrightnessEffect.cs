@@ -42,7 +42,7 @@ namespace PelbeTro.Plugins.BitmapEffects
             // A table of 256 entries replaces a multiply per channel. With alpha 1.5, 200 maps to
             // 300, which is clamped to 255; fractions are truncated.
             for (int i = 0; i < 256; i++)
-                lut[i] = (byte) Math.Min(i*alpha, 255);
+                lut[i] = (byte) System.Math.Min(i*alpha, 255);
 
             for (int j = 0; j < totalBytes; j += 4)
             {

@@ -99,13 +99,13 @@ namespace PelbeTro.Plugins.BitmapEffects
         /// setting them raises no ParameterChanged.
         /// </summary>
         public static readonly DependencyProperty RProperty =
-            DependencyProperty.Register("R", typeof (byte), typeof (RedEye), new UIPropertyMetadata((byte) 255));
+            DependencyProperty.Register("R", typeof (byte), typeof (RedEye), new UIPropertyMetadata((byte) 0));
 
         public static readonly DependencyProperty GProperty =
-            DependencyProperty.Register("G", typeof (byte), typeof (RedEye), new UIPropertyMetadata((byte) 255));
+            DependencyProperty.Register("G", typeof (byte), typeof (RedEye), new UIPropertyMetadata((byte) 0));
 
         public static readonly DependencyProperty BProperty =
-            DependencyProperty.Register("B", typeof (byte), typeof (RedEye), new UIPropertyMetadata((byte) 255));
+            DependencyProperty.Register("B", typeof (byte), typeof (RedEye), new UIPropertyMetadata((byte) 0));
 
         public byte R
         {
@@ -207,18 +207,17 @@ namespace PelbeTro.Plugins.BitmapEffects
         #region INeedSelectionAdornerPlugin Members
 
         /// <summary>
-        /// The default tool is rectangle selection constrained to a square, with interaction
-        /// allowed.
+        /// The default tool is rectangle selection constrained to a square, as a new selection.
         /// </summary>
         private InnerSelectionParameters _InnerSelectionParameters = new InnerSelectionParameters
                                                                          {
                                                                              SelectionMode =
                                                                                  InnerSelectionToolMode.
-                                                                                 RectangleSelect,
+                                                                                 Rectangular,
                                                                              CircleOrSquare = true,
                                                                              IsRatioEnabled = false,
                                                                              SelectionOptions =
-                                                                                 InnerSelectionOptions.AllowInteraction
+                                                                                 InnerSelectionOptions.None
                                                                          };
 
         public InnerSelectionParameters InnerSelectionParameters

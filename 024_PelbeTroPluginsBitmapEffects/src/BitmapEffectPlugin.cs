@@ -86,7 +86,7 @@ namespace PelbeTro.Plugins.BitmapEffects
             // A null mask leaves the whole image as the target.
             if (mask != null)
             {
-                raster.AddGdiPlusRegionToRegion(null, new System.Drawing.Region(mask.GetGraphicsPath()), RasterRegionCombineMode.Set);
+                raster.AddGdiPlusRegionToRegion(null, new System.Drawing.Region(PathGeometryHelper.GetGraphicsPath(mask)), RasterRegionCombineMode.Set);
             }
             return raster;
         }

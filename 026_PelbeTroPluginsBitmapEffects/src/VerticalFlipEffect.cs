@@ -4,6 +4,7 @@ using System.Windows;
 
 namespace PelbeTro.Plugins.BitmapEffects
 {
+	[Plugin.BitmapEffect(Name = "name_verticalFlip", Category = "cat_adjust")]
 	public class VerticalFlipEffect: BitmapEffectPlugin
 	{
 		public override void  Apply(int width, int height, IntPtr pixels)

@@ -36,7 +36,7 @@ namespace PelbeTro.Plugins.BitmapEffects
 
         [Argument(Name = "argname_filtering", ControlType = "ComboBox")]
         public static readonly DependencyProperty FilteringProperty =
-            DependencyProperty.Register("Filtering", typeof(Filtering), typeof(Rotate), new UIPropertyMetadata(Filtering.Low, OnPropertyChanged));
+            DependencyProperty.Register("Filtering", typeof(Filtering), typeof(Rotate), new UIPropertyMetadata(Filtering.Bilinear, OnPropertyChanged));
 
         public Filtering Filtering
         {
@@ -53,7 +53,7 @@ namespace PelbeTro.Plugins.BitmapEffects
             int angle = 0;
             Color color = Colors.Black;
             // Resize lets the canvas grow to hold the rotated corners. A Filtering value other
-            // than Low or High adds no smoothing flag.
+            // than Bilinear or Bicubic adds no smoothing flag.
             RotateCommandFlags flags = RotateCommandFlags.Resize;
 
             // Dependency properties can only be read on the thread that owns them, so the values
@@ -64,11 +64,11 @@ namespace PelbeTro.Plugins.BitmapEffects
                 {
                     // RotateCommand takes hundredths of a degree, so 45.5 becomes 4550, and the
                     // -360 to 360 range maps to -36000 to 36000.
-                    angle = (int)Math.Round(Angle * 100);
+                    angle = (int)System.Math.Round(Angle * 100);
                     color = Color;
-                    if (Filtering == Filtering.Low)
+                    if (Filtering == Filtering.Bilinear)
                         flags |= RotateCommandFlags.Resample;
-                    else if (Filtering == Filtering.High)
+                    else if (Filtering == Filtering.Bicubic)
                         flags |= RotateCommandFlags.Bicubic;
                 }));
 

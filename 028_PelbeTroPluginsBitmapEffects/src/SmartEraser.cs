@@ -37,8 +37,7 @@ namespace PelbeTro.Plugins.BitmapEffects
             IsStandardEnabled = true,
             IsUnionEnabled = false,
             IsRatioOneOneButtonEnabled = true,
-            SelectionMode = InnerSelectionToolMode.Add,
-            SelectionOptions = InnerSelectionOptions.None,
+            SelectionOptions = InnerSelectionOptions.Add,
             CircleOrSquare = false
         };
 
@@ -102,6 +101,10 @@ namespace PelbeTro.Plugins.BitmapEffects
         {
             get { return (int)GetValue(SearchFactorProperty); }
             set { SetValue(SearchFactorProperty, value); }
+        }
+
+        public override void Apply(int width, int height, IntPtr pixels)
+        {
         }
 
         /// <summary>

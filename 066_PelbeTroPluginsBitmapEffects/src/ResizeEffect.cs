@@ -146,12 +146,12 @@ namespace PelbeTro.Plugins.BitmapEffects
                     // 1000x750 to width 500 gives 0.5 and a height of 375. The result is never
                     // below 1.
                     double dw = (double)w2 / (double)width;
-                    h2 = (int)Math.Round(Math.Max(1, (double)height * dw));
+                    h2 = (int)System.Math.Round(System.Math.Max(1, (double)height * dw));
                     break;
                 case ResizeMode.ResizeHeight:
                     // Only the height is kept and the width follows the ratio, also never below 1.
                     double dh = (double)h2 / (double)height;
-                    w2 = (int)Math.Round(Math.Max(1, (double)width * dh));
+                    w2 = (int)System.Math.Round(System.Math.Max(1, (double)width * dh));
                     break;
                 default:
                     break;

@@ -2,8 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Threading;
 using PelbeTro.Plugin;
-using PelbeTro.Plugin.Bitmap;
-using PelbeTro.Plugin.Resources;
 using Leadtools.ImageProcessing;
 
 namespace PelbeTro.Plugins.BitmapEffects
@@ -132,8 +130,8 @@ namespace PelbeTro.Plugins.BitmapEffects
         var image = ToRaster(width, height, source, null);
         // Each side is clamped to between 1 and 5000 pixels before rounding, e.g. 3000 at 2.5
         // gives 7500, which is capped to 5000.
-        var w = (int)Math.Round(Math.Min(5000, Math.Max(1, width * scaleX)));
-        var h = (int)Math.Round(Math.Min(5000, Math.Max(1, height * scaleY)));
+        var w = (int)System.Math.Round(System.Math.Min(5000, System.Math.Max(1, width * scaleX)));
+        var h = (int)System.Math.Round(System.Math.Min(5000, System.Math.Max(1, height * scaleY)));
 
         // The target takes the source's bit depth, order, view perspective and palette, so only
         // the size changes.
