@@ -2,8 +2,10 @@ namespace PelbeTro.Plugin
 {
     /// <summary>
     /// The defaults are the first members, None and Standard. Members are numbered by position, so
-    /// inserting one shifts every later value.
+    /// inserting one shifts every later value. The selection tool and its control name some members
+    /// differently (NewSelection, Union, Exclude; Rect, Oval, Ellipse): those names stand for the
+    /// same values.
     /// </summary>
-    public enum InnerSelectionOptions { None,Add,Remove,Move, Intersect };
-    public enum InnerSelectionToolMode { Standard, Rectangular, Elliptic, None, Feather };
+    public enum InnerSelectionOptions { None,Add,Remove,Move, Intersect, Standard = None, NewSelection = None, Union = Add, Exclude = Remove };
+    public enum InnerSelectionToolMode { Standard, Rectangular, Elliptic, None, Feather, Pen, Move, Rect = Rectangular, Ellipse = Elliptic, Oval = Elliptic };
 }

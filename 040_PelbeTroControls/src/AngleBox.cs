@@ -30,7 +30,7 @@ namespace PelbeTro.Controls
                 return "---";
             }
             // Example: 0.125 shows as "12.5 %". The decimal separator follows the current culture.
-            string convertedValue = Math.Round(value * this.Multiplier, this.Digits).ToString("0.0");
+            string convertedValue = System.Math.Round(value * this.Multiplier, this.Digits).ToString("0.0");
             if (this.Unit != null && this.Unit.Length > 0)
             {
                 convertedValue += " " + this.Unit;
@@ -61,7 +61,7 @@ namespace PelbeTro.Controls
             {
                 return "---";
             }
-            string convertedValue = Math.Round(value * this.Multiplier, this.Digits).ToString("0.0");
+            string convertedValue = System.Math.Round(value * this.Multiplier, this.Digits).ToString("0.0");
             if (this.Unit != null && this.Unit.Length > 0)
             {
                 convertedValue += " " + this.Unit;
@@ -87,7 +87,7 @@ namespace PelbeTro.Controls
                 return "---";
             }
             // No Multiplier is applied. Example: 1.234 shows as "1.23 s".
-            string convertedValue = Math.Round(value, this.Digits).ToString("0.00");
+            string convertedValue = System.Math.Round(value, this.Digits).ToString("0.00");
             if (this.Unit != null && this.Unit.Length > 0)
             {
                 convertedValue += " " + this.Unit;
@@ -237,7 +237,7 @@ namespace PelbeTro.Controls
                 return "---";
             }
             // With no digits argument the value is rounded to a whole number before formatting.
-            string convertedValue = Math.Round(value * this.Multiplier).ToString("0");
+            string convertedValue = System.Math.Round(value * this.Multiplier).ToString("0");
             if (this.Unit != null && this.Unit.Length > 0)
             {
                 convertedValue += " " + this.Unit;

@@ -15,12 +15,9 @@ using System.Xml.Serialization;
 using PelbeTro.Controls.Popups;
 using PelbeTro.Utilities;
 using PelbeTro.Utilities.Helpers;
-using PelbeTro.Utilities.Options;
 using PelbeTro.Utilities.Shell;
 using Microsoft.Win32;
 using Microsoft.VisualBasic.Devices;
-using PelbeTro.Utilities.Graphics;
-using PelbeTro.Graphics.XMP;
 using Microsoft.VisualBasic;
 
 namespace PelbeTro.Controls
@@ -792,7 +789,7 @@ namespace PelbeTro.Controls
         /// </summary>
         public void ZoomItems(double zoom)
         {
-            this.Browserview.ItemSize = Math.Max(Math.Min(this.zoomSlider.Maximum, zoom), this.zoomSlider.Minimum);
+            this.Browserview.ItemSize = System.Math.Max(System.Math.Min(this.zoomSlider.Maximum, zoom), this.zoomSlider.Minimum);
         }
 
         /// <summary>

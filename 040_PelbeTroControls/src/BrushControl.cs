@@ -463,7 +463,7 @@ namespace PelbeTro.Controls
                     {
                         // Offset comes from the x position over the control width, clamped to
                         // 0..1.
-                        GradientStops[_cursorIndex].Offset = Math.Max(Math.Min(mouseCoord.X / Math.Max(this.ActualWidth, 0.0), 1.0), 0.0);
+                        GradientStops[_cursorIndex].Offset = System.Math.Max(System.Math.Min(mouseCoord.X / System.Math.Max(this.ActualWidth, 0.0), 1.0), 0.0);
                     }
 
                     _cursorJustAdded = false;

@@ -292,7 +292,7 @@ namespace PelbeTro.Controls
 
             // A SelectedIndex of -1 (nothing selected) is treated as tab 0 when an item is looked
             // up.
-            int index = Math.Max(currentTab, 0);
+            int index = System.Math.Max(currentTab, 0);
 
             if (currentTab == 0)
             {

@@ -384,7 +384,7 @@ namespace PelbeTro.Controls
 		void UpdateLength()
 		{
 			long lenght = 0;
-			foreach (PelbeTro.Controls.Transitionable.BrowserItemInfo o in Collection)
+			foreach (BrowserItemInfo o in Collection)
 				lenght += o.FileInfo.Length;
 
 			// Shows whole megabytes, truncated. For example, 5,767,168 bytes shows 5, and an empty

@@ -53,8 +53,8 @@ namespace PelbeTro.Controls
       {
         NumericUpDown udn = new NumericUpDown();
         // The range is rounded to whole numbers, so 0.6..9.5 becomes 1..10 (9.5 rounds to even).
-        udn.Minimum = (int)Math.Round(min);
-        udn.Maximum = (int)Math.Round(max);
+        udn.Minimum = (int)System.Math.Round(min);
+        udn.Maximum = (int)System.Math.Round(max);
         Binding bnd = new Binding(path);
         bnd.Source = d;
         bnd.Mode = BindingMode.TwoWay;
@@ -146,7 +146,7 @@ namespace PelbeTro.Controls
       }
       else if (controlType == "StrokeComboBox")
       {
-        ComboBox cbox = new ComboBox();
+        ComboBox cbox = new StrokeComboBox();
         cbox.ItemTemplateSelector = new StrokeTemplateSelector();
 
         // The current stroke always goes first and is selected, and a file with the same name is

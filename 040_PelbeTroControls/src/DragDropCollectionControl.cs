@@ -13,6 +13,7 @@ namespace PelbeTro.Controls
     using System.Windows.Media.Animation;
     using System.Diagnostics;
     using PelbeTro.Controls.DataTemplateSelectors;
+    using PelbeTro.Helper;
 
     /// <summary>
     /// Represents a control with a hover popup and a drag drop browser inside.

@@ -122,7 +122,7 @@ namespace PelbeTro.Controls
       private static object CoerceValue(DependencyObject d, object baseValue)
       {
          // Clamps into the range: with Minimum 0 and Maximum 10, a value of 12 becomes 10.
-         return Math.Max(((EditBox)d).Minimum, Math.Min(((EditBox)d).Maximum, (double)baseValue));
+         return System.Math.Max(((EditBox)d).Minimum, System.Math.Min(((EditBox)d).Maximum, (double)baseValue));
       }
 
       public double Minimum
@@ -196,7 +196,7 @@ namespace PelbeTro.Controls
             {
                // Shows Value times Multiplier, rounded to Digits places: 0.12345 with Multiplier
                // 100 and Digits 1 shows "12.3" followed by the unit.
-               string newText = Math.Round(value * Multiplier, Digits).ToString();
+               string newText = System.Math.Round(value * Multiplier, Digits).ToString();
                if (Unit != null && Unit.Length > 0)
                   newText += " " + Unit;
 
@@ -231,8 +231,16 @@ namespace PelbeTro.Controls
          this._isMixed = false;
          // Parses the text in the display unit and divides by Multiplier to undo the display
          // scaling, then clamps to the range.
-         this.Value = Math.Max(Minimum, Math.Min(Maximum, PelbeTro.Utilities.Unit.Convert(textBox.Text, Unit) / Multiplier));
+         this.Value = System.Math.Max(Minimum, System.Math.Min(Maximum, ConvertFromString(textBox.Text)));
          UpdateValueString(Value);
+      }
+
+      /// <summary>
+      /// Reads a typed text in the display unit and undoes the display scaling.
+      /// </summary>
+      protected virtual double ConvertFromString(string text)
+      {
+         return PelbeTro.Utilities.Unit.Convert(text, Unit) / Multiplier;
       }
 
       private void textBox_KeyDown(object sender, KeyEventArgs e)
@@ -243,7 +251,7 @@ namespace PelbeTro.Controls
          {
             TextBox textBox = (TextBox)sender;
             this._isMixed = false;
-            this.Value = Math.Max(Minimum, Math.Min(Maximum, PelbeTro.Utilities.Unit.Convert(textBox.Text, Unit) / Multiplier));
+            this.Value = System.Math.Max(Minimum, System.Math.Min(Maximum, ConvertFromString(textBox.Text)));
             UpdateValueString(Value);
 
             if (e.Key == Key.Return)
@@ -255,7 +263,7 @@ namespace PelbeTro.Controls
       {
          this._isMixed = false;
          // Each pixel of horizontal drag changes Value by ValueChange; dragging left lowers it.
-         this.Value = Math.Max(Minimum, Math.Min(Maximum, Value + (e.HorizontalChange * ValueChange)));
+         this.Value = System.Math.Max(Minimum, System.Math.Min(Maximum, Value + (e.HorizontalChange * ValueChange)));
       }
 
       private static void OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e)

@@ -46,7 +46,7 @@ namespace PelbeTro.Controls
             {
                 // filterIndex is treated as 1-based. 0 or less falls back to the first filter, so
                 // index 1 and index 0 both pick Filters[0].
-                ext = Filters[Math.Max(0, filterIndex - 1)].Extention;
+                ext = Filters[System.Math.Max(0, filterIndex - 1)].Extention;
                 RasterImageFormat format = LeadtoolsHelper.GetFormatFromExtension(ext);
                 bool isSupportedAndNeedsOptions = ImageSavingWindow.IsSupportedAndNeedsOptions(format);
                 bool goToSave = true;

@@ -259,7 +259,7 @@ namespace PelbeTro.Controls
                 // For example, moving 50 px on a 200 px track from a start offset of 0.3 gives
                 // 0.55. The result is clamped to the range 0 to 1.
                 double diff = (movePosition.X - _startPoint) / trackRect.Width;
-                ActiveStop.Offset = Math.Max(0, Math.Min(_startOffset + diff, 1));
+                ActiveStop.Offset = System.Math.Max(0, System.Math.Min(_startOffset + diff, 1));
                 // Below the control the stop is removed only while more than two remain, so the
                 // gradient keeps at least two stops. Moving back up adds the same stop object
                 // again, with its colour and offset.

@@ -87,7 +87,7 @@ namespace PelbeTro.Controls
                 // Example: H = 90 gives sectorPos 1.5, sector 1 and fraction 0.5. With S = 1 and B
                 // = 1 that is p = 0 and q = 0.5, which yields r = 0.5, g = 1, b = 0.
                 double sectorPos = hsb.H / 60.0;
-                int sectorNumber = (int)(Math.Floor(sectorPos));
+                int sectorNumber = (int)(System.Math.Floor(sectorPos)) % 6;
                 double fractionalSector = sectorPos - sectorNumber;
 
                 double p = hsb.B * (1.0 - hsb.S);
@@ -152,8 +152,8 @@ namespace PelbeTro.Controls
             g = (double)c.G / 255.0;
             b = (double)c.B / 255.0;
 
-            max = Math.Max(r, Math.Max(g, b));
-            min = Math.Min(r, Math.Min(g, b));
+            max = System.Math.Max(r, System.Math.Max(g, b));
+            min = System.Math.Min(r, System.Math.Min(g, b));
 
             h = 0;
 

@@ -39,7 +39,7 @@ namespace PelbeTro.Controls
             double converted = Unit.Convert(value.ToString() + "o", devise);
             // Rounded to one decimal place and printed with the current thread culture, not the
             // culture passed in.
-            converted = Math.Round(converted, 1);
+            converted = System.Math.Round(converted, 1);
             return converted.ToString() + " " + mult;
         }
 

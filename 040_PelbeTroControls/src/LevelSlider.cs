@@ -199,7 +199,7 @@ namespace PelbeTro.Controls
 
                 // Clamps the pointer to the zone so a press above or below it sets Minimum or
                 // Maximum.
-                double value = Math.Max(Math.Min(mouseCoord.Y, this.SlidingZone.ActualHeight), 0);
+                double value = System.Math.Max(System.Math.Min(mouseCoord.Y, this.SlidingZone.ActualHeight), 0);
 
                 this.SliderCursor.RenderTransform = new TranslateTransform(0, value);
                 // Maps the pixel back to the range: y = 30 in a 120 px zone with the range 0 to 1
@@ -230,7 +230,7 @@ namespace PelbeTro.Controls
             {
                 Point mouseCoord = e.GetPosition(this.SlidingZone);
 
-                double value = Math.Max(Math.Min(mouseCoord.Y, this.SlidingZone.ActualHeight), 0);
+                double value = System.Math.Max(System.Math.Min(mouseCoord.Y, this.SlidingZone.ActualHeight), 0);
 
                 this.SliderCursor.RenderTransform = new TranslateTransform(0, value);
                 Value = (value / this.SlidingZone.ActualHeight) * (Maximum - Minimum) + Minimum;

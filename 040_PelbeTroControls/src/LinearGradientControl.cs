@@ -71,7 +71,7 @@ namespace PelbeTro.Controls
         protected override void UpdateHandlePos(Point mousePos)
         {
             Point center = new Point(ActualWidth * 0.5, ActualHeight * 0.5);
-            double handleSpot = Math.Min(ActualHeight * 0.5, ActualWidth * 0.5);
+            double handleSpot = System.Math.Min(ActualHeight * 0.5, ActualWidth * 0.5);
             double radius = handleSpot * 0.22;
             _handlePos = new Point(ActualWidth - radius, ActualHeight * 0.5);
             _rotate.CenterX = center.X;

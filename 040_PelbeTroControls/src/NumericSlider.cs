@@ -200,7 +200,7 @@ namespace PelbeTro.Controls
                 // Keeps everything up to the point plus Decimals digits, capped at the string
                 // length. Example: Value 12.345 gives "12.35", i = 2, Decimals 1 keeps 4
                 // characters, "12.3", then Unit is appended.
-                s = s.Substring(0, (int)Math.Min(i + 1 + Decimals, s.Length)) + Unit;
+                s = s.Substring(0, (int)System.Math.Min(i + 1 + Decimals, s.Length)) + Unit;
 
                 _textBlock.Text =  s;
             }
@@ -314,7 +314,7 @@ namespace PelbeTro.Controls
                 double valueMinDiff = Value - Minimum;
 
                 // Negative widths are clamped to zero because Rect rejects a negative width.
-                double relWidth = Math.Max(((valueMinDiff) / maxMinDiff) * ActualWidth, 0);
+                double relWidth = System.Math.Max(((valueMinDiff) / maxMinDiff) * ActualWidth, 0);
 
                 Rect target2 = new Rect(0, 0, relWidth, ActualHeight);
 
@@ -388,7 +388,7 @@ namespace PelbeTro.Controls
 
                 // Measured from the value at press time, not the current value, so the rate stays
                 // fixed for the whole drag.
-                double relPosOld1 = Math.Max(Math.Abs(_oldValue - Minimum), Math.Abs(_oldValue - Maximum));
+                double relPosOld1 = System.Math.Max(System.Math.Abs(_oldValue - Minimum), System.Math.Abs(_oldValue - Maximum));
 
                 double pixelMove = dragDistance.Length;
 
@@ -409,7 +409,7 @@ namespace PelbeTro.Controls
 
                 // The drag result is clamped into Minimum..Maximum; Minimum wins if the bounds are
                 // reversed.
-                Value = Math.Max(Math.Min(_oldValue + deltaValue, Maximum), Minimum);
+                Value = System.Math.Max(System.Math.Min(_oldValue + deltaValue, Maximum), Minimum);
 
                 e.Handled = true;
             }
@@ -524,7 +524,7 @@ namespace PelbeTro.Controls
                 {
                     // Typed values are clamped into Minimum..Maximum, the reverse order from the
                     // drag clamp, so Maximum wins if the bounds are reversed.
-                    Value = Math.Min(Math.Max(parsed, Minimum), Maximum);
+                    Value = System.Math.Min(System.Math.Max(parsed, Minimum), Maximum);
                     // Overwrites the text set by UpdateTextBlock during the Value change with the
                     // typed text, so Decimals is not applied here.
                     _textBlock.Text = _textBox.Text + Unit;

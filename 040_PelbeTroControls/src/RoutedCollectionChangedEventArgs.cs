@@ -31,9 +31,9 @@ namespace PelbeTro.Controls
         /// <summary>
         /// Constructor: initializes all properties.
         /// </summary>
-        /// <param name="newState">state flag calculated by the container</param>
-        public RoutedCollectionChangedEventArgs(T item, T oldParent, T newParent, State newState, RoutedEvent routedEvent)
-            : this(item, oldParent, newParent, newState)
+        /// <param name="state">state flag calculated by the container</param>
+        public RoutedCollectionChangedEventArgs(T source, T previousingParent, T parentToSource, State state, RoutedEvent routedEvent)
+            : this(source, previousingParent, parentToSource, state)
         {
             // RoutedEvent is set after the base constructor, because the other constructor uses
             // the base constructor without an event.

@@ -9,10 +9,10 @@ namespace PelbeTro.Controls
     /// <summary>
     /// Interaction logic for TextBlockEdit.xaml
     /// </summary>
-    public partial class TextBlockEdit : UserControl
+    public partial class EditTextBlock : UserControl
     {
         public static readonly DependencyProperty TextProperty =
-            DependencyProperty.Register("Text", typeof(string), typeof(TextBlockEdit));
+            DependencyProperty.Register("Text", typeof(string), typeof(EditTextBlock));
 
         public string Text
         {
@@ -27,7 +27,33 @@ namespace PelbeTro.Controls
             }
         }
 
-        public TextBlockEdit()
+        public static readonly DependencyProperty IsEditingProperty =
+            DependencyProperty.Register("IsEditing", typeof(bool), typeof(EditTextBlock), new UIPropertyMetadata(false, OnIsEditingChanged));
+
+        public static readonly RoutedEvent IsEditingChangedEvent =
+            EventManager.RegisterRoutedEvent("IsEditingChanged", RoutingStrategy.Bubble, typeof(RoutedPropertyChangedEventHandler<bool>), typeof(EditTextBlock));
+
+        /// <summary>
+        /// True while the text box is shown; IsEditingChanged reports each switch.
+        /// </summary>
+        public bool IsEditing
+        {
+            get { return (bool)GetValue(IsEditingProperty); }
+            private set { SetValue(IsEditingProperty, value); }
+        }
+
+        public event RoutedPropertyChangedEventHandler<bool> IsEditingChanged
+        {
+            add { AddHandler(IsEditingChangedEvent, value); }
+            remove { RemoveHandler(IsEditingChangedEvent, value); }
+        }
+
+        private static void OnIsEditingChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((EditTextBlock)d).RaiseEvent(new RoutedPropertyChangedEventArgs<bool>((bool)e.OldValue, (bool)e.NewValue, IsEditingChangedEvent));
+        }
+
+        public EditTextBlock()
         {
             InitializeComponent();
         }
@@ -43,6 +69,7 @@ namespace PelbeTro.Controls
                 textBox.Visibility = Visibility.Visible;
                 // Focus is needed so that a later focus loss can commit the edit.
                 textBox.Focus();
+                IsEditing = true;
             }
             else
             {
@@ -55,6 +82,7 @@ namespace PelbeTro.Controls
                 }
                 textBlock.Visibility = Visibility.Visible;
                 textBox.Visibility = Visibility.Collapsed;
+                IsEditing = false;
             }
         }
 

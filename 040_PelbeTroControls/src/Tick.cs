@@ -62,22 +62,22 @@ namespace PelbeTro.Controls
             double epsilon = Tick.GetEpsilon(1.0/scale);
             if (orientation == Orientation.Horizontal)
             {
-                if (Math.Abs(Position - bounds.Left) < epsilon)
+                if (System.Math.Abs(Position - bounds.Left) < epsilon)
                 {
                     return Position - bounds.Left;
                 }
-                if (Math.Abs(Position - bounds.Right) < epsilon)
+                if (System.Math.Abs(Position - bounds.Right) < epsilon)
                 {
                     return Position - bounds.Right;
                 }
             }
             else
             {
-                if (Math.Abs(Position - bounds.Top) < epsilon)
+                if (System.Math.Abs(Position - bounds.Top) < epsilon)
                 {
                     return Position - bounds.Top;
                 }
-                if (Math.Abs(Position - bounds.Bottom) < epsilon)
+                if (System.Math.Abs(Position - bounds.Bottom) < epsilon)
                 {
                     return Position - bounds.Bottom;
                 }

@@ -215,11 +215,11 @@ namespace PelbeTro.Controls
                 double offset = 10;
                 if (posTick < offset)
                 {
-                    ScrollToHorizontalOffset(HorizontalOffset - Math.Abs(posTick - offset));
+                    ScrollToHorizontalOffset(HorizontalOffset - System.Math.Abs(posTick - offset));
                 }
                 if (posTick > ViewportWidth - _ruler.Margin.Left - _ruler.Margin.Right - offset)
                 {
-                    ScrollToHorizontalOffset(HorizontalOffset + Math.Abs(posTick - ViewportWidth + _ruler.Margin.Left + _ruler.Margin.Right + offset));
+                    ScrollToHorizontalOffset(HorizontalOffset + System.Math.Abs(posTick - ViewportWidth + _ruler.Margin.Left + _ruler.Margin.Right + offset));
                 }
             }
         }

@@ -282,7 +282,7 @@ namespace PelbeTro.Controls
             {
                 _selectedBox = _S;
             }
-            double delta = (double)Math.Abs(v);
+            double delta = (double)System.Math.Abs(v);
             if (_selectedBox == _H)
                 Time = (v > 0) ? ValidateTime(Time.Add(TimeSpan.FromHours(delta))) : ValidateTime(Time.Subtract(TimeSpan.FromHours(delta)));
             if (_selectedBox == _M)
@@ -313,7 +313,7 @@ namespace PelbeTro.Controls
             int max = int.Parse(_H.Text);
             if (ttb == _H)
             {
-                max = Math.Min(Math.Max(max, 0), 23);
+                max = System.Math.Min(System.Math.Max(max, 0), 23);
             }
 
             ttb.Text = max.ToString();
@@ -326,19 +326,19 @@ namespace PelbeTro.Controls
             TextBox ttb = sender as TextBox;
             if (ttb == _H)
             {
-                val = Math.Min(Math.Max(val, 0), 23);
+                val = System.Math.Min(System.Math.Max(val, 0), 23);
             }
             else if (ttb == _M)
             {
-                val = Math.Min(Math.Max(val, 0), 59);
+                val = System.Math.Min(System.Math.Max(val, 0), 59);
             }
             else if (ttb == _S)
             {
-                val = Math.Min(Math.Max(val, 0), 59);
+                val = System.Math.Min(System.Math.Max(val, 0), 59);
             }
             else if (ttb == _C)
             {
-                val = Math.Min(Math.Max(val, 0), 99);
+                val = System.Math.Min(System.Math.Max(val, 0), 99);
             }
         }
         
@@ -394,23 +394,23 @@ namespace PelbeTro.Controls
             {
                 // The typed value is clamped to its field's range before it is used: 75 typed into
                 // the hours box becomes 23.
-                val = Math.Min(Math.Max(val, 0), 23);
+                val = System.Math.Min(System.Math.Max(val, 0), 23);
                 toTime = ValidateTime(new TimeSpan(0, val, Time.Minutes, Time.Seconds, Time.Milliseconds));
             }
             else if (eb == _M)
             {
-                val = Math.Min(Math.Max(val, 0), 59);
+                val = System.Math.Min(System.Math.Max(val, 0), 59);
                 toTime = ValidateTime(new TimeSpan(0, Time.Hours, val, Time.Seconds, Time.Milliseconds));
             }
 
             else if (eb == _S)
             {
-                val = Math.Min(Math.Max(val, 0), 59);
+                val = System.Math.Min(System.Math.Max(val, 0), 59);
                 toTime = ValidateTime(new TimeSpan(0, Time.Hours, Time.Minutes, val, Time.Milliseconds));
             }
             else if (eb == _C)
             {
-                val = Math.Min(Math.Max(val, 0), 99);
+                val = System.Math.Min(System.Math.Max(val, 0), 99);
                 toTime = ValidateTime(new TimeSpan(0, Time.Hours, Time.Minutes, Time.Seconds, val * 10));
             }
             

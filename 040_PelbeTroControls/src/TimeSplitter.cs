@@ -138,9 +138,9 @@ namespace PelbeTro.Controls
             {
                 var MinimumMiliSec = this.MinimumDuration.TotalMilliseconds;
                 var MaximumMiliSec = this.MaximumDuration.TotalMilliseconds;
-                var Start = Math.Max(this.EndTime.TotalMilliseconds - MaximumMiliSec, 0);
+                var Start = System.Math.Max(this.EndTime.TotalMilliseconds - MaximumMiliSec, 0);
                 var End = this.EndTime.TotalMilliseconds - MinimumMiliSec;
-                var newStart = Math.Max(Math.Min(this.StartTime.TotalMilliseconds, End), Start);
+                var newStart = System.Math.Max(System.Math.Min(this.StartTime.TotalMilliseconds, End), Start);
                 // Setting StartTime here runs this callback again. The second pass finds the value
                 // already in range and does not set it again, so the recursion stops after one
                 // level.
@@ -185,8 +185,8 @@ namespace PelbeTro.Controls
                 var MinimumMiliSec = this.MinimumDuration.TotalMilliseconds;
                 var MaximumMiliSec = this.MaximumDuration.TotalMilliseconds;
                 var Start = this.StartTime.TotalMilliseconds + MinimumMiliSec;
-                var End = Math.Min(this.StartTime.TotalMilliseconds + MaximumMiliSec, this.Duration.TotalMilliseconds);
-                var newEnd = Math.Max(Math.Min(this.EndTime.TotalMilliseconds, End), Start);
+                var End = System.Math.Min(this.StartTime.TotalMilliseconds + MaximumMiliSec, this.Duration.TotalMilliseconds);
+                var newEnd = System.Math.Max(System.Math.Min(this.EndTime.TotalMilliseconds, End), Start);
                 if (this.EndTime.TotalMilliseconds != newEnd)
                 {
                     this.EndTime = TimeSpan.FromMilliseconds(newEnd);
@@ -340,7 +340,7 @@ namespace PelbeTro.Controls
         }
         private TimeSpan ThumbToTime(double pos)
         {
-            var limit = Math.Min(this.ActualWidth, pos * this.Duration.TotalMilliseconds);
+            var limit = System.Math.Min(this.ActualWidth, pos * this.Duration.TotalMilliseconds);
             // A zero position or a zero Duration maps to time zero.
             if (pos * this.Duration.TotalMilliseconds == 0)
             {

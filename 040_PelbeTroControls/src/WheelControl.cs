@@ -172,7 +172,7 @@ namespace PelbeTro.Controls
                 // Snaps to multiples of 45 degrees when within 6 of them, for example 42 becomes
                 // 45 and -93 becomes -90. The bands past 180 are never reached, since AngleBetween
                 // never returns more than 180.
-                double offset = Math.Abs(_rotate.Angle);
+                double offset = System.Math.Abs(_rotate.Angle);
 
                 if (offset < 6)
                     _rotate.Angle = 0;
@@ -215,7 +215,7 @@ namespace PelbeTro.Controls
         {
             // Ring thickness is 20% of the radius and the handle radius 22% of it, so the handle
             // slightly overlaps both edges of the ring.
-            double radius = Math.Min(ActualHeight * 0.5, ActualWidth * 0.5);
+            double radius = System.Math.Min(ActualHeight * 0.5, ActualWidth * 0.5);
             _handleRadius = radius * 0.22;
             Point origin = new Point(ActualWidth * 0.5, ActualHeight * 0.5);
             EllipseGeometry outerCircle = new EllipseGeometry(origin, radius, radius);
@@ -232,7 +232,7 @@ namespace PelbeTro.Controls
         protected virtual void UpdateHandlePos(Point mousePos)
         {
             Point origin = new Point(ActualWidth * 0.5, ActualHeight * 0.5);
-            double radius = Math.Min(ActualHeight * 0.5, ActualWidth * 0.5);
+            double radius = System.Math.Min(ActualHeight * 0.5, ActualWidth * 0.5);
             // The handle starts at the right edge on the horizontal centre line, angle 0, and is
             // rotated about the centre to sit on the outer rim.
             _handlePos = new Point(ActualWidth, ActualHeight * 0.5);
@@ -364,8 +364,8 @@ namespace PelbeTro.Controls
             base.UpdateHandlePos(mousePos);
 
             // Limit mousePos to length of wheel
-            double x = Math.Min(Math.Max(0, mousePos.X), ActualWidth);
-            double y = Math.Min(Math.Max(0, mousePos.Y), ActualHeight);
+            double x = System.Math.Min(System.Math.Max(0, mousePos.X), ActualWidth);
+            double y = System.Math.Min(System.Math.Max(0, mousePos.Y), ActualHeight);
             _handlePos = new Point(x, y);
 
             Point unitCircle = _rotate.Transform(new Point(ActualWidth, ActualHeight * 0.5));
@@ -378,7 +378,7 @@ namespace PelbeTro.Controls
 
         protected override void UpdateWheelGeometry()
         {
-            double radius = Math.Min(ActualHeight * 0.5, ActualWidth * 0.5);
+            double radius = System.Math.Min(ActualHeight * 0.5, ActualWidth * 0.5);
             _handleRadius = radius * 0.22;
             Point origin = new Point(ActualWidth * 0.5, ActualHeight * 0.5);
             WheelGeometry = new EllipseGeometry(origin, radius, radius);
@@ -391,7 +391,7 @@ namespace PelbeTro.Controls
             Vector handleVector = _handlePos - origin;
             // Inverse of the mapping in OnRender: a half-width offset gives DistanceMax. The Max
             // with 1 keeps a zero-sized control from dividing by zero.
-            handleVector = handleVector / Math.Max(ActualWidth * 0.5, 1);
+            handleVector = handleVector / System.Math.Max(ActualWidth * 0.5, 1);
             Distance = handleVector * DistanceMax;
         }
     }

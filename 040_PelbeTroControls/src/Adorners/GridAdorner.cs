@@ -105,7 +105,7 @@ namespace PelbeTro.Controls.Adorners
 					double dx = origin.X - oneUp.X; //X scale factor.
 					double dy = origin.Y - oneUp.Y; //Y scale factor.
 					//Calculate the number of pixels that equal 1 grid square
-					double pixelsPerGridSquare = (SquareSize / Math.Sqrt(dx * dx + dy * dy));
+					double pixelsPerGridSquare = (SquareSize / System.Math.Sqrt(dx * dx + dy * dy));
 					//In any case, we want it to stay between half and twice the square size
 					while (pixelsPerGridSquare <= SquareSize / 2.0)
 					{

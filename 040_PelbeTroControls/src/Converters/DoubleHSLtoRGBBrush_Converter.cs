@@ -17,7 +17,7 @@ namespace PelbeTro.Controls.Converters
       double s = 1.0;
 
       // Clamps the hue to 0-359.9, e.g. 400 gives 359.9 and -5 gives 0.
-      h = Math.Min(Math.Max(h, 0.0), 359.9);
+      h = System.Math.Min(System.Math.Max(h, 0.0), 359.9);
 
 
 

@@ -34,7 +34,7 @@ namespace PelbeTro.Controls.Converters {
       _path.GetPointAtFractionLength(position / 100, out pos, out tan);
       // Binary search on fraction of length: starting at 50 with step 25, the step halves each
       // call until under 0.00001.
-      if (step <= precision || Math.Abs(pos.X - value) < precision)
+      if (step <= precision || System.Math.Abs(pos.X - value) < precision)
         return pos.Y;
       position += (pos.X > value ? -step : step);
       return FindValue(value, position, step / 2);

@@ -25,9 +25,10 @@ namespace PelbeTro.Controls.DataTemplateSelectors
                 if (iotem.ItemCategory == category.GetType())
                     switch (category.ViewMode)
                     {
-                        // Simple uses the first template and Detailed the last. Any other view
+                        // Classic and Simple use the first template and Detailed the last. Any other view
                         // mode keeps scanning, and if nothing matches the result is null, so WPF
                         // falls back to its default presentation.
+                        case ViewMode.Classic:
                         case ViewMode.Simple:
                             return category.ItemTemplates[0];
                         case ViewMode.Detailed:

@@ -76,11 +76,11 @@ namespace PelbeTro.Controls.List
                 Point tagentPoint;
                 _pathGeo.GetPointAtFractionLength(currentLength, out point, out tagentPoint);
                 _rects[i] = GetRectItem(point, Children[i].DesiredSize);
-                minRect.X = Math.Min(minRect.X, _rects[i].X);
-                minRect.Y = Math.Min(minRect.Y, _rects[i].Y);
+                minRect.X = System.Math.Min(minRect.X, _rects[i].X);
+                minRect.Y = System.Math.Min(minRect.Y, _rects[i].Y);
 
-                maxSize.Width = Math.Max(maxSize.Width, _rects[i].Width + _rects[i].X);
-                maxSize.Height = Math.Max(maxSize.Height, _rects[i].Height + _rects[i].Y);
+                maxSize.Width = System.Math.Max(maxSize.Width, _rects[i].Width + _rects[i].X);
+                maxSize.Height = System.Math.Max(maxSize.Height, _rects[i].Height + _rects[i].Y);
                 currentLength += currentDelta;
             }
 

@@ -99,18 +99,18 @@ namespace PelbeTro.Controls.Text
                     double Width = rectGeo2.Bounds.Width;
                     if (!b_rectGeom.IsEmpty())
                     {
-                        XPos = Math.Max(XPos, b_rectGeom.Bounds.X);
-                        Width = Math.Min(Width, b_rectGeom.Bounds.Width);
+                        XPos = System.Math.Max(XPos, b_rectGeom.Bounds.X);
+                        Width = System.Math.Min(Width, b_rectGeom.Bounds.Width);
                     }
                     if (!a_rectGeom.IsEmpty())
                     {
-                        XPos = Math.Max(XPos, a_rectGeom.Bounds.X);
-                        Width = Math.Min(Width, a_rectGeom.Bounds.Width);
+                        XPos = System.Math.Max(XPos, a_rectGeom.Bounds.X);
+                        Width = System.Math.Min(Width, a_rectGeom.Bounds.Width);
                     }
 
                     // Keeps FormatLine from getting a zero or negative width when the
                     // intersections are slivers.
-                    Width = Math.Max(Width, 1);
+                    Width = System.Math.Max(Width, 1);
 
                     using (TextLine myTextLine = _formatter.FormatLine(_textStore, numChars, Width, textParagraphProperties, null))
                     {
