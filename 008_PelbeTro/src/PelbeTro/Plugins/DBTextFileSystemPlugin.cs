@@ -17,9 +17,9 @@ namespace PelbeTro.Plugins
         {
             if (fileManager is FileManager)
             {
-                if (Directory.Exists(Path.Combine(Environment.CurrentDirectory, "Data\\Text")))
+                if (Directory.Exists(System.IO.Path.Combine(Environment.CurrentDirectory, "Data\\Text")))
                 {
-                    string[] PluginsList = Directory.GetFiles(Path.Combine(Environment.CurrentDirectory, "Data\\Text"), "*.mdb");
+                    string[] PluginsList = Directory.GetFiles(System.IO.Path.Combine(Environment.CurrentDirectory, "Data\\Text"), "*.mdb");
                     int nbDb = 1;
                     foreach (string strFile in PluginsList)
                     {
