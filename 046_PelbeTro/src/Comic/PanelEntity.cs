@@ -14,18 +14,12 @@ using System.Windows.Controls;
 
 using PelbeTro.Design;
 using PelbeTro.Project.Design.Entities;
-using PelbeTro.Graphics.Graphics;
 using PelbeTro.Utilities;
 using PelbeTro.Graphics.Media;
 
 using PelbeTro.Plugin;
 using PelbeTro.Project.Design.UndoActions;
-using PelbeTro.Project.Design.Animations;
-using PelbeTro.Utilities.File;
 using PelbeTro.Utilities.Helpers;
-using PelbeTro.Metafiles;
-using PelbeTro.Metafiles.Metadata.Presentation.Presentation;
-using PelbeTro.Projects.Resources;
 using Path = PelbeTro.Project.Design.Entities.Path;
 
 namespace PelbeTro.Comic
@@ -132,7 +126,7 @@ namespace PelbeTro.Comic
 				UndoManager.Current.IsEnabled = false;
 			}
 
-			UserName = Helpers.StringTableHelper.GetString(typeof(PanelEntity), "panel");
+			UserName = Utilities.Helpers.StringTableHelper.GetString(typeof(PanelEntity), "panel");
 			Background = DefaultBackground != null ? DefaultBackground.CloneCurrentValue() : null;
 
             _clip = new ClipContainer(this);
@@ -678,7 +672,7 @@ namespace PelbeTro.Comic
 			PathGeometry geometry = new PathGeometry();
 			geometry.AddGeometry(PathGeometry);
 
-			double factor = 162/Math.Max(PathGeometry.Bounds.Width, PathGeometry.Bounds.Height);
+			double factor = 162/System.Math.Max(PathGeometry.Bounds.Width, PathGeometry.Bounds.Height);
 
 			// Konstruieren einer Transformation, die die Geometrie an die Sprechblase anpasst
 			Matrix m = new Matrix();
@@ -713,8 +707,8 @@ namespace PelbeTro.Comic
 			b.Render(grid);
 			thumb = b;
 
-			width = (int)Math.Ceiling(PathGeometry.Bounds.Width);
-			height = (int)Math.Ceiling(PathGeometry.Bounds.Height);
+			width = (int)System.Math.Ceiling(PathGeometry.Bounds.Width);
+			height = (int)System.Math.Ceiling(PathGeometry.Bounds.Height);
 		}
 
 		private void Load(Stream stream)

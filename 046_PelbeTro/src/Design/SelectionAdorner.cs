@@ -357,8 +357,8 @@ namespace PelbeTro.Design
             Size desiredSize = this._selection.DesiredSize;
             if (this._textblock.Visibility == Visibility.Visible)
             {
-                desiredSize.Width = Math.Max(desiredSize.Width, this._textblock.DesiredSize.Width);
-                desiredSize.Height = Math.Max(desiredSize.Height, this._textblock.DesiredSize.Height);
+                desiredSize.Width = System.Math.Max(desiredSize.Width, this._textblock.DesiredSize.Width);
+                desiredSize.Height = System.Math.Max(desiredSize.Height, this._textblock.DesiredSize.Height);
             }
 
             return desiredSize;
@@ -941,7 +941,7 @@ namespace PelbeTro.Design
 
                 if (entities[i] is SoundEffectEntity)
                 {
-                    string filename = Path.GetTempFileName();
+                    string filename = System.IO.Path.GetTempFileName();
 
                     entities[i].Save(filename);
                     list[i] = filename;
@@ -969,7 +969,7 @@ namespace PelbeTro.Design
             {
                 if (entities[i] is SoundEffectEntity)
                 {
-                    string filename = Path.GetTempFileName();
+                    string filename = System.IO.Path.GetTempFileName();
 
                     entities[i].Save(filename);
                     list[i] = filename;
@@ -1021,7 +1021,7 @@ namespace PelbeTro.Design
             {
                 BitmapSource img = (BitmapSource)data.GetData(typeof(BitmapSource));
 
-                String filename = Path.GetTempFileName();
+                String filename = System.IO.Path.GetTempFileName();
                 using (FileStream fs = new FileStream(filename, FileMode.Create))
                 {
                     PngBitmapEncoder e2 = new PngBitmapEncoder();
@@ -1142,7 +1142,7 @@ namespace PelbeTro.Design
             while (index-- > 0)
             {
                 int limit = (index != entities.Length - 1) ? (dstIndexes[index + 1] - 1) : (container.Children.Count - 1);
-                dstIndexes[index] = Math.Min(container.Children.IndexOf(entities[index]) + 1, limit);
+                dstIndexes[index] = System.Math.Min(container.Children.IndexOf(entities[index]) + 1, limit);
             }
 
             foreach (Entity i in entities)
@@ -1172,7 +1172,7 @@ namespace PelbeTro.Design
             for (int i = 0; i < entities.Length; i++)
             {
                 int limit = (i == 0) ? 0 : (dstIndexes[i - 1] + 1);
-                dstIndexes[i] = Math.Max(container.Children.IndexOf(entities[i]) - 1, limit);
+                dstIndexes[i] = System.Math.Max(container.Children.IndexOf(entities[i]) - 1, limit);
             }
 
             foreach (Entity i in entities)
@@ -1379,7 +1379,7 @@ namespace PelbeTro.Design
             temp = rect.Top;
             foreach (Entity i in adorner._selection.SelectedItems)
             {
-                temp = Math.Min(temp, i.VisualGeometry.Bounds.Top);
+                temp = System.Math.Min(temp, i.VisualGeometry.Bounds.Top);
             }
 
             foreach (Entity i in adorner._selection.SelectedItems)
@@ -1401,7 +1401,7 @@ namespace PelbeTro.Design
             temp = rect.Bottom;
             foreach (Entity i in adorner._selection.SelectedItems)
             {
-                temp = Math.Max(temp, i.VisualGeometry.Bounds.Bottom);
+                temp = System.Math.Max(temp, i.VisualGeometry.Bounds.Bottom);
             }
 
             foreach (Entity i in adorner._selection.SelectedItems)
@@ -1423,7 +1423,7 @@ namespace PelbeTro.Design
             temp = rect.Left;
             foreach (Entity i in adorner._selection.SelectedItems)
             {
-                temp = Math.Min(temp, i.VisualGeometry.Bounds.Left);
+                temp = System.Math.Min(temp, i.VisualGeometry.Bounds.Left);
             }
 
             foreach (Entity i in adorner._selection.SelectedItems)
@@ -1445,7 +1445,7 @@ namespace PelbeTro.Design
             temp = rect.Right;
             foreach (Entity i in adorner._selection.SelectedItems)
             {
-                temp = Math.Max(temp, i.VisualGeometry.Bounds.Right);
+                temp = System.Math.Max(temp, i.VisualGeometry.Bounds.Right);
             }
 
             foreach (Entity i in adorner._selection.SelectedItems)
@@ -1532,7 +1532,7 @@ namespace PelbeTro.Design
             {
                 g.RotateOnly |= entities[i].RotateOnly;
 
-                if (Math.Abs(entities[i].Rotation - entities[0].Rotation) > 0.000001)
+                if (System.Math.Abs(entities[i].Rotation - entities[0].Rotation) > 0.000001)
                 {
                     g.RotateOnly = true;
                     rot = 0;
@@ -1552,7 +1552,7 @@ namespace PelbeTro.Design
                     Transform.Identity);
             }
 
-            if (Math.Abs(g.Rotation) < 0.000001)
+            if (System.Math.Abs(g.Rotation) < 0.000001)
             {
                 g.Width = combinedGeometry.Bounds.Width;
                 g.Height = combinedGeometry.Bounds.Height;

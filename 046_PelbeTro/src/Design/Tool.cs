@@ -5,9 +5,7 @@ using System.Windows.Media;
 using System.Windows.Ink;
 using System.Windows;
 using System.Windows.Controls;
-using PelbeTro.Commands;
 using System.Security.Cryptography;
-using PelbeTro.FileManager;
 using PelbeTro.Controls;
 
 namespace PelbeTro.Design

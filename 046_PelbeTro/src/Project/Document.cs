@@ -3,7 +3,6 @@
 using PelbeTro.IO;
 using System.Windows;
 using System.Xml.Serialization;
-using PelbeTro.Project.Design.ProjectItems.Elements.Shapes;
 using PelbeTro.Project.Design.Animation;
 
 namespace PelbeTro.Project

@@ -15,12 +15,13 @@ using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using System.Xml;
 using PelbeTro.Design;
-using PelbeTro.Design.Entities;
 using PelbeTro.IO;
 using PelbeTro.Photos;
 using PelbeTro.Project.Design.Animation;
 using PelbeTro.Project.Design.Entities;
 using PelbeTro.Utilities.Helpers;
+using Orientation = System.Windows.Controls.Orientation;
+using Rectangle = System.Windows.Shapes.Rectangle;
 
 namespace PelbeTro.Project
 {
@@ -399,11 +400,11 @@ namespace PelbeTro.Project
                 // Cells one zone holds per sheet: positions times rows times columns, with columns
                 // and the row-column product each raised to at least 1. Example: 2 positions, 3
                 // columns, 4 rows give 2 * 12 = 24; a zone with no positions gives 0.
-                int ic = Math.Max(Math.Max(1, zone.Columns.Count) * Math.Max(0, zone.Rows.Count), 1) * zone.Positions.Count;
+                int ic = System.Math.Max(System.Math.Max(1, zone.Columns.Count) * System.Math.Max(0, zone.Rows.Count), 1) * zone.Positions.Count;
                 // Sheets the element needs, rounded up. Example: Repeat 50 with 24 cells gives 50
                 // / 24 + 1 = 3. The largest value over all elements later sets how far each zone
                 // is padded with blanks so zones stay aligned sheet by sheet.
-                imaxElements = Math.Max(imaxElements, doc.Repeat / ic + (doc.Repeat % ic > 0 ? 1 : 0));
+                imaxElements = System.Math.Max(imaxElements, doc.Repeat / ic + (doc.Repeat % ic > 0 ? 1 : 0));
             }
             
             // Each zone is laid out in its own pass starting again at page 0, so several zones add
@@ -413,7 +414,7 @@ namespace PelbeTro.Project
                 Zone zone = this.Paper.Zones[i];
                 int index = 0;
                 int ipage = 0;
-                int ic = Math.Max(Math.Max(1, zone.Columns.Count) * Math.Max(0, zone.Rows.Count), 1) * zone.Positions.Count;
+                int ic = System.Math.Max(System.Math.Max(1, zone.Columns.Count) * System.Math.Max(0, zone.Rows.Count), 1) * zone.Positions.Count;
                 if (DocElements.Count > 0)
                 {
                     // UsedPlace cells are filled with blank entities first so printing starts
@@ -604,8 +605,8 @@ namespace PelbeTro.Project
         public RenderTargetBitmap RenderElementToBitmap(int pageNumber, int dpi)
         {
             ContainerEntity element = DocElements[pageNumber].Entities[0] as ContainerEntity;
-            int w = (int) Math.Ceiling((double)(element.Width * dpi) / 96d);
-            int h = (int) Math.Ceiling((double)(element.Height * dpi) / 96d);
+            int w = (int) System.Math.Ceiling((double)(element.Width * dpi) / 96d);
+            int h = (int) System.Math.Ceiling((double)(element.Height * dpi) / 96d);
             return RenderToBitmap(element, (double) w, (double) h, (double) dpi, (double) dpi, Page.Watermark);
         }
 
@@ -625,9 +626,9 @@ namespace PelbeTro.Project
                 {
                     foreach (Point p in zone.Positions)
                     {
-                        for (int k = 0; k < Math.Max(zone.Rows.Count, 1); k++)
+                        for (int k = 0; k < System.Math.Max(zone.Rows.Count, 1); k++)
                         {
-                            for (int l = 0; l < Math.Max(zone.Columns.Count, 1); l++)
+                            for (int l = 0; l < System.Math.Max(zone.Columns.Count, 1); l++)
                             {
                                 if (j < page.Entities.Count)
                                 {

@@ -36,7 +36,7 @@ namespace PelbeTro.Project
 
             set
             {
-                _count = Math.Max(value, 1);
+                _count = System.Math.Max(value, 1);
                 OnPropertyChanged("Count");
             }
         }

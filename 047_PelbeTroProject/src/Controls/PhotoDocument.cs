@@ -15,7 +15,6 @@ using System.IO;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Diagnostics;
-using PelbeTro.Photos.Utilities;
 using PelbeTro.Utilities;
 using PelbeTro.Controls;
 using PelbeTro.Utilities.Extensions;
@@ -24,7 +23,6 @@ using PelbeTro.Utilities.Helpers;
 using PelbeTro.Project.Controls;
 using PelbeTro.Controls.Utilities;
 using System.Windows.Threading;
-using PelbeTro.Utilities.Mathematics;
 using PelbeTro.Controls.Popups;
 using PelbeTro.Design;
 

@@ -114,8 +114,8 @@ namespace PelbeTro.Project.Design.Adorners
 
                 // The 0.01 floor keeps the size positive so ArrangeOverride still lays out the
                 // preview when start and end coincide on an axis.
-                _child.Width = Math.Max(Math.Abs(_end.X - _start.X), 0.01);
-                _child.Height = Math.Max(Math.Abs(_end.Y - _start.Y), 0.01);
+                _child.Width = System.Math.Max(System.Math.Abs(_end.X - _start.X), 0.01);
+                _child.Height = System.Math.Max(System.Math.Abs(_end.Y - _start.Y), 0.01);
 
                 if (_child is BalloonEntity)
                 {
@@ -145,7 +145,7 @@ namespace PelbeTro.Project.Design.Adorners
                 double vectorY = start.Y - end.Y;
                 // Minimum size is 30 device pixels; at 200% zoom a pixel is 0.5 units, so the
                 // minimum is 15.
-                double minDimension = 30 * Math.Sqrt(vectorX * vectorX + vectorY * vectorY);
+                double minDimension = 30 * System.Math.Sqrt(vectorX * vectorX + vectorY * vectorY);
 
                 _child.Position = RectHelper.Center(new Rect(_start, _end));
 
@@ -158,10 +158,10 @@ namespace PelbeTro.Project.Design.Adorners
                 {
                     // Clamps the magnitude up to minDimension while keeping the sign; a zero width
                     // is treated as positive.
-                    _child.Width = Math.Max(Math.Abs(_child.Width), minDimension) * (_child.Width != 0 ? (_child.Width / Math.Abs(_child.Width)) : 1);
+                    _child.Width = System.Math.Max(System.Math.Abs(_child.Width), minDimension) * (_child.Width != 0 ? (_child.Width / System.Math.Abs(_child.Width)) : 1);
                     // The sign guard tests Width, not Height, so a zero Height with nonzero Width
                     // divides zero by zero.
-                    _child.Height = Math.Max(Math.Abs(_child.Height), minDimension) * (_child.Width != 0 ? (_child.Height / Math.Abs(_child.Height)) : 1);
+                    _child.Height = System.Math.Max(System.Math.Abs(_child.Height), minDimension) * (_child.Width != 0 ? (_child.Height / System.Math.Abs(_child.Height)) : 1);
                 }
 
                 // The entity must leave this adorner's visual and logical trees before it can be
@@ -219,7 +219,7 @@ namespace PelbeTro.Project.Design.Adorners
                 Matrix mtx = System.Windows.Media.Matrix.Identity;
                 // The entity is shown at the top-left corner of the drag rectangle whatever the
                 // drag direction.
-                mtx.Translate(Math.Min(_start.X, _end.X), Math.Min(_start.Y, _end.Y));
+                mtx.Translate(System.Math.Min(_start.X, _end.X), System.Math.Min(_start.Y, _end.Y));
 
                 _child.RenderTransform = new MatrixTransform(mtx);
                 _child.Arrange(new Rect(_child.DesiredSize));

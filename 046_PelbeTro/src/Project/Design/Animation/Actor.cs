@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Media;
 using PelbeTro.Design;
 using PelbeTro.Math;
-using PelbeTro.Animation;
 using System.Collections.Specialized;
 using PelbeTro.Utilities.Extensions;
 

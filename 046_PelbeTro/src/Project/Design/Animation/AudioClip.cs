@@ -37,7 +37,7 @@ namespace PelbeTro.Project.Design.Animation
         private string _fileName;
         public string FileName { get { return this._fileName; } }
 
-        public string Title { get { return Path.GetFileName(_fileName); } }
+        public string Title { get { return System.IO.Path.GetFileName(_fileName); } }
 
         public static readonly DependencyProperty IsSelectedProperty;
         public bool IsSelected
@@ -79,7 +79,7 @@ namespace PelbeTro.Project.Design.Animation
             {
                 // FadeOut is recorded too, so undoing a fade-in edit restores both fades as they
                 // stood.
-                UndoManager.Current.Register(new UndoActions.DependencyPropertiesAction(
+                UndoManager.Current.Register(new DependencyPropertiesAction(
                     this, new DependencyProperty[] { FadeInProperty, FadeOutProperty },
                     new object[] { oldValue, this.FadeOut }) { Name = "FadeIn" });
             }
@@ -89,7 +89,7 @@ namespace PelbeTro.Project.Design.Animation
         {
             if (UndoManager.Current != null)
             {
-                UndoManager.Current.Register(new UndoActions.DependencyPropertiesAction(
+                UndoManager.Current.Register(new DependencyPropertiesAction(
                     this, new DependencyProperty[] { FadeInProperty, FadeOutProperty },
                     new object[] { this.FadeIn, oldValue }) { Name = "FadeOut" });
             }
@@ -100,7 +100,7 @@ namespace PelbeTro.Project.Design.Animation
             {
                 // The fades are captured at their values when Length changes, so undo restores all
                 // three together.
-                UndoManager.Current.Register(new UndoActions.DependencyPropertiesAction(
+                UndoManager.Current.Register(new DependencyPropertiesAction(
                     this, new DependencyProperty[] { LengthProperty, FadeInProperty, FadeOutProperty },
                     new object[] { oldValue, this.FadeIn, this.FadeOut }) { Name = "Length" });
             }
@@ -111,7 +111,7 @@ namespace PelbeTro.Project.Design.Animation
             {
                 // Length and fades are read as they stand now, so in a trim MediaStart must be set
                 // before Length or the snapshot holds the new length.
-                UndoManager.Current.Register(new UndoActions.DependencyPropertiesAction(
+                UndoManager.Current.Register(new DependencyPropertiesAction(
                     this, new DependencyProperty[] { LengthProperty, FadeInProperty, FadeOutProperty, MediaStartProperty },
                     new object[] { this.Length, this.FadeIn, this.FadeOut, oldValue }) { Name = "MediaStart" });
             }
@@ -171,7 +171,7 @@ namespace PelbeTro.Project.Design.Animation
             if (UndoManager.Current != null)
             {
                 // Volume and start time record only their own previous value.
-                UndoManager.Current.Register(new UndoActions.DependencyPropertyAction(this, oldValue, VolumeProperty));
+                UndoManager.Current.Register(new DependencyPropertyAction(this, oldValue, VolumeProperty));
             }
         }
 
@@ -191,7 +191,7 @@ namespace PelbeTro.Project.Design.Animation
         {
             if (UndoManager.Current != null)
             {
-                UndoManager.Current.Register(new UndoActions.DependencyPropertyAction(this, oldValue, StartTimeProperty));
+                UndoManager.Current.Register(new DependencyPropertyAction(this, oldValue, StartTimeProperty));
             }
         }
 
@@ -225,7 +225,7 @@ namespace PelbeTro.Project.Design.Animation
                 // The stored name is resolved through the file manager to a local path DirectShow
                 // can render.
                 FileSystem fs = FileManager.Current.FindFileSystem(this._fileName, out filename);
-                string file = Path.Combine(fs.Uri.LocalPath, filename);
+                string file = System.IO.Path.Combine(fs.Uri.LocalPath, filename);
                 manager.RenderFile(file);
                 // The 0.1 floor means a file reported as 0 long gets 0.1, while one of 3.5 keeps
                 // 3.5.
@@ -246,7 +246,8 @@ namespace PelbeTro.Project.Design.Animation
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(manager);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(manager))
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(manager);
                 // This is set in finally so waiters in Duration are released whether or not the
                 // file rendered.
                 this._event.Set();

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
 
-using PelbeTro.Project.Design.Shapes;
 
 namespace PelbeTro.Project.Design.Animation
 {

@@ -19,7 +19,7 @@ namespace PelbeTro.Project.Design.Entities
     /// Line shape whose geometry is a PathGeometry and whose selection frame comes from a padded
     /// bounding rectangle. Rotation is turned off for it.
     /// </summary>
-    public class Line : PelbeTro.Design.Shape
+    public class Line : Shape
     {
         #region Children
 

@@ -10,7 +10,6 @@ using System.Windows.Media.Media3D;
 using System.Windows.Shapes;
 using System.Xml;
 using PelbeTro.Graphics.Media;
-using PelbeTro.Graphics.Serialization;
 using PelbeTro.Photos;
 using PelbeTro.Plugin;
 using PelbeTro.Utilities;

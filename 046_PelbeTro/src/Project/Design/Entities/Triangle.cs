@@ -2,7 +2,6 @@ using PelbeTro.Controls;
 using System.Windows;
 using System.Windows.Ink;
 using PelbeTro.Design;
-using PelbeTro.Design.Adorners;
 using PelbeTro.Utilities;
 using PelbeTro.Utilities.Extensions;
 using System.Windows.Media;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows;
 using PelbeTro.Design;
 using PelbeTro.Utilities;
-using PelbeTro.Design.Animation;
 using PelbeTro.Project.Design.Animation;
 
 namespace PelbeTro.Project.Design.UndoActions

@@ -116,7 +116,7 @@ namespace PelbeTro.Project.Design.Animation.Adorners
 
 			Animation current = Animation.Current;
 
-			double scale = this.ScaleToScreen();
+			double scale = VisualHelper.ScaleToScreen(this);
 
 			Actor[] actors = current.GetSelectedActors();
 			// Path and keys are drawn only when exactly one actor is selected.

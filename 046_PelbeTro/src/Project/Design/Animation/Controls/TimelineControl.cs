@@ -881,7 +881,7 @@ namespace PelbeTro.Project.Design.Animation.Controls
 
 			int candidateValue = 0;
 
-			if( TimeFormat == TimeFormat.Seconds )
+			if( TimeFormat == TimeFormat.TimeInSecond )
 			{
 				while( stride * vals[candidateValue] < 50 )
 				{

@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using PelbeTro.Utilities;
 using PelbeTro.Math;
 using PelbeTro.Photos;
+using UndoAction = PelbeTro.Utilities.UndoAction;
 
 namespace PelbeTro.Project.Design.Animation.UndoActions
 {
@@ -15,6 +16,15 @@ namespace PelbeTro.Project.Design.Animation.UndoActions
     /// </summary>
     public class ActorEnvelopeChangedAction : UndoAction
     {
+        /// <summary>
+        /// The masks of envelopes a change touches; Keyframes is all six, for edits of keys.
+        /// </summary>
+        public static class UpdateFlags
+        {
+            public const int PositionX = 1, PositionY = 2, Rotation = 4, ScaleX = 8, ScaleY = 16, Opacity = 32;
+            public const int Keyframes = PositionX | PositionY | Rotation | ScaleX | ScaleY | Opacity;
+        }
+
         #region Fields (Private)
         // ---------------
         List<XmlElement> _envPositionX;

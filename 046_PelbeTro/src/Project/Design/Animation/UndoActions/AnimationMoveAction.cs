@@ -1,8 +1,6 @@
 using System.Windows;
 using PelbeTro.Utilities;
-using Microsoft.Windows.Controls;
 using PelbeTro.Photos;
-using PelbeTro.Design.Interfaces;
 
 namespace PelbeTro.Project.Design.Animation.UndoActions
 {

@@ -1,9 +1,7 @@
 using System.Windows;
 using PelbeTro.Utilities;
 using System.Xml;
-using Microsoft.Windows.Controls;
 using PelbeTro.Photos;
-using PelbeTro.Design.Interfaces;
 
 namespace PelbeTro.Project.Design.Animation.UndoActions
 {

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Windows;
 using PelbeTro.Utilities;
-using Microsoft.Windows.Controls;
 using PelbeTro.Photos;
-using PelbeTro.Design.Interfaces;
 
 namespace PelbeTro.Project.Design.Animation.UndoActions
 {   
