@@ -52,7 +52,7 @@ namespace PelbeTro.Utilities
                 return false;
             for (int i = 0; i < _items.Length; i++)
             {
-                if (!Equals(items[i], _items[i]))
+                if (!ReferenceEquals(items[i], _items[i]))
                     return false;
             }
             return true;
