@@ -476,7 +476,7 @@ namespace AddressBook
             windowAddressBookPerson.Owner = this;
 
             // Afficher la boite de dialogue.
-            windowAddressBookPerson.ShowDialog();
+            windowAddressBookPerson.Show();
             // Mettre à jour à l'écran
             Display(true);
             _listViewCurrent.SelectedIndex = intItem;

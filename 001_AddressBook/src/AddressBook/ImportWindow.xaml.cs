@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows;
 using System.Windows.Controls;
-using PelbeTro.Controls.Mvvm;
 using System.IO;
 using PelbeTro.Project;
 using PelbeTro.People;

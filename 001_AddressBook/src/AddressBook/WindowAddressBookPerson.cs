@@ -90,7 +90,7 @@ namespace AddressBook
 
       // State display
       string[] straStates = StringTableHelper.GetStrings(
-        typeof(WindowAddressBookPerson),
+        typeof(WindowAddressBookPerson), new[] {
         "idState1",
         "idState2",
         "idState3",
@@ -142,7 +142,7 @@ namespace AddressBook
         "idState49",
         "idState50",
         "idState51"
-      );
+      });
 
       // A first state entry of "**" means the region has no state list, so the state label and
       // combo stay collapsed.

@@ -10,7 +10,6 @@ using PelbeTro.People;
 using PelbeTro.Plugin;
 using PelbeTro.Project.Design.Entities;
 using PelbeTro.Utilities;
-using PelbeTro.Utility.Unit;
 
 namespace PelbeTro.Plugins
 {
@@ -97,6 +96,7 @@ namespace PelbeTro.Plugins
         }
         public void Execute(object param)
         {
+            DocElement.PrintIndexCount = 1;
             if (ContainAddressInline(PelbeTro.Design.Scene.Current))
             {
                 // The dialog fills this list in place, so it must exist before the window is
