@@ -12,6 +12,8 @@ using System.Threading;
 using Leadtools.Codecs;
 using PAShell.PASystem;
 using ESDImageProcessor;
+using Path = System.IO.Path;
+using FileInfo = System.IO.FileInfo;
 
 namespace MitaVik
 {
@@ -81,7 +83,7 @@ namespace MitaVik
                 ESDImgProcessor objProcessor = new ESDImgProcessor();
                 try
                 {
-                    if (objProcessor.ExtractImageFromAex(graphicsFolder, thumbIndex, ref extractedPath))
+                    if (objProcessor.ExtractImageFromAex(graphicsFolder, thumbIndex, out extractedPath))
                     {
                         int imageHeight = 0, imageWidth = 0;
                         imageExtracted = objProcessor.GetGraphicFromWeb(extractedPath, ref imageHeight);
