@@ -8,7 +8,6 @@ using System.Xml.Serialization;
 using PelbeTro.Controls;
 using PelbeTro.Design;
 using PelbeTro.Plugin;
-using PelbeTro.Project.Xml;
 using PelbeTro.Utilities;
 using PelbeTro.Utilities.Helpers;
 

@@ -6,7 +6,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using PelbeTro.Design;
-using PelbeTro.Design.Adorners;
 using PelbeTro.Plugin;
 using PelbeTro.Project.Design.Adorners;
 using PelbeTro.Project.Design.Entities;

@@ -7,12 +7,10 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using PelbeTro.Controls;
 using PelbeTro.Design;
-using PelbeTro.Design.Adorners;
 using PelbeTro.Plugin;
 using PelbeTro.Project;
 using PelbeTro.Project.Design;
 using PelbeTro.Project.Design.Entities;
-using PelbeTro.Project.Xml;
 using PelbeTro.Utilities;
 using PelbeTro.Utilities.Helpers;
 
@@ -116,7 +114,7 @@ namespace PelbeTro.Plugins
                     format += "0";
                 }
             }
-            this.Text = Math.Round(DocElement.RepeatIndex * Step + Start, Digit).ToString(format);
+            this.Text = System.Math.Round(DocElement.RepeatIndex * Step + Start, Digit).ToString(format);
             DocElement.NeedRepeatUpdate = true;
         }
     }

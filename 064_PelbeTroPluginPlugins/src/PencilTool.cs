@@ -10,7 +10,6 @@ using System.Windows.Media.Effects;
 using PelbeTro.Design;
 using PelbeTro.Project.Design;
 using PelbeTro.Project.Design.Entities;
-using PelbeTro.Project.Design.Plugins;
 using PelbeTro.Project.Design.UndoActions;
 using PelbeTro.Utilities;
 using PelbeTro.Utilities.Extensions;

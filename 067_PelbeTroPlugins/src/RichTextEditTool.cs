@@ -65,7 +65,7 @@ namespace PelbeTro.Plugins {
       // Plug-ins are looked up in the Plugins folder under the current working directory, so the
       // set found depends on where the process was started.
       PluginCollection plugins = PluginStore.FindPlugins(typeof(ITextControlPlugin), typeof(TextControlAttribute),
-                                                         Path.Combine(Environment.CurrentDirectory, "Plugins"),
+                                                         System.IO.Path.Combine(Environment.CurrentDirectory, "Plugins"),
                                                          "*.dll");
       foreach (KeyValuePair<Type, object[]> plugin in plugins) {
         Type type = plugin.Key;
@@ -209,7 +209,7 @@ namespace PelbeTro.Plugins {
       // is the box width divided by that scale, but never below its minimum width.
       RichTextControl.Arrange(new Rect(finalSize));
       double scale = GetScale();
-      RichTextControl.ToolBar.MaxWidth = Math.Max(RichTextControl.ToolBar.MinWidth,
+      RichTextControl.ToolBar.MaxWidth = System.Math.Max(RichTextControl.ToolBar.MinWidth,
                                                   RichTextControl.RichTextBox.Width / scale);
       var transform = new Matrix();
       transform.Scale(scale, scale);

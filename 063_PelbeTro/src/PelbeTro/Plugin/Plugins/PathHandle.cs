@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Media;
 using System.Windows;
 using PelbeTro.Utilities.Helpers;
-using PelbeTro.Utilities.Mathematics;
 
 namespace PelbeTro.Plugin.Plugins
 {
@@ -252,7 +251,7 @@ namespace PelbeTro.Plugin.Plugins
             Vector v2 = candidate - LinkSource.Handle.Center;
             // AngleBetween returns -180 to 180, so after Abs only the lower bound matters; with
             // tolerance 0.5 any angle above 179.5 degrees counts.
-            double angle = Math.Abs(Vector.AngleBetween(v1, v2));
+            double angle = System.Math.Abs(Vector.AngleBetween(v1, v2));
             if (angle > 180.0 - epsilon && angle < 180.0 + epsilon)
                 return true;
             return false;

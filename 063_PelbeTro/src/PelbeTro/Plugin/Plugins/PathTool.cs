@@ -23,8 +23,9 @@ namespace PelbeTro.Plugin.Plugins
         private Point lastStart = new Point();
         /// <summary>
         /// The tool is offered only when exactly one item is selected and that item exposes a
-        /// "PathGeometryProperty" dependency property. With no scene, or with zero or several items
-        /// selected, it returns false.
+        /// "PathGeometryProperty" dependency property and is editable (a Line is not: the tool
+        /// edits only paths). With no scene, or with zero or several items selected, it returns
+        /// false.
         /// </summary>
         public static bool CanExecute()
         {
@@ -32,7 +33,7 @@ namespace PelbeTro.Plugin.Plugins
             {
                 if (Scene.Current.SelectedItems.Count == 1)
                 {
-                    if (DependencyObjectHelper.GetDependencyProperty(Scene.Current.SelectedItems[0], "PathGeometryProperty", true) != null)
+                    if (DependencyObjectHelper.GetDependencyProperty(Scene.Current.SelectedItems[0], "PathGeometryProperty", true) != null && Scene.Current.SelectedItems[0].IsEditable)
                     {
                         return true;
                     }
@@ -364,7 +365,7 @@ namespace PelbeTro.Plugin.Plugins
                     }
                     if (arcs != null)
                     {
-                        ph = new PointHandle(pf, bs, PointHandle.HandleType.Classic);
+                        ph = new PointHandle(pf, arcs, PointHandle.HandleType.Classic);
                         if (pas == ClickedSegment)
                             ph.Clickable = true;
                         Handles.Add(ph);
