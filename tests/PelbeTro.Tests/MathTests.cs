@@ -127,5 +127,24 @@ namespace PelbeTro.Tests
             Assert.Equal(Behavior.Constant, read.PreBehavior);
             Assert.Equal(2.25, read.Evaluate(1), 6);
         }
+
+        [Fact]
+        public void BezierSplitPiecesFollowTheOriginalCurve()
+        {
+            // Start A (0,0), end B (3,3), controls D (3,0) and E (0,3), split at 0.3.
+            double pos = 0.3;
+            MathHelper.BezierGetLeftPart(pos, 0, 0, 3, 3, 3, 0, 0, 3, out double xx, out double xy, out double rx, out double ry, out double cx, out double cy);
+            MathHelper.BezierGetRightPart(pos, 0, 0, 3, 3, 3, 0, 0, 3, out double yx, out double yy, out double sx, out double sy, out double c2x, out double c2y);
+            Assert.Equal(cx, c2x, 9);
+            for (double t = 0; t <= 1; t += 0.25)
+            {
+                Assert.Equal(MathHelper.Bezier(0, 3, 0, 3, t * pos), MathHelper.Bezier(0, xx, rx, cx, t), 9);
+                Assert.Equal(MathHelper.Bezier(0, 0, 3, 3, t * pos), MathHelper.Bezier(0, xy, ry, cy, t), 9);
+                Assert.Equal(MathHelper.Bezier(0, 3, 0, 3, pos + t * (1 - pos)), MathHelper.Bezier(cx, sx, yx, 3, t), 9);
+            }
+
+            MathHelper.BezierQuadraticToCubic(0, 0, 3, 3, 6, 0, out double p1x, out double p1y, out double p2x, out double p2y, out double p3x, out double p3y);
+            Assert.Equal(new[] { 2.0, 2, 4, 2, 6, 0 }, new[] { p1x, p1y, p2x, p2y, p3x, p3y });
+        }
     }
 }
