@@ -227,8 +227,8 @@ namespace PelbeTro.Video.Controls.Edit
                 // The top-left edge is clamped to at least -1 and to 0.01 short of the original
                 // opposite edge, keeping width and height at 0.01 or more with the bottom-right
                 // corner fixed.
-                _value.OffsetX = Math.Max(-1, Math.Min(_original.OffsetX + _original.Width - 0.01, _value.OffsetX + e.HorizontalChange / adorneElement.ActualWidth));
-                _value.OffsetY = Math.Max(-1, Math.Min(_original.OffsetY + _original.Height - 0.01, _value.OffsetY + e.VerticalChange / adorneElement.ActualHeight));
+                _value.OffsetX = System.Math.Max(-1, System.Math.Min(_original.OffsetX + _original.Width - 0.01, _value.OffsetX + e.HorizontalChange / adorneElement.ActualWidth));
+                _value.OffsetY = System.Math.Max(-1, System.Math.Min(_original.OffsetY + _original.Height - 0.01, _value.OffsetY + e.VerticalChange / adorneElement.ActualHeight));
                 // Size is derived so the opposite edge stays where it was at drag start; for
                 // example, original OffsetX 0.2 and Width 0.5 with new OffsetX 0.3 gives Width
                 // 0.4.
@@ -238,24 +238,24 @@ namespace PelbeTro.Video.Controls.Edit
             else if (e.Source == _topRight)
             {
                 // Width grows from the current value and has a floor of 0.01 but no upper limit.
-                _value.Width = Math.Max(_value.Width + e.HorizontalChange / adorneElement.ActualWidth, 0.01);
-                _value.OffsetY = Math.Max(-1, Math.Min(_original.OffsetY + _original.Height - 0.01, _value.OffsetY + e.VerticalChange / adorneElement.ActualHeight));
+                _value.Width = System.Math.Max(_value.Width + e.HorizontalChange / adorneElement.ActualWidth, 0.01);
+                _value.OffsetY = System.Math.Max(-1, System.Math.Min(_original.OffsetY + _original.Height - 0.01, _value.OffsetY + e.VerticalChange / adorneElement.ActualHeight));
                 _value.Height = _original.OffsetY + _original.Height - _value.OffsetY;
             }
             else if (e.Source == _bottomLeft)
             {
                 // Unlike the top-left handle, the limit here has no 0.01 margin, so Width can
                 // reach zero.
-                _value.OffsetX = Math.Max(-1, Math.Min(_original.OffsetX + _original.Width, _value.OffsetX + e.HorizontalChange / adorneElement.ActualWidth));
+                _value.OffsetX = System.Math.Max(-1, System.Math.Min(_original.OffsetX + _original.Width, _value.OffsetX + e.HorizontalChange / adorneElement.ActualWidth));
                 _value.Width = _original.OffsetX + _original.Width - _value.OffsetX;
 
-                _value.Height = Math.Max(_value.Height + e.VerticalChange / adorneElement.ActualHeight, 0.01);
+                _value.Height = System.Math.Max(_value.Height + e.VerticalChange / adorneElement.ActualHeight, 0.01);
             }
             else if (e.Source == _bottomRight)
             {
                 // The bottom-right handle alone caps both dimensions at 4 times the element size.
-                _value.Width = Math.Min(Math.Max(_value.Width + e.HorizontalChange / adorneElement.ActualWidth, 0.01), 4);
-                _value.Height = Math.Min(Math.Max(_value.Height + e.VerticalChange / adorneElement.ActualHeight, 0.01), 4);
+                _value.Width = System.Math.Min(System.Math.Max(_value.Width + e.HorizontalChange / adorneElement.ActualWidth, 0.01), 4);
+                _value.Height = System.Math.Min(System.Math.Max(_value.Height + e.VerticalChange / adorneElement.ActualHeight, 0.01), 4);
             }
             else if (e.Source == _move)
             {
@@ -264,8 +264,8 @@ namespace PelbeTro.Video.Controls.Edit
                 // get element axes before it is added to the offsets.
                 point = new RotateTransform(_value.Angle).Transform(point);
                 // Offsets have a floor of -1 but no upper limit when moving.
-                _value.OffsetX = Math.Max(-1, _value.OffsetX + point.X / adorneElement.ActualWidth);
-                _value.OffsetY = Math.Max(-1, _value.OffsetY + point.Y / adorneElement.ActualHeight);
+                _value.OffsetX = System.Math.Max(-1, _value.OffsetX + point.X / adorneElement.ActualWidth);
+                _value.OffsetY = System.Math.Max(-1, _value.OffsetY + point.Y / adorneElement.ActualHeight);
             }
             else if (e.Source == _rotateTopLeft || e.Source == _rotateTopRight ||
                 e.Source == _rotateBottomLeft || e.Source == _rotateBottomRight)
@@ -279,7 +279,7 @@ namespace PelbeTro.Video.Controls.Edit
 
                 // The value is rounded to whole degrees and subtracted, which sets the rotation
                 // direction relative to the mouse sweep.
-                _value.Angle = _initialAngle - Math.Round(angle, 0);
+                _value.Angle = _initialAngle - System.Math.Round(angle, 0);
             }
 
             // Invalidating measure forces the arrange pass that repositions the thumbs and

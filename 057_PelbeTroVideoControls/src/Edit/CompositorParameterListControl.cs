@@ -104,7 +104,7 @@ namespace PelbeTro.Video.Controls.Edit
             double minTime = 0.02 + ((index == 0) ? 0.0 : (Parameters.Values[index - 1].Time));
             double maxTime = ((index == (Parameters.Values.Count - 1)) ? (DataContext as TimelineTrack).Duration : Parameters.Values[index + 1].Time) - 0.02;
 
-            return Math.Max(minTime, Math.Min(maxTime, newTime));
+            return System.Math.Max(minTime, System.Math.Min(maxTime, newTime));
         }
 
         internal override Value AddValue(Point pos)
@@ -245,8 +245,8 @@ namespace PelbeTro.Video.Controls.Edit
 
                 // Thumbs are clamped so that they stay inside the track width and the panel
                 // height.
-                double x = Math.Max(Math.Min(DurationToWidthConverter.TimeToPixels(val.Time, timeBySecond), realWidth - thumb.DesiredSize.Width), 0);
-                double y = Math.Max(0, Math.Min(finalSize.Height - thumb.DesiredSize.Height, (1.0 - ((double)((val.Val) as CompositorValue).Opacity)) * finalSize.Height));
+                double x = System.Math.Max(System.Math.Min(DurationToWidthConverter.TimeToPixels(val.Time, timeBySecond), realWidth - thumb.DesiredSize.Width), 0);
+                double y = System.Math.Max(0, System.Math.Min(finalSize.Height - thumb.DesiredSize.Height, (1.0 - ((double)((val.Val) as CompositorValue).Opacity)) * finalSize.Height));
                 Rect r = new Rect(x, y, thumb.DesiredSize.Width, thumb.DesiredSize.Height);
 
                 thumb.Arrange(r);

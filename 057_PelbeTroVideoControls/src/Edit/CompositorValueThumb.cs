@@ -270,7 +270,7 @@ namespace PelbeTro.Video.Controls.Edit
         {
             double newVal = (double)((DataContext as Value).Val as CompositorValue).Opacity;
             newVal -= verticalChange / _parent.ActualHeight;
-            newVal = Math.Max(0.0, Math.Min(newVal, 1.0));
+            newVal = System.Math.Max(0.0, System.Math.Min(newVal, 1.0));
             ((DataContext as Value).Val as CompositorValue).Opacity = newVal;
 
             base.ModifyValue(verticalChange);

@@ -4,8 +4,10 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using System.Linq;
+using System.Windows.Data;
 using PelbeTro.Video.Project;
-using PelbeTro.Video.Project.Content;
+using static PelbeTro.Video.Project.Content;
 using PelbeTro.Video.Utilities;
 
 namespace PelbeTro.Video.Controls.Edit
@@ -151,6 +153,39 @@ namespace PelbeTro.Video.Controls.Edit
 
         private void Play_Clicked(object sender, RoutedEventArgs args)
         {
+        }
+
+        /// <summary>
+        /// Lists ContentSource (content objects, or groups of them) with one ContentGroup for each
+        /// GroupName, and filters the list through FilterOut.
+        /// </summary>
+        private void ContentBrowserControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            System.Collections.IEnumerable source = ContentSource as System.Collections.IEnumerable;
+            if (source == null)
+                return;
+            List<PelbeTro.Video.Project.ContentGroup> sourceGroups = source.OfType<PelbeTro.Video.Project.ContentGroup>().ToList();
+            if (sourceGroups.Count > 0)
+                source = sourceGroups.SelectMany(group => group.Objects).ToList();
+
+            ContentList.ItemsSource = source;
+            ICollectionView view = CollectionViewSource.GetDefaultView(source);
+            _groups.Clear();
+            foreach (ContentObject obj in source.OfType<ContentObject>())
+            {
+                if (obj.GroupName != null && !_groups.ContainsKey(obj.GroupName))
+                    _groups[obj.GroupName] = new ContentGroup() { Name = obj.GroupName, View = view };
+            }
+            view.Filter = FilterOut;
+            GroupsSelector.ItemsSource = _groups.Values.ToList();
+        }
+
+        /// <summary>Gives each listed content object the place where its preview plays.</summary>
+        private void PreviewHolder_Loaded(object sender, RoutedEventArgs e)
+        {
+            ContentObject obj = (sender as FrameworkElement).DataContext as ContentObject;
+            if (obj != null)
+                obj.ContentControl = sender as ContentControl;
         }
 
         #region Properties

@@ -50,7 +50,7 @@ namespace PelbeTro.Video.Controls.Edit
 
         private void TextEffectConfigControl_Loaded(object sender, RoutedEventArgs e)
         {
-            FontCombo.SelectedItem = new System.Windows.Media.FontFamily((DataContext as TextEffect).Params.FaceName);
+            FontCombo.SelectedItem = new System.Windows.Media.FontFamily((DataContext as PelbeTro.Video.Project.TextEffect).Params.FaceName);
             RefreshFontStyle();
 
             // Make the first "update" immediately
@@ -129,7 +129,7 @@ namespace PelbeTro.Video.Controls.Edit
 
         private PelbeTro.Video.Project.Title GetTitle()
         {
-            var parent = (DataContext as TextEffect).Parent;
+            var parent = (DataContext as PelbeTro.Video.Project.TextEffect).Parent;
             // The effect can be nested; the parents are walked up to the first TimelineTrack,
             // whose title owns the full timeline. null means the effect is not attached to any
             // track yet.
@@ -142,7 +142,7 @@ namespace PelbeTro.Video.Controls.Edit
 
         private void BuildBkgTimeline()
         {
-            var textEffect = DataContext as TextEffect;
+            var textEffect = DataContext as PelbeTro.Video.Project.TextEffect;
            var parentTitle= GetTitle();
            if (parentTitle == null) return;
 
@@ -165,7 +165,7 @@ namespace PelbeTro.Video.Controls.Edit
             timeline.OutputHeight = 90;
             timeline.OutputFps = 15.0;
 
-            var textEffect = DataContext as TextEffect;
+            var textEffect = DataContext as PelbeTro.Video.Project.TextEffect;
             var parentTitle = GetTitle();
             // Without a parent title the timeline comes back empty but still sized, so callers
             // never get null.
@@ -182,7 +182,7 @@ namespace PelbeTro.Video.Controls.Edit
 
         private void RebuildTimeline()
         {
-            var textEffect = DataContext as TextEffect;
+            var textEffect = DataContext as PelbeTro.Video.Project.TextEffect;
             var parentTitle = GetTitle();
             if (parentTitle == null) return;
 
@@ -227,14 +227,14 @@ namespace PelbeTro.Video.Controls.Edit
                     this.Dispatcher.Invoke(new Action(() => PreviewControl.Play()));
                 }, null, 1000, 1000);
             }
-            else PreviewControl.Renderer.Position = Math.Min(p, PreviewControl.Renderer.Duration - 0.02);
+            else PreviewControl.Renderer.Position = System.Math.Min(p, PreviewControl.Renderer.Duration - 0.02);
             
             RefreshPreviewBtn.IsEnabled = false;
         }
 
         private void InitDurationControls()
         {
-            var textEffect = DataContext as TextEffect;
+            var textEffect = DataContext as PelbeTro.Video.Project.TextEffect;
 
             DurationSplitter.Duration = TimeSpan.FromSeconds(textEffect.Parent.Duration);
             DurationSplitter.StartTime = TimeSpan.FromSeconds(textEffect.Start);
@@ -261,7 +261,7 @@ namespace PelbeTro.Video.Controls.Edit
             StartPreview.Renderer.Position = textEffect.Start;
             // Stop can equal the parent's Duration; the position is kept 0.02 s inside so a frame
             // can still be shown.
-            StopPreview.Renderer.Position = Math.Min(textEffect.Stop, textEffect.Parent.Duration-0.02);
+            StopPreview.Renderer.Position = System.Math.Min(textEffect.Stop, textEffect.Parent.Duration-0.02);
 
             // The template is applied first so that LeftThumb, RightThumb and CenterThumb exist
             // before their handlers are attached.
@@ -279,7 +279,7 @@ namespace PelbeTro.Video.Controls.Edit
         /// </summary>
         private void Thumb_DragCompleted(object sender, DragCompletedEventArgs e)
         {
-            var textEffect = DataContext as TextEffect;
+            var textEffect = DataContext as PelbeTro.Video.Project.TextEffect;
             textEffect.Start = DurationSplitter.StartTime.TotalSeconds;
             textEffect.Stop = DurationSplitter.EndTime.TotalSeconds;
             RefreshPreview();
@@ -287,16 +287,16 @@ namespace PelbeTro.Video.Controls.Edit
 
         void DurationSplitter_EndTimeChanged(object sender, RoutedPropertyChangedEventArgs<TimeSpan> e)
         {
-            var textEffect = DataContext as TextEffect;
+            var textEffect = DataContext as PelbeTro.Video.Project.TextEffect;
             textEffect.Stop = DurationSplitter.EndTime.TotalSeconds;
-            StopPreview.Renderer.Position = Math.Min(textEffect.Stop, textEffect.Parent.Duration-0.02);
+            StopPreview.Renderer.Position = System.Math.Min(textEffect.Stop, textEffect.Parent.Duration-0.02);
             RefreshPreviewBtn.IsEnabled = true;
         }
 
         void DurationSplitter_StartTimeChanged(object sender, RoutedPropertyChangedEventArgs<TimeSpan> e)
         {
             StartPreview.Renderer.Position = DurationSplitter.StartTime.TotalSeconds;
-            var textEffect = DataContext as TextEffect;
+            var textEffect = DataContext as PelbeTro.Video.Project.TextEffect;
             textEffect.Start = DurationSplitter.StartTime.TotalSeconds;
             RefreshPreviewBtn.IsEnabled = true;
         }
@@ -305,7 +305,7 @@ namespace PelbeTro.Video.Controls.Edit
         {
             if (FontCombo != null && FontCombo.SelectedItem is System.Windows.Media.FontFamily)
             {
-                (DataContext as TextEffect).Params.FaceName = (FontCombo.SelectedItem as System.Windows.Media.FontFamily).Source;
+                (DataContext as PelbeTro.Video.Project.TextEffect).Params.FaceName = (FontCombo.SelectedItem as System.Windows.Media.FontFamily).Source;
             }
         }
 
@@ -333,8 +333,8 @@ namespace PelbeTro.Video.Controls.Edit
             
             // Left and Top are capped at the canvas size only, so the box can still be dragged
             // past the left or top edge.
-            TextPositionThumb.SetValue(Canvas.LeftProperty, Math.Min(320.0,(double)TextPositionThumb.GetValue(Canvas.LeftProperty) + e.HorizontalChange));
-            TextPositionThumb.SetValue(Canvas.TopProperty, Math.Min(240.0,(double)TextPositionThumb.GetValue(Canvas.TopProperty) + e.VerticalChange));
+            TextPositionThumb.SetValue(Canvas.LeftProperty, System.Math.Min(320.0,(double)TextPositionThumb.GetValue(Canvas.LeftProperty) + e.HorizontalChange));
+            TextPositionThumb.SetValue(Canvas.TopProperty, System.Math.Min(240.0,(double)TextPositionThumb.GetValue(Canvas.TopProperty) + e.VerticalChange));
             
             TextPositionThumb.SetValue(Canvas.RightProperty, (double)TextPositionThumb.GetValue(Canvas.LeftProperty) + width * 320);
             TextPositionThumb.SetValue(Canvas.BottomProperty, (double)TextPositionThumb.GetValue(Canvas.TopProperty) + height * 240);
@@ -346,11 +346,11 @@ namespace PelbeTro.Video.Controls.Edit
             var right = (double)TextPositionThumb.GetValue(Canvas.RightProperty);
             // The left edge stays at least MinSizeX·320 px to the left of the right edge; with
             // MinSizeX 0.1 and right at 200, left can be at most 168.
-            TextPositionThumb.SetValue(Canvas.LeftProperty, Math.Min(320.0,Math.Min(right,Math.Min(right - TextEditBlock.MinSizeX * 320, left))));
+            TextPositionThumb.SetValue(Canvas.LeftProperty, System.Math.Min(320.0,System.Math.Min(right,System.Math.Min(right - TextEditBlock.MinSizeX * 320, left))));
 
             var top = (double)TextPositionThumb.GetValue(Canvas.TopProperty) + e.VerticalChange;
             var bottom = (double)TextPositionThumb.GetValue(Canvas.BottomProperty);
-            TextPositionThumb.SetValue(Canvas.TopProperty, Math.Min(240.0,Math.Min(bottom,Math.Min(top, bottom - TextEditBlock.MinSizeY * 240))));
+            TextPositionThumb.SetValue(Canvas.TopProperty, System.Math.Min(240.0,System.Math.Min(bottom,System.Math.Min(top, bottom - TextEditBlock.MinSizeY * 240))));
         }
 
 
@@ -365,34 +365,34 @@ namespace PelbeTro.Video.Controls.Edit
         {
             var left = (double)TextPositionThumb.GetValue(Canvas.LeftProperty);
             var right = (double)TextPositionThumb.GetValue(Canvas.RightProperty) + e.HorizontalChange;
-            TextPositionThumb.SetValue(Canvas.RightProperty, Math.Max(left,Math.Max(left + TextEditBlock.MinSizeX * 320,right)));
+            TextPositionThumb.SetValue(Canvas.RightProperty, System.Math.Max(left,System.Math.Max(left + TextEditBlock.MinSizeX * 320,right)));
 
             var top = (double)TextPositionThumb.GetValue(Canvas.TopProperty) + e.VerticalChange;
             var bottom = (double)TextPositionThumb.GetValue(Canvas.BottomProperty);
-            TextPositionThumb.SetValue(Canvas.TopProperty, Math.Min(240.0,Math.Min(Math.Min(top, bottom - TextEditBlock.MinSizeY*240),bottom)));
+            TextPositionThumb.SetValue(Canvas.TopProperty, System.Math.Min(240.0,System.Math.Min(System.Math.Min(top, bottom - TextEditBlock.MinSizeY*240),bottom)));
         }
 
         private void TextBottomLeftThumb_DragDelta(object sender, DragDeltaEventArgs e)
         {
             var left = (double)TextPositionThumb.GetValue(Canvas.LeftProperty) + e.HorizontalChange;
             var right = (double)TextPositionThumb.GetValue(Canvas.RightProperty);
-            TextPositionThumb.SetValue(Canvas.LeftProperty, Math.Min(320.0,Math.Min(right,Math.Min(right - TextEditBlock.MinSizeX * 320, left))));
+            TextPositionThumb.SetValue(Canvas.LeftProperty, System.Math.Min(320.0,System.Math.Min(right,System.Math.Min(right - TextEditBlock.MinSizeX * 320, left))));
 
             var top = (double)TextPositionThumb.GetValue(Canvas.TopProperty);
             var bottom = (double)TextPositionThumb.GetValue(Canvas.BottomProperty) + e.VerticalChange;
             // Bottom is kept at least MinSizeY·240 px below the top edge.
-            TextPositionThumb.SetValue(Canvas.BottomProperty, Math.Max(top + TextEditBlock.MinSizeY * 240, bottom));
+            TextPositionThumb.SetValue(Canvas.BottomProperty, System.Math.Max(top + TextEditBlock.MinSizeY * 240, bottom));
         }
 
         private void TextBottomRightThumb_DragDelta(object sender, DragDeltaEventArgs e)
         {
             var left = (double)TextPositionThumb.GetValue(Canvas.LeftProperty);
             var right = (double)TextPositionThumb.GetValue(Canvas.RightProperty) + e.HorizontalChange;
-            TextPositionThumb.SetValue(Canvas.RightProperty, Math.Max(left,Math.Max(left + TextEditBlock.MinSizeX * 320, right)));
+            TextPositionThumb.SetValue(Canvas.RightProperty, System.Math.Max(left,System.Math.Max(left + TextEditBlock.MinSizeX * 320, right)));
 
             var top = (double)TextPositionThumb.GetValue(Canvas.TopProperty);
             var bottom = (double)TextPositionThumb.GetValue(Canvas.BottomProperty) + e.VerticalChange;
-            TextPositionThumb.SetValue(Canvas.BottomProperty, Math.Max(top, Math.Max(top + TextEditBlock.MinSizeY * 240, bottom)));
+            TextPositionThumb.SetValue(Canvas.BottomProperty, System.Math.Max(top, System.Math.Max(top + TextEditBlock.MinSizeY * 240, bottom)));
         }
 
         private void RefreshPreviewButton_Click(object sender, RoutedEventArgs e)

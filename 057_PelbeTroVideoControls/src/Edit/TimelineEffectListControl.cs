@@ -75,7 +75,7 @@ namespace PelbeTro.Video.Controls.Edit
             if (datas == null || datas.Count == 0)
                 return false;
             TimelineObject data = datas[0];
-            if ((data == null) ||(!(data is Effect) && !(data is TextEffect)))
+            if ((data == null) ||(!(data is Effect) && !(data is PelbeTro.Video.Project.TextEffect)))
                 return false;
 
             TimelineObject target = this.DataContext as TimelineObject;

@@ -23,12 +23,12 @@ namespace PelbeTro.Video.Controls.Edit
                 _visualChildren.Add(_left);
                 // A thumb is at most 8 px wide and at most half the item's width, so the two
                 // thumbs never overlap. For example, a 10 px item gets 5 px thumbs.
-                _left.Width = Math.Min(adornedElement.ActualWidth / 2, 8);
-                _left.Height = Math.Min(adornedElement.ActualHeight, 20);
+                _left.Width = System.Math.Min(adornedElement.ActualWidth / 2, 8);
+                _left.Height = System.Math.Min(adornedElement.ActualHeight, 20);
             }
             _right = new TimelineResizeThumb(adornedElement) { Position = TimelineResizeThumb.ResizeThumbPosition.Right };
-            _right.Width = Math.Min(adornedElement.ActualWidth / 2, 8);
-            _right.Height = Math.Min(adornedElement.ActualHeight, 20);
+            _right.Width = System.Math.Min(adornedElement.ActualWidth / 2, 8);
+            _right.Height = System.Math.Min(adornedElement.ActualHeight, 20);
             _visualChildren.Add(_right);
         }
 
@@ -65,8 +65,8 @@ namespace PelbeTro.Video.Controls.Edit
             double height = base.AdornedElement.DesiredSize.Height;
             if (_left != null)
             {
-                double width2 = Math.Min(width, _left.DesiredSize.Width);
-                double height2 = Math.Min(height, _left.DesiredSize.Height);
+                double width2 = System.Math.Min(width, _left.DesiredSize.Width);
+                double height2 = System.Math.Min(height, _left.DesiredSize.Height);
                 // The left thumb is pinned to the left edge and centred vertically.
                 _left.Arrange(new Rect(0.0, (height / 2.0 - (height2 / 2.0)), width2, height2));
             }
@@ -81,11 +81,11 @@ namespace PelbeTro.Video.Controls.Edit
                     // so the handle stays within the source length.
                     if (dataContext.Parent is TimelineSrc)
                     {
-                        width = Math.Min(width, DurationToWidthConverter.TimeToPixels(dataContext.MaximumStop - dataContext.Start, control.PixelsBySecond));
+                        width = System.Math.Min(width, DurationToWidthConverter.TimeToPixels(dataContext.MaximumStop - dataContext.Start, control.PixelsBySecond));
                     }
                 }
-                double width3 = Math.Min(width, _right.DesiredSize.Width);
-                double height3 = Math.Min(height, _right.DesiredSize.Height);
+                double width3 = System.Math.Min(width, _right.DesiredSize.Width);
+                double height3 = System.Math.Min(height, _right.DesiredSize.Height);
                 // The thumb's right edge sits on that possibly reduced width.
                 _right.Arrange(new Rect(width - width3, (height / 2.0 - (height3 / 2.0)), width3, height3));
             }

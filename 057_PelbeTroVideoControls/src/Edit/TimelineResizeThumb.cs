@@ -120,9 +120,9 @@ namespace PelbeTro.Video.Controls.Edit
             // example, 50 px at 100 px per second moves Start by 0.5 s, clamped to [MinimumStart,
             // MaximumStart].
             if (Position == ResizeThumbPosition.Left)
-                UpdateResizedObject(Math.Min(Math.Max(_timelineObject.Start + e.HorizontalChange/_objectControl.PixelsBySecond, _timelineObject.MinimumStart), _timelineObject.MaximumStart));
+                UpdateResizedObject(System.Math.Min(System.Math.Max(_timelineObject.Start + e.HorizontalChange/_objectControl.PixelsBySecond, _timelineObject.MinimumStart), _timelineObject.MaximumStart));
             else
-                UpdateResizedObject(Math.Min(Math.Max(_timelineObject.Stop + e.HorizontalChange / _objectControl.PixelsBySecond, _timelineObject.MinimumStop), _timelineObject.MaximumStop));
+                UpdateResizedObject(System.Math.Min(System.Math.Max(_timelineObject.Stop + e.HorizontalChange / _objectControl.PixelsBySecond, _timelineObject.MinimumStop), _timelineObject.MaximumStop));
 
             // Tells the enclosing scroll viewer the drag goes on, so it can scroll.
             DragAndScrollEventArgs arg = new DragAndScrollEventArgs() { Action = DragAndScrollAction.Continue, RoutedEvent = DragDropScrollViewer.DragAndScrollEvent };

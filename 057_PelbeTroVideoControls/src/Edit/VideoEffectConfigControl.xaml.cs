@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using PelbeTro.Video.Project;
-using PelbeTro.Video.Project.Content;
+using static PelbeTro.Video.Project.Content;
 
 namespace PelbeTro.Video.Controls.Edit
 {

@@ -11,7 +11,7 @@ namespace PelbeTro.Video.Controls.Edit
             string percent = "";
             // Volume 0.756 becomes "75%", since the value is floored rather than rounded; a
             // non-double value throws on the cast.
-            percent += (int)Math.Floor((double)value * 100.0);
+            percent += (int)System.Math.Floor((double)value * 100.0);
             percent += "%";
             return percent;
         }

@@ -54,9 +54,9 @@ namespace PelbeTro.Video.Controls.Export
       }
     }
 
-    internal Dictionary<string, ContentGroup> _groups = new Dictionary<string, PelbeTro.Video.Controls.Edit.ContentGroup>();
+    internal Dictionary<string, PelbeTro.Video.Controls.Edit.ContentGroup> _groups = new Dictionary<string, PelbeTro.Video.Controls.Edit.ContentGroup>();
 
-    public Dictionary<string, ContentGroup> Groups 
+    public Dictionary<string, PelbeTro.Video.Controls.Edit.ContentGroup> Groups 
     { 
       get 
       { 
@@ -117,6 +117,17 @@ namespace PelbeTro.Video.Controls.Export
     }
 
     /// <summary>
+    /// Lists the profiles of ContentSource and selects the project's output format among them.
+    /// </summary>
+    private void RefreshOutputFormat()
+    {
+      PelbeTro.Video.Project.Project project = DataContext as PelbeTro.Video.Project.Project;
+      ProfilesList.ItemsSource = ContentSource as System.Collections.IEnumerable;
+      SelectedProfile = project != null ? project.OutputFormat as EncodingProfileContentObject : null;
+      ProfilesList.SelectedItem = SelectedProfile;
+    }
+
+    /// <summary>
     /// Shows an item only when its group exists and is enabled; a null item, non-ContentObject or
     /// unknown group name throws and is shown as hidden.
     /// </summary>
@@ -124,7 +135,7 @@ namespace PelbeTro.Video.Controls.Export
     {
       try
       {
-        ContentGroup group = Groups[(obj as ContentObject).GroupName];
+        PelbeTro.Video.Controls.Edit.ContentGroup group = Groups[(obj as ContentObject).GroupName];
         if (group != null)
           return group.Enabled;
       }
