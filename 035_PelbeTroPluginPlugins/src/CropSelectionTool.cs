@@ -83,10 +83,10 @@ namespace PelbeTro.Plugin.Plugins
             if (Parameters.Ratio != -1 && Parameters.Ratio != 0)
             {
                 Point center = _selectedRect.Center();
-                // Keeps the same center. The height becomes the shorter old side and the width
-                // becomes that side times the ratio. Example: 200 by 100 at ratio 2 stays 200 by
-                // 100, and at ratio 1 becomes 100 by 100.
-                _selectedRect.Width = Math.Min(_selectedRect.Width * Parameters.Ratio, _selectedRect.Height * Parameters.Ratio);
+                // Keeps the same center and becomes the largest rectangle of the ratio inside the
+                // old one. Example: 200 by 100 at ratio 2 stays 200 by 100, at ratio 1 becomes 100
+                // by 100, and 100 by 200 at ratio 0.5 stays 100 by 200.
+                _selectedRect.Width = System.Math.Min(_selectedRect.Width, _selectedRect.Height * Parameters.Ratio);
                 _selectedRect.Height = _selectedRect.Width / Parameters.Ratio;
                 _selectedRect.X = center.X - _selectedRect.Width / 2;
                 _selectedRect.Y = center.Y - _selectedRect.Height / 2;
@@ -121,7 +121,7 @@ namespace PelbeTro.Plugin.Plugins
 
         public static bool CanExecute()
         {
-            return true;
+            return false;
         }
 
         #region IEditToolPlugin Members
@@ -222,13 +222,13 @@ namespace PelbeTro.Plugin.Plugins
                         _resizeMode == ResizeMode.BottomRight)
                     {
                         if (_resizeMode == ResizeMode.TopLeft)
-                        {vectMove.X = Math.Max(vectMove.X, vectMove.Y);vectMove.Y = vectMove.X;}
+                        {vectMove.X = System.Math.Max(vectMove.X, vectMove.Y);vectMove.Y = vectMove.X;}
                         if (_resizeMode == ResizeMode.BottomRight)
-                        {vectMove.Y = Math.Min(vectMove.X, vectMove.Y);vectMove.X = vectMove.Y;}
+                        {vectMove.Y = System.Math.Min(vectMove.X, vectMove.Y);vectMove.X = vectMove.Y;}
                         if (_resizeMode == ResizeMode.BottomLeft)
-                        {vectMove.Y = Math.Min(-vectMove.X, vectMove.Y);vectMove.X = -vectMove.Y;}
+                        {vectMove.Y = System.Math.Min(-vectMove.X, vectMove.Y);vectMove.X = -vectMove.Y;}
                         if (_resizeMode == ResizeMode.TopRight)
-                        {vectMove.X = Math.Min(vectMove.X, -vectMove.Y);vectMove.Y = -vectMove.X;}
+                        {vectMove.X = System.Math.Min(vectMove.X, -vectMove.Y);vectMove.Y = -vectMove.X;}
                     }
                 }
                 double dX = 0;
@@ -239,17 +239,17 @@ namespace PelbeTro.Plugin.Plugins
                     // The new X is clamped to 0..ActualWidth - Width, and dX is the shift actually
                     // applied. Example: X 10 with the pointer 30 to the left gives new X 0 and dX
                     // 10.
-                    dX = _selectedRect.X - Math.Min(ActualWidth - _selectedRect.Width, Math.Max(0, _selectedRect.X - vectMove.X));
-                    dY = _selectedRect.Y - Math.Min(ActualHeight - _selectedRect.Height, Math.Max(0, _selectedRect.Y - vectMove.Y));
+                    dX = _selectedRect.X - System.Math.Min(ActualWidth - _selectedRect.Width, System.Math.Max(0, _selectedRect.X - vectMove.X));
+                    dY = _selectedRect.Y - System.Math.Min(ActualHeight - _selectedRect.Height, System.Math.Max(0, _selectedRect.Y - vectMove.Y));
                     _selectedRect.X -= dX;
                     _selectedRect.Y -= dY;
                 }
                 if (_resizeMode == ResizeMode.Left || _resizeMode == ResizeMode.TopLeft || _resizeMode == ResizeMode.BottomLeft)
                 {
-                    dX = _selectedRect.X - Math.Min(ActualWidth - _selectedRect.Width, Math.Max(0, _selectedRect.X - vectMove.X));
+                    dX = _selectedRect.X - System.Math.Min(ActualWidth - _selectedRect.Width, System.Math.Max(0, _selectedRect.X - vectMove.X));
                     // Stops the width at zero. Example: width 50 and dX -80 give Max(0, -30) - 50
                     // = -50, so the width ends at 0 and the left edge never passes the right one.
-                    dX = Math.Max(0, _selectedRect.Width + dX) - _selectedRect.Width;
+                    dX = System.Math.Max(0, _selectedRect.Width + dX) - _selectedRect.Width;
                     _selectedRect.X -= dX;  
                     _selectedRect.Width += dX;    
                 }
@@ -257,20 +257,20 @@ namespace PelbeTro.Plugin.Plugins
                 {
                     // The new width is clamped to 0..ActualWidth - Left. dX is how much the width
                     // shrank and is negative when it grew.
-                    dX = _selectedRect.Width - Math.Min(ActualWidth - _selectedRect.Left, Math.Max(0, _selectedRect.Width - vectMove.X));
+                    dX = _selectedRect.Width - System.Math.Min(ActualWidth - _selectedRect.Left, System.Math.Max(0, _selectedRect.Width - vectMove.X));
             
                     _selectedRect.Width -= dX;
                 }
                 if (_resizeMode == ResizeMode.Top || _resizeMode == ResizeMode.TopLeft || _resizeMode == ResizeMode.TopRight)
                 {
-                    dY = _selectedRect.Y - Math.Min(ActualHeight - _selectedRect.Height, Math.Max(0, _selectedRect.Y - vectMove.Y));
-                    dY = Math.Max(0, _selectedRect.Height + dY) - _selectedRect.Height;
+                    dY = _selectedRect.Y - System.Math.Min(ActualHeight - _selectedRect.Height, System.Math.Max(0, _selectedRect.Y - vectMove.Y));
+                    dY = System.Math.Max(0, _selectedRect.Height + dY) - _selectedRect.Height;
                     _selectedRect.Y -= dY;
                     _selectedRect.Height += dY; 
                 }
                 if (_resizeMode == ResizeMode.Bottom || _resizeMode == ResizeMode.BottomLeft || _resizeMode == ResizeMode.BottomRight)
                 {
-                    dY = _selectedRect.Height - Math.Min(ActualHeight - _selectedRect.Top, Math.Max(0, _selectedRect.Height - vectMove.Y));
+                    dY = _selectedRect.Height - System.Math.Min(ActualHeight - _selectedRect.Top, System.Math.Max(0, _selectedRect.Height - vectMove.Y));
                     _selectedRect.Height -= dY;
                 }
                 // With a ratio set, any resize that leaves either delta at zero is undone. Plain
@@ -305,10 +305,10 @@ namespace PelbeTro.Plugin.Plugins
                 // Edges within 20 units of it are then picked.
                 if (rg.StrokeContains(pen, newPoint))
                 {
-                    bool left = Math.Abs(newPoint.X - _selectedRect.Left) < 20;
-                    bool right = Math.Abs(newPoint.X - _selectedRect.Right) < 20;
-                    bool top = Math.Abs(newPoint.Y - _selectedRect.Top) < 20;
-                    bool bottom = Math.Abs(newPoint.Y - _selectedRect.Bottom) < 20;
+                    bool left = System.Math.Abs(newPoint.X - _selectedRect.Left) < 20;
+                    bool right = System.Math.Abs(newPoint.X - _selectedRect.Right) < 20;
+                    bool top = System.Math.Abs(newPoint.Y - _selectedRect.Top) < 20;
+                    bool bottom = System.Math.Abs(newPoint.Y - _selectedRect.Bottom) < 20;
                     if ((left && top) || (right && bottom))
                         Cursor = Cursors.SizeNWSE;
                     else if ((left && bottom) || (right && top))

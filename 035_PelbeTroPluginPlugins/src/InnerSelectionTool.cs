@@ -632,7 +632,7 @@ namespace PelbeTro.Plugin.Plugins
             transformGroup.Children.Add(new TranslateTransform(0.0, -Buttons.Height * (double)num));
             Buttons.RenderTransform = transformGroup;
             // The toolbar is arranged at no less than MinWidth (70), whatever the element width.
-            Buttons.Arrange(new System.Windows.Rect(new System.Windows.Size(Math.Max(Buttons.Width, Buttons.MinWidth), Buttons.Height)));
+            Buttons.Arrange(new System.Windows.Rect(new System.Windows.Size(System.Math.Max(Buttons.Width, Buttons.MinWidth), Buttons.Height)));
             return finalSize;
 
         }
@@ -701,8 +701,8 @@ namespace PelbeTro.Plugin.Plugins
                     {
                         // The press point and the current point are ordered into min and max
                         // corners, so a drag in any direction gives a rect with no negative size.
-                        Point point2 = new Point(Math.Min(this._lastClick.X, point.X), Math.Min(this._lastClick.Y, point.Y));
-                        Point point3 = new Point(Math.Max(this._lastClick.X, point.X), Math.Max(this._lastClick.Y, point.Y));
+                        Point point2 = new Point(System.Math.Min(this._lastClick.X, point.X), System.Math.Min(this._lastClick.Y, point.Y));
+                        Point point3 = new Point(System.Math.Max(this._lastClick.X, point.X), System.Math.Max(this._lastClick.Y, point.Y));
                         this._selectionRect.X = point2.X;
                         this._selectionRect.Y = point2.Y;
                         this._selectionRect.Width = point3.X - point2.X;

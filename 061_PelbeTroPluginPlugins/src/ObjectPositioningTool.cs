@@ -2,14 +2,10 @@ using System;
 using System.Windows;
 using PelbeTro.Utilities;
 using PelbeTro.Utilities.Helpers;
-using PelbeTro.Utilities.Controls;
 using PelbeTro.Project;
 using PelbeTro.Plugin;
 using PelbeTro.Project.Design;
-using PelbeTro.Plugin.Design;
-using PelbeTro.Plugin.Design.Controls;
 using PelbeTro.Design;
-using PelbeTro.Plugin.Plugins.Resources;
 
 namespace PelbeTro.Plugin.Plugins
 {
@@ -94,8 +90,8 @@ namespace PelbeTro.Plugin.Plugins
 			Random r = new Random();
 			
 			// start small
-			temp.Width = Math.Min(entity.Width, mcw * 0.5);
-			temp.Height = Math.Min(entity.Height, mch * 0.5);
+			temp.Width = System.Math.Min(entity.Width, mcw * 0.5);
+			temp.Height = System.Math.Min(entity.Height, mch * 0.5);
 
 			// Grows one unit at a time until either drawn dimension reaches its target, so the
 			// result touches one edge and may fall short on the other. Each step adds 1 to width
