@@ -205,12 +205,11 @@ namespace EditPaper
             while (Paper.Zones.Count > tabControl.Items.Count)
             { AddTabItem(); }
 
-            // Relies on SelectedIndex being a valid zone index. Margins are truncated to whole
-            // numbers here, so 2.7 shows as 2.
+            // Relies on SelectedIndex being a valid zone index.
             rows.Value = Paper.Zones[tabControl.SelectedIndex].Rows.Count;
             columns.Value = Paper.Zones[tabControl.SelectedIndex].Columns.Count;
-            elementHorizontalMargin.Value = (int)Paper.Zones[tabControl.SelectedIndex].Columns.Margin;
-            elementVerticalMargin.Value = (int)Paper.Zones[tabControl.SelectedIndex].Rows.Margin;
+            elementHorizontalMargin.Value = Paper.Zones[tabControl.SelectedIndex].Columns.Margin;
+            elementVerticalMargin.Value = Paper.Zones[tabControl.SelectedIndex].Rows.Margin;
             _locked = false;
 
             // Force the rendering on the content value (to update all paper brushes)
