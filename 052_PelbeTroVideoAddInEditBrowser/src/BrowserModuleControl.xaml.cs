@@ -29,6 +29,9 @@ namespace PelbeTro.Video.AddIn.Edit.Browser
             DataContextChanged += BrowserModuleControl_DataContextChanged;
 
             Loaded += BrowserModuleControl_Loaded;
+            // Drags of browser items start over this control: DragEnter turns them into timeline objects.
+            AllowDrop = true;
+            DragEnter += BrowserModuleControl_DragEnter;
         }
 
         void BrowserModuleControl_DragEnter(object sender, DragEventArgs e)

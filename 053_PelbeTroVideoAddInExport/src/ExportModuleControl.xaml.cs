@@ -18,7 +18,7 @@ using PelbeTro.Video.Controls.ViewModels;
 using PelbeTro.Video.Core;
 using PelbeTro.Video.Project;
 using System.Windows.Data;
-using PelbeTro.Video.Project.Content;
+using static PelbeTro.Video.Project.Content;
 using System.Diagnostics;
 
 namespace PelbeTro.Video.AddIn.Export

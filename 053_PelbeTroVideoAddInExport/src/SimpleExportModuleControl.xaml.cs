@@ -18,7 +18,6 @@ using PelbeTro.Video.Utilities;
 using System.Diagnostics;
 using System.Windows.Threading;
 using System.Security.Permissions;
-using PelbeTro.Video.Core.Export;
 using PelbeTro.Video.Controls.Views;
 using Microsoft.Win32.SafeHandles;
 using PelbeTro.Video.Controls.ViewModels;
@@ -207,7 +206,7 @@ namespace PelbeTro.Video.AddIn.Export
 							binding.Mode = BindingMode.OneWay;
 							// The percentage converter gets the renderer duration read right after
 							// the timeline is built for this title, so each title reports its own
-							// 0 to 100 range.
+							// 0 to 1 range.
 							binding.ConverterParameter = renderer.Duration;
 							binding.Converter = new PositionToPercentConverter();
 

@@ -40,6 +40,17 @@ namespace PelbeTro.Video.Utilities
             }
         }
 
+        /// <summary>
+        /// Drops the actions not started yet; the one running goes on.
+        /// </summary>
+        public void Clear()
+        {
+            lock (_actions)
+            {
+                _actions.Clear();
+            }
+        }
+
         private void Run()
         {
             while (true)
