@@ -13,7 +13,6 @@ using System.Windows.Interop;
 
 using PelbeTro.Video.AddIn.Host.View;
 
-using PelbeTro.Video.Controls.Types;
 using PelbeTro.Video.Controls.ViewModels;
 using PelbeTro.Video.Controls.Views;
 
@@ -24,7 +23,6 @@ using MovieCreator;
 using MovieCreator.Properties;
 using PelbeTro.Video.Project;
 using PelbeTro.Video.Wrapper;
-using PelbeTro.FileManager;
 using PelbeTro.Video.Controls;
 using PelbeTro.Controls;
 using System.Windows.Threading;
@@ -205,7 +203,7 @@ namespace EasyMovieCreator
       private void UpdateMenuItem_Selected(object sender, RoutedEventArgs e)
       {
          WindowInteropHelper interop = new WindowInteropHelper(Application.Current.MainWindow);
-         var update = new MovieCreator.LiveUpdateEx(Settings.Default.SNAPKeyName, interop.Handle);
+         var update = new AlraVik.LiveUpdateEx(Settings.Default.SNAPKeyName, interop.Handle);
          update.OnLiveUpdateManual(1);
       }
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Input;
-using PelbeTro.Video.Utilities.Helpers;
 
 namespace MovieCreator
 {

@@ -6,6 +6,7 @@ using System.Windows.Interop;
 using System.Diagnostics;
 using System.Reflection;
 using System.Globalization;
+using AlraVik;
 
 namespace MovieCreator
 {

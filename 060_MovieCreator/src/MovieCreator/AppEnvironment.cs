@@ -270,7 +270,7 @@ namespace MovieCreator
                     return new BitmapImage(
                         new Uri(
                             "pack://application:,,,/" +
-                            name +
+                            name.Name +
                             ";Component/" +
                             Properties.Settings.Default.StartButtonBackground));
 

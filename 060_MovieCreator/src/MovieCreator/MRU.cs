@@ -44,8 +44,9 @@ namespace MovieCreator
         [SuppressMessage("Microsoft.Reliability", "CA2000:Dispose objects before losing scope", Justification = "All objects are referenced statically.")]
         static MRU()
         {
-            // Command handlers are initialized here
-            CommandHelpers.RegisterCommandHandler(typeof(MRU), ClearRecent = new RoutedCommand("ClearRecent", typeof(MRU)), OnClearRecentCommand);
+            // Command handlers are initialized here. The MRU is no element, so the command is
+            // handled on the menu item that raises it, which carries its MRU as parameter.
+            CommandHelpers.RegisterCommandHandler(typeof(MenuItem), ClearRecent = new RoutedCommand("ClearRecent", typeof(MRU)), OnClearRecentCommand);
         }
 
         /// <summary>
@@ -184,7 +185,8 @@ namespace MovieCreator
                         MinHeight = 40d,
                         VerticalContentAlignment = VerticalAlignment.Stretch
                     },
-                    Command = ClearRecent
+                    Command = ClearRecent,
+                    CommandParameter = this
                 });
             }
         }
@@ -216,9 +218,8 @@ namespace MovieCreator
         /// <param name="e">Even arguments</param>
         private static void OnClearRecentCommand(object sender, ExecutedRoutedEventArgs e)
         {
-            // A direct cast throws on a non-MRU sender before the null check can run; that check
-            // only catches a null sender.
-            var mru = (MRU)sender;
+            // The clear item carries its MRU as the command parameter.
+            var mru = e.Parameter as MRU;
             if (mru != null)
             {
                 mru.OnClearRecent();

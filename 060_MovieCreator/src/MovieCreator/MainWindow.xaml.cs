@@ -23,10 +23,9 @@ using PelbeTro.Video.Controls.Views;
 using PelbeTro.Video.Core;
 using PelbeTro.Video.Project;
 using PelbeTro.Video.Utilities;
-using PelbeTro.IO;
-using MenuStyles;
 using EasyMovieCreator;
 using MovieCreator.NewProjectWizard;
+using AlraVik;
 
 
 namespace MovieCreator
@@ -776,11 +775,11 @@ namespace MovieCreator
 
               Dispatcher.Invoke(DispatcherPriority.Normal, (Action)(() =>
               {
-                progressInfo.Progress = (double)++count / total;
+                progressInfo.Progress = (double)count / total;
               }));
             });
 
-          progressInfo.Progress = (double)++count / total;
+          Dispatcher.Invoke(DispatcherPriority.Normal, (Action)(() => progressInfo.Progress = (double)count / total));
         };
         ProgressDialog progress = new ProgressDialog(action)
         {

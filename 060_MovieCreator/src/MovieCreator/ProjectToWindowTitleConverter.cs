@@ -15,11 +15,11 @@ namespace MovieCreator
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // The format string is the title itself, so braces in the name or value make Format
-            // throw. A null value gives "Name - ".
-            return string.Format(
-                MovieCreator.Properties.Settings.Default.ApplicationName +
-                " - " + value);
+            // The name and the value are arguments of the format, so braces in them are kept as
+            // they are. A null value gives "Name - ".
+            return string.Format("{0} - {1}",
+                MovieCreator.Properties.Settings.Default.ApplicationName,
+                value);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

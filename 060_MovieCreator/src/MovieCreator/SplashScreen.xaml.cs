@@ -1,7 +1,6 @@
 using System;
 using System.Reflection;
 using System.Windows;
-using PelbeTro.Video.Utilities.Helpers;
 
 namespace MovieCreator
 {

@@ -5,9 +5,8 @@ using PelbeTro.Video.Controls;
 using PelbeTro.Video.Controls.Edit;
 
 using PelbeTro.Video.Project;
-using EasyMovieCreator.Models.Content;
+using static EasyMovieCreator.Models.Content;
 using MovieCreator.Properties;
-using PelbeTro.FileManager;
 using PelbeTro.Video.Utilities;
 using EasyMovieCreator.Models;
 

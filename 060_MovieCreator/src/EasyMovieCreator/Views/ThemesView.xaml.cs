@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using PelbeTro.Video.Controls;
 using PelbeTro.Video.Core;
 using PelbeTro.Video.Project;
-using EasyMovieCreator.Models.Content;
+using static EasyMovieCreator.Models.Content;
 using EasyMovieCreator.Models;
 using PelbeTro.Video.Utilities;
 using PelbeTro.Controls;

@@ -2,8 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 
 using PelbeTro.Video.Controls;
-using EasyMovieCreator.Models.Content;
-using PelbeTro.FileManager;
+using static EasyMovieCreator.Models.Content;
 using PelbeTro.Video.Utilities;
 using EasyMovieCreator.Models;
 using PelbeTro.Video.Project;

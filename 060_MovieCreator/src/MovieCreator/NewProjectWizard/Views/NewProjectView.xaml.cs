@@ -10,7 +10,7 @@ namespace MovieCreator.NewProjectWizard.Views
     using PelbeTro.Video.AddIn.Host.View;
     using PelbeTro.Video.Controls.Utilities;
     using PelbeTro.Video.Project;
-    using PelbeTro.Video.Project.Content;
+    using static PelbeTro.Video.Project.Content;
     using PelbeTro.Video.Utilities;
     using MovieCreator.Properties;
 

@@ -1,5 +1,4 @@
 using PelbeTro.Video.AddIn.Host.View;
-using PelbeTro.Video.Controls.Transitions;
 using PelbeTro.Video.Project;
 using PelbeTro.Video.Utilities;
 using System;
