@@ -12,9 +12,9 @@ namespace PelbeTro.Plugin.Barcode
     /// <param name="enumeration">any item in the enum</param>
     /// <param name="sort">true to sort the enums in list</param>
     /// <returns></returns>
-    public static List<T> GetAll(T enumeration, bool sort)
+    public static List<T> GetAll(T enumeration = default(T), bool sort = true)
     {
-      List<T> l_List = (System.Enum.GetValues(enumeration.GetType()) as T[]).ToList();
+      List<T> l_List = (System.Enum.GetValues(enumeration.GetType()) as T[]).Distinct().ToList();
 
       if (sort) 
         l_List.Sort( (a,b)=>a.ToString().CompareTo(b.ToString()));

@@ -2,9 +2,9 @@ using System;
 
 namespace PelbeTro.Plugin.Barcode
 {
-  public class ExceptionHelper
+  public static class ExceptionHelper
   {
-    public static void Trace(System.Exception ex, bool autoBreak)
+    public static void Trace(this System.Exception ex, bool autoBreak)
     {
       for (System.Exception e = ex; e != null; e = e.InnerException)
       {

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Media;
 using PelbeTro.Design;
-using PelbeTro.Plugin.Barcode.Properties;
 
 namespace PelbeTro.Plugin.Barcode.Plugin
 {
