@@ -7,6 +7,7 @@ using System.Globalization;
 
 using PelbeTro.Print;
 using PelbeTro.IO;
+using Path = System.IO.Path;
 
 using PelbeTro.Utilities.Extensions;
 

@@ -151,6 +151,8 @@ namespace PelbeTro.AldeTro
             {
                 PelbeTro.Design.Scene.GestureHandler = Windows7.Multitouch.WPF.Factory.CreateGestureHandler(this);
             }
+
+            CheckSerial();
         }
 
         /// <summary>
@@ -222,7 +224,7 @@ namespace PelbeTro.AldeTro
             Swf.Height = advertising.ActualHeight;
             // Width left for the banner: with columns of 800, 100 and 100 it gets 600; Math.Max
             // keeps it from going negative.
-            Swf.Width = Math.Max(0, advertising.ColumnDefinitions[1].ActualWidth - advertising.ColumnDefinitions[0].ActualWidth - advertising.ColumnDefinitions[2].ActualWidth);
+            Swf.Width = System.Math.Max(0, advertising.ColumnDefinitions[1].ActualWidth - advertising.ColumnDefinitions[0].ActualWidth - advertising.ColumnDefinitions[2].ActualWidth);
 
             // path
             Swf.Path = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), @"Sample Vendor\AldeTro\up1.swf");

@@ -65,6 +65,24 @@ namespace PelbeTro.Controls
         /// </summary>
         public DragAdorner DragAdorner { get; set; }
 
+        /// <summary>
+        /// Raised when selected items start being dragged out, and when that drag is over.
+        /// </summary>
+        public event RoutedEventHandler DragStarted;
+        public event RoutedEventHandler DragEnded;
+
+        /// <summary>
+        /// Raised when an item is double-clicked.
+        /// </summary>
+        public event RoutedEventHandler ItemDoubleClick;
+
+        protected override void OnMouseDoubleClick(MouseButtonEventArgs e)
+        {
+            base.OnMouseDoubleClick(e);
+            if (ItemDoubleClick != null && FindItem(e.OriginalSource as DependencyObject) != null)
+                ItemDoubleClick(this, new RoutedEventArgs());
+        }
+
         protected override void OnPreviewMouseLeftButtonDown(MouseButtonEventArgs e)
         {
             base.OnPreviewMouseLeftButtonDown(e);
@@ -121,6 +139,8 @@ namespace PelbeTro.Controls
             }
 
             GiveFeedback += DragListView_GiveFeedback;
+            if (DragStarted != null)
+                DragStarted(this, new RoutedEventArgs());
             try
             {
                 DragDrop.DoDragDrop(this, data, DragDropEffects.Copy | DragDropEffects.Move);
@@ -133,6 +153,8 @@ namespace PelbeTro.Controls
                     DragAdorner.Child = null;
                     DragAdorner.Visibility = Visibility.Collapsed;
                 }
+                if (DragEnded != null)
+                    DragEnded(this, new RoutedEventArgs());
             }
         }
 

@@ -155,7 +155,7 @@ namespace PelbeTro.Print
 				DocumentManager.Current.Documents.RemoveAt(DocumentManager.Current.CurrentDocument);
 				// The index is clamped after removal; when the last document was removed the count
 				// is zero and the index becomes -1.
-				DocumentManager.Current.CurrentDocument = DocumentManager.Current.CurrentDocument > DocumentManager.Current.Documents.Count
+				DocumentManager.Current.CurrentDocument = DocumentManager.Current.CurrentDocument >= DocumentManager.Current.Documents.Count
 															? DocumentManager.Current.Documents.Count - 1
 															: DocumentManager.Current.CurrentDocument;
 

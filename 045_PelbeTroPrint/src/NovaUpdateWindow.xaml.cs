@@ -91,7 +91,7 @@ namespace PelbeTro.Print
 
 		private void UpdatePercentage()
 		{
-			percentage.Text = String.Format("{0}%", Math.Round(progress.Value / progress.Maximum, 3) * 100);
+			percentage.Text = String.Format("{0}%", System.Math.Round(progress.Value / progress.Maximum, 3) * 100);
 		}
 	}
 }

@@ -18,6 +18,7 @@ using PelbeTro.Project.Extensions;
 using PelbeTro.Utilities.Helpers;
 using PelbeTro.Plugin.Interfaces;
 using PelbeTro.Print.Plugin;
+using Path = System.IO.Path;
 
 namespace PelbeTro.Print {
 	/// <summary>
@@ -123,6 +124,10 @@ namespace PelbeTro.Print {
 
 		public static void LoadDataEditTool(Panel menu, ref double maxLabelWidth) {
 			_plugins.LoadDataEditToolPlugins(menu, ref maxLabelWidth);
+		}
+
+		public static void LoadBitmapEdit(Panel menu) {
+			_plugins.LoadBitmapEditMenu(menu);
 		}
 
 		public static void LoadBitmapEffect(Panel menu) {
@@ -370,7 +375,7 @@ namespace PelbeTro.Print {
 							// Measuring with unlimited space gives the label's natural width
 							// before it is laid out.
 							label.Measure(new System.Windows.Size(double.PositiveInfinity, double.PositiveInfinity));
-							maxLabelWidth = Math.Max(label.DesiredSize.Width, maxLabelWidth);
+							maxLabelWidth = System.Math.Max(label.DesiredSize.Width, maxLabelWidth);
 
 							grid.Children.Add(label);
 							grid.Children.Add(button);

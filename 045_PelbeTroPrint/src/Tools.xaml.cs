@@ -17,7 +17,6 @@ using System.IO;
 using PelbeTro.Plugin;
 using PelbeTro.Utilities.Extensions;
 
-using PelbeTro.FileManager;
 using PelbeTro.Utilities.Helpers;
 using PelbeTro.Photos;
 
@@ -100,6 +99,10 @@ namespace PelbeTro.Print
                );
       
 
+
+            // Text tools take their text from the address database, so they are offered only when
+            // its print set-up plug-in (mailings) is installed.
+            _textFromDatabaseEnabled = PluginStore.FindPlugins(typeof(ISetupPrintCommandPlugin), typeof(PluginAttribute), System.IO.Path.Combine(Environment.CurrentDirectory, "Plugins"), "*.dll").Count > 0;
 
             // Each key in Plugins.UIElements names a panel in controlsPanel, and that key plus
             // "Item" names a menu. Either one may be missing, and each is checked for null on its
@@ -969,7 +972,7 @@ namespace PelbeTro.Print
 
             // The undo step is registered before the photo's effects change, so it holds the state
             // from before the effect.
-            Scene.Current.UndoManager.Register(new EffectAction(_currentPhoto));
+            Scene.Current.UndoManager.Register(new EffectAction(new object[] { _currentPhoto }));
 
             if (effect.Plugin is IEntityInfoPlugin && _currentEntity.SelectionGeometry != null)
             {

@@ -11,7 +11,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Navigation;
 using PelbeTro.Utilities.Helpers;
 using PelbeTro.Utilities;
-using PelbeTro.Utilities.Decorators;
 using PelbeTro.Photos;
 using PelbeTro.Plugin;
 using PelbeTro.Print.Plugin;
@@ -114,6 +113,8 @@ namespace PelbeTro.Print
 				// Subscribed after the binding so the initial selection sync does not trigger a
 				// module switch.
 				documentList.SelectionChanged += new SelectionChangedEventHandler(documentList_SelectionChanged);
+
+				InitAVQ();
 			};
 		}
 
@@ -359,10 +360,10 @@ namespace PelbeTro.Print
 		#region Commands
 		private void SaveExecuted(object sender, ExecutedRoutedEventArgs e)
 		{
-			// A Filename containing ".tmp" counts as never saved and goes through Save As. Save As
-			// sets the name and calls back here, so a chosen name containing ".tmp" reopens the
-			// dialog.
-			if (PrintDocument.Current.Filename.Contains(".tmp"))
+			// A document without a Filename, or with one containing ".tmp", counts as never saved and
+			// goes through Save As. Save As sets the name and calls back here, so a chosen name
+			// containing ".tmp" reopens the dialog.
+			if (string.IsNullOrEmpty(PrintDocument.Current.Filename) || PrintDocument.Current.Filename.Contains(".tmp"))
 			{
 				SaveAsExecuted(sender, e);
 				return;
@@ -726,7 +727,7 @@ namespace PelbeTro.Print
 							string newFile = System.IO.Path.Combine(System.Environment.CurrentDirectory, name);
 
 							// Read the file and save to disk
-							using (Stream readStream = PelbeTro.IO.FileManager.Current.Read(filename, true, ref info))
+							using (Stream readStream = PelbeTro.IO.FileManager.Current.Read(filename, true, out info))
 							{
 								using (System.IO.FileStream stream = new System.IO.FileStream(newFile, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite))
 								{

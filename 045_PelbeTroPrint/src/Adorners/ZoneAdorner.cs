@@ -126,7 +126,7 @@ namespace PelbeTro.Print.Adorners
                                 // The label fills at most two thirds of the panel in either
                                 // direction; for a 300 x 90 panel and 60 x 15 text, factor is
                                 // min(3.33, 4) = 3.33.
-                                double factor = Math.Min(child1.Width * 2 / 3.0 / format.Width, child1.Height * 2 / 3.0 / format.Height);
+                                double factor = System.Math.Min(child1.Width * 2 / 3.0 / format.Width, child1.Height * 2 / 3.0 / format.Height);
                                 // Read in reverse order: the text is centred on the origin,
                                 // scaled, then moved to the panel position, so it stays centred
                                 // for any factor.

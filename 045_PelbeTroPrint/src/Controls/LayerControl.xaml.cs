@@ -41,6 +41,29 @@ namespace PelbeTro.Print.Controls
         /// Depth-first search for the row of an item; only rows already generated can be found, so
         /// items under never-expanded nodes return null.
         /// </summary>
+        /// <summary>
+        /// The tree shows the scene's entities, so an item dragged in it moves the entity: into the
+        /// container it was dropped on, or before or after the entity it was dropped next to.
+        /// </summary>
+        void root_CollectionChanged(object sender, RoutedCollectionChangedEventArgs<ItemsControl> e)
+        {
+            var entity = e.Item.DataContext as PelbeTro.Design.Entity;
+            var target = e.NewParent.DataContext as PelbeTro.Design.Entity;
+            if (entity == null || target == null || entity == target || !(entity.Parent is ContainerEntity))
+                return;
+            var container = (e.NewState == RoutedCollectionChangedEventArgs<ItemsControl>.State.Child ? target : target.Parent) as ContainerEntity;
+            if (container == null)
+                return;
+
+            ((ContainerEntity)entity.Parent).Children.Remove(entity);
+            int index = e.NewState == RoutedCollectionChangedEventArgs<ItemsControl>.State.Child ? container.Children.Count : container.Children.IndexOf(target);
+            if (e.NewState == RoutedCollectionChangedEventArgs<ItemsControl>.State.NextSibbling)
+                index++;
+            container.Children.Insert(index, entity);
+
+            UpdateContent();
+        }
+
         TreeViewItem FindItem(ItemsControl itemsControl, object objectToFind)
         {
             foreach (object item in itemsControl.Items)
@@ -80,7 +103,7 @@ namespace PelbeTro.Print.Controls
                     // Picking a child makes its parent container active before selecting it.
                     Scene.Current.ActiveContainer = (ContainerEntity)entity.Parent;
                 }
-                Core.Designer.CurrentDesigner.SelectionAdorner.Select(entity);
+                Core.Designer.CurrentDesigner.SelectionAdorner.Select(new Design.Entity[] { entity });
             }
         }
 

@@ -31,6 +31,7 @@ using NovaRegister;
 using MitaVik;
 using System.Windows.Data;
 using PelbeTro.Utilities.Helpers;
+using Orientation = System.Windows.Controls.Orientation;
 
 namespace PelbeTro.Print.Core
 {
@@ -380,7 +381,7 @@ namespace PelbeTro.Print.Core
                             {
                                 var newPhoto = obj as Photo;
                                 var realFile = FileManager.Current.Find(newPhoto.Filename);
-                                Scene.Current.UndoManager.Register(new DependencyPropertyAction(new Entity[]{entity},
+                                Scene.Current.UndoManager.Register(new DependencyPropertyAction(entity,
                                     entity.Photo, Entity.PhotoProperty));       
                                 // Only photos from non-local file systems store their file name in
                                 // FillSource.
@@ -480,12 +481,12 @@ namespace PelbeTro.Print.Core
                 // A metafile keeps its aspect ratio with the longer side at 200; if its size is
                 // missing, zero or NaN it falls back to a 200 by 200 square. Example: 400 by 100
                 // gives 200 by 50.
-                if (newMetafile.Viewbox.Child != null && !Double.IsNaN(newMetafile.Viewbox.Child.Width) &&
-                    !Double.IsNaN(newMetafile.Viewbox.Child.Height) && newMetafile.Viewbox.Child.Width > 0 &&
-                    newMetafile.Viewbox.Child.Height > 0)
+                if (newMetafile.Viewbox.Child != null && !Double.IsNaN(((FrameworkElement)newMetafile.Viewbox.Child).Width) &&
+                    !Double.IsNaN(((FrameworkElement)newMetafile.Viewbox.Child).Height) && ((FrameworkElement)newMetafile.Viewbox.Child).Width > 0 &&
+                    ((FrameworkElement)newMetafile.Viewbox.Child).Height > 0)
                 {
-                    var w = newMetafile.Viewbox.Child.Width;
-                    var h = newMetafile.Viewbox.Child.Height;
+                    var w = ((FrameworkElement)newMetafile.Viewbox.Child).Width;
+                    var h = ((FrameworkElement)newMetafile.Viewbox.Child).Height;
                     newMetafile.Width = w > h ? 200 : 200 * w / h;
                     newMetafile.Height = h > w ? 200 : 200 * h / w;
                 }

@@ -207,8 +207,8 @@ namespace PelbeTro.Print.Core
                         fold.Position = new Point(posX + fold.Width / 2, posY + fold.Height / 2);
                         result.Children.Add(fold);
 
-                        result.Width = Math.Max(result.Width, posX + fold.Width);
-                        result.Height = Math.Max(result.Height, posY + fold.Height);
+                        result.Width = System.Math.Max(result.Width, posX + fold.Width);
+                        result.Height = System.Math.Max(result.Height, posY + fold.Height);
 
                         if (zone.Element.FoldsOrientation == Orientation.Vertical)
                             posX += fold.Width + gap;
@@ -228,8 +228,8 @@ namespace PelbeTro.Print.Core
                         fold.Position = new Point(posX + width / 2, posY + height / 2);
                         result.Children.Add(fold);
 
-                        result.Width = Math.Max(result.Width, posX + width);
-                        result.Height = Math.Max(result.Height, posY + height);
+                        result.Width = System.Math.Max(result.Width, posX + width);
+                        result.Height = System.Math.Max(result.Height, posY + height);
                     }
                 }
 
@@ -270,9 +270,9 @@ namespace PelbeTro.Print.Core
                             fold.Position = new Point(posX + addPosX + width / 2, posY + addPosY + height / 2);
                             result.Children.Add(fold);
 
-                            result.Width = Math.Max(result.Width,
+                            result.Width = System.Math.Max(result.Width,
                                 posX + addPosX + width);
-                            result.Height = Math.Max(result.Height, posY + addPosY + height);
+                            result.Height = System.Math.Max(result.Height, posY + addPosY + height);
                         }
                     }
                 }

@@ -212,12 +212,12 @@ namespace PelbeTro.Print.Core
 					//The destination hasn't got a photo
 					if(_destinationEntity.Photo == null)
 					{
-						Scene.Current.UndoManager.Register(new DependencyPropertyAction(new Entity[] { _destinationEntity }, _destinationEntity.Background, Entity.BackgroundProperty));
+						Scene.Current.UndoManager.Register(new DependencyPropertyAction(_destinationEntity, _destinationEntity.Background, Entity.BackgroundProperty));
 					}
 					else
 					{
 						//We change the background, so we replace photos
-						Scene.Current.UndoManager.Register(new DependencyPropertyAction(new Entity[] { _destinationEntity }, _destinationEntity.Photo, Entity.PhotoProperty));
+						Scene.Current.UndoManager.Register(new DependencyPropertyAction(_destinationEntity, _destinationEntity.Photo, Entity.PhotoProperty));
 					}
 
                     _destinationEntity.FillSource = _sourceEntity.FillSource;

@@ -6,6 +6,7 @@ namespace PelbeTro.Print.Dialog
     using System.IO;
     using PelbeTro.Plugin;
     using PelbeTro.Utilities.Shell;
+    using PelbeTro.Controls;
     using PelbeTro.Photos;
     using System.ComponentModel;
 
@@ -131,7 +132,7 @@ namespace PelbeTro.Print.Dialog
                 if (this.IDesigner != null)
                 {
                     // A clone is added so the page item is separate from the listed photo.
-                    this.IDesigner.AddPhotoAt((Plugin.IPhoto)storyPhoto.Clone(), new Point(x + offsetX, y + offsetY));
+                    this.IDesigner.AddPhotoAt((PelbeTro.Plugin.IPhoto)storyPhoto.Clone(), new Point(x + offsetX, y + offsetY));
                 }
 
                 offsetX += 10;

@@ -13,7 +13,6 @@ using PelbeTro.Controls;
 using PelbeTro.Design;
 using PelbeTro.Plugin;
 using PelbeTro.Print.Core;
-using PelbeTro.Print.Entities;
 using PelbeTro.Utilities.Helpers;
 using PelbeTro.Project.Design.Entities;
 
@@ -504,10 +503,10 @@ namespace PelbeTro.Print.Panels
                                                                                                                     // controls at 120 and 140 give a first column of 85
                                                                                                                     // and a minimum expander width of 225.
                                                                                                                     theLabel.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
-                                                                                                                    maxWidth = Math.Max(theLabel.DesiredSize.Width, maxWidth);
+                                                                                                                    maxWidth = System.Math.Max(theLabel.DesiredSize.Width, maxWidth);
 
                                                                                                                     control.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
-                                                                                                                    scdWidth = Math.Max(control.DesiredSize.Width, scdWidth);
+                                                                                                                    scdWidth = System.Math.Max(control.DesiredSize.Width, scdWidth);
 
                                                                                                                     grid.Children.Add(theLabel);
                                                                                                                 }

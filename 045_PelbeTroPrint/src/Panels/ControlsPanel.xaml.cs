@@ -12,12 +12,10 @@ using PelbeTro.Print.Properties;
 using PelbeTro.Print.Core;
 using PelbeTro.Utilities;
 using PelbeTro.Utilities.Helpers;
-using PelbeTro.Utilities.Printing;
 using PelbeTro.Print.Dialog;
 using PelbeTro.Design;
 using PelbeTro.Controls;
 using PelbeTro.Plugin;
-using PelbeTro.Design.PersistableTransform;
 using PelbeTro.Print.Plugin;
 using System.Globalization;
 
@@ -381,7 +379,7 @@ namespace PelbeTro.Print.Panels
                 while (i-- > 0)
                 {
                     int ceiling = i != selectedItems.Length - 1 ? newIndices[i + 1] - 1 : container.Children.Count - 1;
-                    newIndices[i] = Math.Min(container.Children.IndexOf(selectedItems[i]) + 1, ceiling);
+                    newIndices[i] = System.Math.Min(container.Children.IndexOf(selectedItems[i]) + 1, ceiling);
                 }
             }
 
@@ -440,7 +438,7 @@ namespace PelbeTro.Print.Panels
             for (int i = 0; i < selectedItems.Length; i++)
             {
                 int floor = i == 0 ? 0 : newIndices[i - 1] + 1;
-                newIndices[i] = Math.Max(container.Children.IndexOf(selectedItems[i]) - 1, floor);
+                newIndices[i] = System.Math.Max(container.Children.IndexOf(selectedItems[i]) - 1, floor);
             }
 
             foreach (var entity in selectedItems)

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
-using PelbeTro.Context;
 using PelbeTro.Controls;
 using PelbeTro.Design;
 using PelbeTro.Print.Controls;
@@ -13,7 +12,6 @@ using PelbeTro.Project.Design.Entities;
 using PelbeTro.Plugin;
 using PelbeTro.Plugin.Interfaces;
 using System;
-using PelbeTro.Print.Commands;
 using System.Windows.Media.Imaging;
 using PelbeTro.Utilities.Helpers;
 using System.Windows.Media;
@@ -621,10 +619,10 @@ namespace PelbeTro.Print.Panels
                                                 label.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
                                                 Size labelDesiredSize = label.DesiredSize;
 
-                                                firstColumnMinWidth = Math.Max(labelDesiredSize.Width, firstColumnMinWidth);
+                                                firstColumnMinWidth = System.Math.Max(labelDesiredSize.Width, firstColumnMinWidth);
 
                                                 frameworkElement.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
-                                                secondColumnMinWidth = Math.Max(frameworkElement.DesiredSize.Width, secondColumnMinWidth);
+                                                secondColumnMinWidth = System.Math.Max(frameworkElement.DesiredSize.Width, secondColumnMinWidth);
 
                                                 grid.Children.Add(label);
                                                 }
@@ -655,6 +653,8 @@ namespace PelbeTro.Print.Panels
                     scrollviewer.Visibility = menu.Children.Count > 0 ? Visibility.Visible : Visibility.Collapsed;
 
                     Plugins.LoadBitmapEffect(menu, new List<string>() { "cat_adjust" });
+                    Plugins.LoadBitmapEdit(menu);
+                    Plugins.LoadDataEditTool(menu, ref firstColumnMinWidth);
                    
                     // Widths are applied only if at least one label was measured. Only the first
                     // expander is left open; the rest are collapsed, and expanding one closes the

@@ -330,7 +330,7 @@ namespace PelbeTro.Print.Panels
 
         private void ChangeCultureExecuted(object sender, ExecutedRoutedEventArgs e)
         {
-            Settings.Default.Culture = ((System.Globalization.CultureInfo)e.Parameter).Name;
+            Settings.Default.Culture = ((System.Globalization.CultureInfo)((FrameworkElement)e.Parameter).Tag).Name;
             Settings.Default.Save();
             // The choice is only saved. The running UI keeps its current language until the next
             // start.

@@ -1,0 +1,48 @@
+using System;
+using System.Windows;
+using PelbeTro.Print.Core;
+
+namespace PelbeTro.AldeTro
+{
+	/// <summary>
+	/// Welcome screen shown at startup when a Welcome page exists for the culture. A new or opened
+	/// document on it, or a file given on the command line, opens the editor window in its place.
+	/// </summary>
+	public partial class WelcomeWindow : System.Windows.Window
+	{
+		/// <summary>
+		/// The Welcome page of the UI culture (else en-US); null when there is none.
+		/// </summary>
+		public static Uri Url
+		{
+			get { return PelbeTro.Print.WelcomeControl.Url; }
+		}
+
+		public WelcomeWindow()
+		{
+			InitializeComponent();
+			// IconWindow
+			this.Icon = Infos.IconWindow;
+			Title += Infos.GetApplicationName();
+
+			// New and Open on the welcome page bubble up as the New event.
+			AddHandler(PelbeTro.Controls.WelcomeControl.NewEvent, new RoutedEventHandler(welcomeControl_New));
+		}
+
+		private void welcomeControl_New(object sender, RoutedEventArgs e)
+		{
+			LaunchApplication();
+		}
+
+		/// <summary>
+		/// Opens the editor window as the main window and closes the welcome screen.
+		/// </summary>
+		public void LaunchApplication()
+		{
+			Window1 window = new Window1();
+			Application.Current.MainWindow = window;
+			window.Show();
+			Close();
+		}
+	}
+}
