@@ -16,6 +16,7 @@ using PelbeTro.Print.Plugin;
 using PelbeTro.Project;
 using PelbeTro.Utilities;
 using Template.FileSystem;
+using Path = System.IO.Path;
 
 namespace Template
 {
@@ -80,7 +81,7 @@ namespace Template
             {
                 FileSystemInfos infos = null;
                 // Yields null when the read does not return a MemoryStream.
-                return FileManager.Current.Read(FileName, true, ref infos) as MemoryStream;
+                return FileManager.Current.Read(FileName, true, out infos) as MemoryStream;
             }
         }
 
@@ -113,7 +114,7 @@ namespace Template
                 if (_size.Width == 0 && _size.Height == 0)
                 {
                     FileSystemInfos infos = null;
-                    _size =FileManager.Current.GetSize(FileName, true, ref infos);
+                    _size =FileManager.Current.GetSize(FileName, true, out infos);
                 }
                 return _size;
             }
@@ -183,7 +184,7 @@ namespace Template
                     Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.SystemIdle,  (NoArgumentDelegate)delegate
                     {
                         FileSystemInfos infos = null;
-                        Stream stream = FileManager.Current.ReadThumb(FileName, true, ref infos);
+                        Stream stream = FileManager.Current.ReadThumb(FileName, true, out infos);
                         if (stream != null)
                         {
                             BitmapImage img = new BitmapImage();
@@ -193,6 +194,8 @@ namespace Template
                             ImageSource = img;
                             if (infos is DBTemplateFileSystemInfos)
                             {
+                                // The database sizes are in cm; reset, as a reload finds " in" here.
+                                this.SizeUnit = "cm";
                                 Size = SwitchToInch(((DBTemplateFileSystemInfos) infos).Size);
                             }
                             

@@ -7,6 +7,7 @@ using PelbeTro.IO;
 using System.Xml;
 using sd = System.Diagnostics;
 using System.Data.OleDb;
+using Path = System.IO.Path;
 
 namespace Template.FileSystem
 {
