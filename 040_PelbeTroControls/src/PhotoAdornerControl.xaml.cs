@@ -136,9 +136,9 @@ namespace PelbeTro.Controls
                     RasterCollection<RasterCommentMetadata> comments = LeadtoolsHelper.GetMetadatas(LTCodec, currentItem.FileInfo.FullName);
                     LeadtoolsHelper.LoadMetadata(img, comments);
 
-                    // Angle is in hundredths of a degree: -9000 is -90 degrees (left turn). The
-                    // black fill colour covers any area the resample exposes.
-                    RotateCommand rotateCommand = new RotateCommand(-9000, RotateCommandFlags.Resample, new RasterColor(0, 0, 0));
+                    // Angle is in hundredths of a degree: -9000 is -90 degrees (left turn). Resize
+                    // swaps width and height, so the whole photo is kept.
+                    RotateCommand rotateCommand = new RotateCommand(-9000, RotateCommandFlags.Resize | RotateCommandFlags.Resample, new RasterColor(0, 0, 0));
                     rotateCommand.Run(img);
 
                     // Comments are written only when the first, marker-aware load succeeded.
@@ -192,7 +192,7 @@ namespace PelbeTro.Controls
                     RasterCollection<RasterCommentMetadata> comments = LeadtoolsHelper.GetMetadatas(LTCodec, currentItem.FileInfo.FullName);
                     LeadtoolsHelper.LoadMetadata(img, comments);
 
-                    RotateCommand rotateCommand = new RotateCommand(9000, RotateCommandFlags.Resample, new RasterColor(0, 0, 0));
+                    RotateCommand rotateCommand = new RotateCommand(9000, RotateCommandFlags.Resize | RotateCommandFlags.Resample, new RasterColor(0, 0, 0));
                     rotateCommand.Run(img);
 
                     LTCodec.Options.Save.Comments = !withoutMetadata;
