@@ -17,7 +17,12 @@ namespace PelbeTro.Project
     /// </summary>
     public class Paper
     {
-        private static int s_defaultId = 25114;
+        /// <summary>
+        /// Id of the built-in A4 sheet, the fixed fallback paper that callers load by number.
+        /// </summary>
+        private const int BuiltInId = 25114;
+
+        private static int s_defaultId = BuiltInId;
 
         private List<Zone> _zones = new List<Zone>();
 
@@ -103,7 +108,7 @@ namespace PelbeTro.Project
         #region Load
 
         /// <summary>
-        /// The paper with the id, or null. The default paper is never missing.
+        /// The paper with the id, or null. The built-in A4 sheet is never missing.
         /// </summary>
         public static Paper Load(int id)
         {
@@ -114,7 +119,7 @@ namespace PelbeTro.Project
                     return paper;
                 }
             }
-            return id == DefaultId ? CreateDefault() : null;
+            return id == BuiltInId ? CreateDefault() : null;
         }
 
         /// <summary>
@@ -152,7 +157,7 @@ namespace PelbeTro.Project
         }
 
         /// <summary>
-        /// Every paper: the shipped ones, then the user's own. The default paper is added when no
+        /// Every paper: the shipped ones, then the user's own. The built-in A4 sheet is added when no
         /// file holds it.
         /// </summary>
         public static List<Paper> Load()
@@ -176,7 +181,7 @@ namespace PelbeTro.Project
             {
                 papers.AddRange(personal);
             }
-            if (!papers.Exists(delegate(Paper p) { return p.Id == DefaultId; }))
+            if (!papers.Exists(delegate(Paper p) { return p.Id == BuiltInId; }))
             {
                 papers.Insert(0, CreateDefault());
             }
@@ -280,9 +285,9 @@ namespace PelbeTro.Project
         private static Paper CreateDefault()
         {
             Paper paper = new Paper();
-            paper.Id = DefaultId;
+            paper.Id = BuiltInId;
             paper.Title = "A4";
-            paper.Reference = DefaultId.ToString();
+            paper.Reference = BuiltInId.ToString();
             paper.Category = "A4";
             paper.Size = new Size(21.0, 29.7);
             Zone zone = new Zone();
