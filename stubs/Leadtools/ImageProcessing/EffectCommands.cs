@@ -150,15 +150,14 @@ namespace Leadtools.ImageProcessing.Effects
 
         protected override byte[] Process(byte[] s, ref int width, ref int height)
         {
+            int w = width;
             byte[] blur = WithImageSharp(s, width, height, x => x.GaussianBlur(GaussianCommand.Sigma(Radius)));
             double opacity = Opacity / 100.0;
-            byte[] d = (byte[])s.Clone();
-            for (int i = 0; i < d.Length; i++)
+            return PerChannel(s, width, height, (x, y, c) =>
             {
-                if (i % 4 != 3)
-                    d[i] = Clamp(s[i] + (128 + s[i] - blur[i] - s[i]) * opacity);
-            }
-            return d;
+                int i = (y * w + x) * 4 + c;
+                return s[i] + (128 + s[i] - blur[i] - s[i]) * opacity;
+            });
         }
     }
 
@@ -407,16 +406,15 @@ namespace Leadtools.ImageProcessing.Effects
 
         protected override byte[] Process(byte[] s, ref int width, ref int height)
         {
+            int w = width;
             byte[] blur = WithImageSharp(s, width, height, x => x.GaussianBlur(1f));
             // Positive: push away from the blur (up to 4 times the detail); negative: move toward it.
             double amount = Sharpness >= 0 ? Sharpness / 250.0 : Sharpness / 1000.0;
-            byte[] d = (byte[])s.Clone();
-            for (int i = 0; i < d.Length; i++)
+            return PerChannel(s, width, height, (x, y, c) =>
             {
-                if (i % 4 != 3)
-                    d[i] = Clamp(s[i] + (s[i] - blur[i]) * amount);
-            }
-            return d;
+                int i = (y * w + x) * 4 + c;
+                return s[i] + (s[i] - blur[i]) * amount;
+            });
         }
     }
 
