@@ -30,7 +30,7 @@ namespace PelbeTro.ObjectRemover
 
         // Given a specified mask, this function finds the area of te mask
         // (i.e. its number of contained 255 bytes).
-        private int CalcArea(byte[] mask)
+        internal int CalcArea(byte[] mask)
         {
             int area = 0;
             for (int i = 0; i < mask.Length; i++)

@@ -31,12 +31,7 @@ namespace PelbeTro.Wrappers
 			this._limit = limit;
 			this._objectRemover = PelbeTro.ObjectRemover.SmartEraser.Create(pixels, mask, width, height, 1);
 			this._eraser = (SmartEraserObject*)Marshal.AllocHGlobal(sizeof(SmartEraserObject)).ToPointer();
-			this._eraser->PixelsToFill = 0;
-			foreach (byte m in this._objectRemover.Mask)
-			{
-				if (m == 255)
-					this._eraser->PixelsToFill++;
-			}
+			this._eraser->PixelsToFill = this._objectRemover.CalcArea(this._objectRemover.Mask);
 			this._eraser->PixelsLeft = this._eraser->PixelsToFill;
 		}
 

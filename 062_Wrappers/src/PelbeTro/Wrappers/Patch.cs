@@ -54,9 +54,7 @@ namespace PelbeTro.Wrappers {
         /// </summary>
         public void Set(float* fullSourceL, float* fullSourceA, float* fullSourceB, byte* fullMask, int pictWidth, int pictHeight, int i, int j) {
             if (_lines == null)
-                _lines = (int*)ObjectRemoverWrapperCLR.NativeMemory.NativeSpace.Alloc(36);
-            if (_cols == null)
-                _cols = (int*)ObjectRemoverWrapperCLR.NativeMemory.NativeSpace.Alloc(36);
+                Init();
             ClearPatchValues();
 
             _srcL = fullSourceL;
