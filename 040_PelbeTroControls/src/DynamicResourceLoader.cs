@@ -6,7 +6,7 @@ namespace PelbeTro.Controls
     /// Looks up a resource of the running application by key when it is needed, so a skin can
     /// supply it; null when there is none (or no application).
     /// </summary>
-    internal static class DynamicResourceLoader
+    public static class DynamicResourceLoader
     {
         public static object Load(string key)
         {

@@ -221,9 +221,7 @@ namespace PelbeTro.Print
 		// Initialise the AVQ related stuff
 		internal void InitAVQ()
 		{
-			// The startup check passes false, so it stays silent unless updates exist.
-			Update(false); // Software update
-
+			// The startup update check is run by EditControl when it is first shown.
 			NovaRegister.RegisterProduct.Register(Properties.Settings.Default.RegisterURL, Properties.Settings.Default.NovaProductId, Window.GetWindow(this), 1010, 700);
 
 			return;

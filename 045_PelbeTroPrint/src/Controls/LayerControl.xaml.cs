@@ -38,10 +38,6 @@ namespace PelbeTro.Print.Controls
         }
 
         /// <summary>
-        /// Depth-first search for the row of an item; only rows already generated can be found, so
-        /// items under never-expanded nodes return null.
-        /// </summary>
-        /// <summary>
         /// The tree shows the scene's entities, so an item dragged in it moves the entity: into the
         /// container it was dropped on, or before or after the entity it was dropped next to.
         /// </summary>
@@ -64,6 +60,10 @@ namespace PelbeTro.Print.Controls
             UpdateContent();
         }
 
+        /// <summary>
+        /// Depth-first search for the row of an item; only rows already generated can be found, so
+        /// items under never-expanded nodes return null.
+        /// </summary>
         TreeViewItem FindItem(ItemsControl itemsControl, object objectToFind)
         {
             foreach (object item in itemsControl.Items)

@@ -55,6 +55,14 @@ namespace PelbeTro.Design
             get { return _children; }
         }
 
+        /// <summary>
+        /// Puts an element (such as a progress control) among the entity's children.
+        /// </summary>
+        public void AddChild(UIElement child)
+        {
+            Children.Add(child);
+        }
+
         #region Dependency properties
 
         /// <summary>
@@ -103,6 +111,18 @@ namespace PelbeTro.Design
         public static readonly DependencyProperty IsActiveContainerProperty =
             DependencyProperty.Register("IsActiveContainer", typeof(bool), typeof(Entity),
             new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.AffectsRender));
+
+        /// <summary>
+        /// The file name of the fill photo when it comes from a non-local file system (used by the print editor).
+        /// </summary>
+        public static readonly DependencyProperty FillSourceProperty =
+            DependencyProperty.Register("FillSource", typeof(string), typeof(Entity), new PropertyMetadata(null));
+
+        public string FillSource
+        {
+            get { return (string)GetValue(FillSourceProperty); }
+            set { SetValue(FillSourceProperty, value); }
+        }
 
         public string UserName
         {
@@ -627,42 +647,18 @@ namespace PelbeTro.Design
             {
                 UserName = element.GetAttribute("UserName");
             }
-            if (element.HasAttribute("Width"))
-            {
-                Width = ConverterHelper.ParseDouble(element.GetAttribute("Width"));
-            }
-            if (element.HasAttribute("Height"))
-            {
-                Height = ConverterHelper.ParseDouble(element.GetAttribute("Height"));
-            }
+            ReadDouble(element, "Width", WidthProperty);
+            ReadDouble(element, "Height", HeightProperty);
             if (element.HasAttribute("PositionX") && element.HasAttribute("PositionY"))
             {
                 Position = new Point(ConverterHelper.ParseDouble(element.GetAttribute("PositionX")), ConverterHelper.ParseDouble(element.GetAttribute("PositionY")));
             }
-            if (element.HasAttribute("Rotation"))
-            {
-                Rotation = ConverterHelper.ParseDouble(element.GetAttribute("Rotation"));
-            }
-            if (element.HasAttribute("ScaleX"))
-            {
-                ScaleX = ConverterHelper.ParseDouble(element.GetAttribute("ScaleX"));
-            }
-            if (element.HasAttribute("ScaleY"))
-            {
-                ScaleY = ConverterHelper.ParseDouble(element.GetAttribute("ScaleY"));
-            }
-            if (element.HasAttribute("SkewX"))
-            {
-                SkewX = ConverterHelper.ParseDouble(element.GetAttribute("SkewX"));
-            }
-            if (element.HasAttribute("SkewY"))
-            {
-                SkewY = ConverterHelper.ParseDouble(element.GetAttribute("SkewY"));
-            }
-            if (element.HasAttribute("Opacity"))
-            {
-                Opacity = ConverterHelper.ParseDouble(element.GetAttribute("Opacity"));
-            }
+            ReadDouble(element, "Rotation", RotationProperty);
+            ReadDouble(element, "ScaleX", ScaleXProperty);
+            ReadDouble(element, "ScaleY", ScaleYProperty);
+            ReadDouble(element, "SkewX", SkewXProperty);
+            ReadDouble(element, "SkewY", SkewYProperty);
+            ReadDouble(element, "Opacity", OpacityProperty);
             if (element.HasAttribute("ClipToBounds"))
             {
                 ClipToBounds = bool.Parse(element.GetAttribute("ClipToBounds"));
@@ -695,6 +691,17 @@ namespace PelbeTro.Design
                         Photo = LoadPhoto(package, child.GetAttribute("Filename"), child.GetAttribute("Part"));
                         break;
                 }
+            }
+        }
+
+        /// <summary>
+        /// Sets the property from the attribute when the element has it.
+        /// </summary>
+        private void ReadDouble(XmlElement element, string name, DependencyProperty property)
+        {
+            if (element.HasAttribute(name))
+            {
+                SetValue(property, ConverterHelper.ParseDouble(element.GetAttribute(name)));
             }
         }
 

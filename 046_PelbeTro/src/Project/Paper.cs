@@ -38,6 +38,28 @@ namespace PelbeTro.Project
         }
 
         /// <summary>
+        /// Copy of the paper with copies of its zones, so edits to the copy do not reach the paper
+        /// (a new paper is based on a copy of the chosen one, so cancelling leaves it untouched).
+        /// </summary>
+        public Paper Clone()
+        {
+            Paper result = new Paper();
+            result.Id = Id;
+            result.Title = Title;
+            result.Reference = Reference;
+            result.RefSoft = RefSoft;
+            result.Editor = Editor;
+            result.Category = Category;
+            result.Unit = Unit;
+            result.Size = Size;
+            result.Orientation = Orientation;
+            result.RectoVerso = RectoVerso;
+            foreach (Zone zone in Zones)
+                result.Zones.Add(zone.Clone());
+            return result;
+        }
+
+        /// <summary>
         /// Id of the paper a new document starts with.
         /// </summary>
         public static int DefaultId

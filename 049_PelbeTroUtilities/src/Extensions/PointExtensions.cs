@@ -33,5 +33,29 @@ namespace PelbeTro.Utilities.Extensions
         {
             return (point1.X.IsClose(point.X) && point1.Y.IsClose(point.Y));
         }
+
+        /// <summary>
+        /// Both coordinates times the factor.
+        /// </summary>
+        public static Point Multiply(this Point point, double factor)
+        {
+            return new Point(point.X * factor, point.Y * factor);
+        }
+
+        /// <summary>
+        /// The coordinates added one by one.
+        /// </summary>
+        public static Point Add(this Point point1, Point point2)
+        {
+            return new Point(point1.X + point2.X, point1.Y + point2.Y);
+        }
+
+        /// <summary>
+        /// The point halfway between the two points.
+        /// </summary>
+        public static Point Center(this Point point1, Point point2)
+        {
+            return PointHelper.Center(point1, point2);
+        }
     }
 }

@@ -10,12 +10,12 @@ namespace PelbeTro.Utilities.Helpers
         /// </summary>
         public static double PerpDot(Vector vector1, Vector vector2)
         {
-            return vector1.X * vector2.Y - vector1.Y * vector2.X;
+            return vector1.Determinant(vector2);
         }
 
         public static double DotProduct(Vector vector1, Vector vector2)
         {
-            return vector1.X * vector2.X + vector1.Y * vector2.Y;
+            return vector1.Dot(vector2);
         }
 
         /// <summary>
