@@ -10,7 +10,7 @@ namespace PelbeTro.Video.AddIn.Export.YouTube.Views
     public partial class ShareView : UserControl
     {
         /// <summary>
-        /// Its markup holds only an empty Grid; no logic lives here.
+        /// Its markup holds the share-on choices, bound to the shell's view model; no logic lives here.
         /// </summary>
         public ShareView()
         {

@@ -9,7 +9,7 @@ namespace PelbeTro.Video.AddIn.Export.YouTube.Views
     public partial class ShellView : UserControl
     {
         /// <summary>
-        /// Markup is an empty Grid; this just loads it.
+        /// Markup holds the InfosView and the ShareView; this just loads it.
         /// </summary>
         public ShellView()
         {
