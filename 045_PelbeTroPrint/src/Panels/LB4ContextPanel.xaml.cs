@@ -648,13 +648,11 @@ namespace PelbeTro.Print.Panels
                         menu.Children.Add(expander);
                     }
 
-                    // Visibility is decided from the category expanders alone, before plugins add
-                    // theirs to the menu.
-                    scrollviewer.Visibility = menu.Children.Count > 0 ? Visibility.Visible : Visibility.Collapsed;
-
                     Plugins.LoadBitmapEffect(menu, new List<string>() { "cat_adjust" });
                     Plugins.LoadBitmapEdit(menu);
                     Plugins.LoadDataEditTool(menu, ref firstColumnMinWidth);
+
+                    scrollviewer.Visibility = menu.Children.Count > 0 ? Visibility.Visible : Visibility.Collapsed;
                    
                     // Widths are applied only if at least one label was measured. Only the first
                     // expander is left open; the rest are collapsed, and expanding one closes the
