@@ -1,6 +1,8 @@
 using System;
+using System.ComponentModel;
 using System.Reflection;
 using System.Windows;
+using System.Windows.Data;
 using System.Windows.Input;
 using PelbeTro.Print.Plugin;
 using PelbeTro.Project;
@@ -72,9 +74,19 @@ namespace PelbeTro.Print.Dialog
                 Paper paper = (constructor.Invoke(new object[0]) as IPaperPlugin).Execute(CurrentPaper) as Paper;
                 if (paper != null)
                 {
-                    // The list is built again around the returned paper.
+                    // The list is built again around the returned paper, which becomes the current one.
                     Paper.DefaultId = paper.Id;
-                    paperHost.Content = new PaperControl();
+                    PaperControl control = new PaperControl();
+                    paperHost.Content = control;
+                    ICollectionView papers = ((CollectionViewSource)control.Resources["listingPapers"]).View;
+                    foreach (Paper item in papers)
+                    {
+                        if (item.Id == paper.Id)
+                        {
+                            papers.MoveCurrentTo(item);
+                            break;
+                        }
+                    }
                 }
             }
         }
