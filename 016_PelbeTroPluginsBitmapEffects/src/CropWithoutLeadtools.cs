@@ -31,7 +31,7 @@ namespace PelbeTro.Plugins.BitmapEffects
             IsUnionEnabled = false,
             IsRatioOneOneButtonEnabled = false,
             IsFeatherEnabled = false,
-            SelectionMode = InnerSelectionToolMode.None,
+            SelectionMode = InnerSelectionToolMode.OnAfterFilter,
             SelectionOptions = InnerSelectionOptions.None,
             CircleOrSquare = false,
             IsIntersectEnabled = false

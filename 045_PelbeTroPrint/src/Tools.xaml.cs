@@ -737,16 +737,20 @@ namespace PelbeTro.Print
 
                         bool isEditActive = false;
 
-                        // Effects that need an inner selection use the first edit tool in
-                        // Plugins.EditTools and stop there. The effect is then applied when the
-                        // popup closes with OK, or when the tool is deactivated.
+                        // Effects that need an inner selection use the edit tool their parameters
+                        // name in SelectionToolType, else the first one in Plugins.EditTools, and
+                        // stop there. The effect is then applied when the popup closes with OK, or
+                        // when the tool is deactivated.
                         if (effect.Plugin is INeedSelectionAdornerPlugin)
                         {
+                            Type selectionToolType = (effect.Plugin as INeedSelectionAdornerPlugin).InnerSelectionParameters.SelectionToolType;
                             foreach (var group in Plugins.EditTools)
                             {
                                 foreach (var tool in group.Value)
                                 {
                                     Type editType = tool.Key;
+                                    if (selectionToolType != null && editType != selectionToolType)
+                                        continue;
 
                                     ConstructorInfo ctor2 = editType.GetConstructor(new Type[] { typeof(UIElement) });
                                     Tool editTool = ctor2.Invoke(new object[] { ((ContainerEntity)Scene.Current).SelectedItems[0] }) as Tool;
