@@ -72,7 +72,8 @@ namespace PelbeTro.Plugins
       }
       catch (Exception ex)
       {
-        // An application name the service cannot take as a folder name, or a soundtrack file gone.
+        // An application name the service cannot take as a folder name, a soundtrack file gone, or
+        // an upload that did not reach the service.
         MessageBox.Show(this, ex.Message, Title);
         IsEnabled = true;
         return;
@@ -127,6 +128,9 @@ namespace PelbeTro.Plugins
 
       fileSystem.Put(folder + "/album.xml", AlbumXml(photos, sounds));
       Step();
+      // Put reports its own errors and returns either way: the album is published once the service has it.
+      if (!fileSystem.Find(folder + "/album.xml"))
+        throw new IOException("The album was not published.");
     }
 
     /// <summary>
