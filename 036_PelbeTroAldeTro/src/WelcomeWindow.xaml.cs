@@ -42,6 +42,10 @@ namespace PelbeTro.AldeTro
 			Window1 window = new Window1();
 			Application.Current.MainWindow = window;
 			window.Show();
+			// The plug-ins the editor loaded were owned to this window, the main one then (the monitoring
+			// plug-in's window): they go to the editor, or they would close with this one.
+			for (int i = OwnedWindows.Count - 1; i >= 0; i--)
+				OwnedWindows[i].Owner = window;
 			Close();
 		}
 	}
