@@ -707,7 +707,9 @@ namespace PelbeTro.Design
 
         /// <summary>
         /// Copies the photo's file into the package under a name of its own and returns the part
-        /// name, or null when the file cannot be read.
+        /// name, or null when the file cannot be read. A photo read from an opened document's
+        /// package keeps its part name, so that package's mount finds it again once the document
+        /// is saved over its file; a part already copied is shared.
         /// </summary>
         private static string SavePhoto(Package package, string filename)
         {
@@ -717,13 +719,17 @@ namespace PelbeTro.Design
             }
             try
             {
+                string part = filename.StartsWith("!pkg") ? "/" + filename.Substring(filename.IndexOf("://") + 3) : "/Images/" + Guid.NewGuid().ToString("N") + System.IO.Path.GetExtension(filename);
+                if (package.PartExists(new Uri(part, UriKind.Relative)))
+                {
+                    return part;
+                }
                 using (Stream source = OpenPhoto(filename))
                 {
                     if (source == null)
                     {
                         return null;
                     }
-                    string part = "/Images/" + Guid.NewGuid().ToString("N") + System.IO.Path.GetExtension(filename);
                     PackagePart packagePart = package.CreatePart(new Uri(part, UriKind.Relative), "application/octet-stream", CompressionOption.NotCompressed);
                     using (Stream target = packagePart.GetStream(FileMode.Create, FileAccess.Write))
                     {
@@ -760,7 +766,8 @@ namespace PelbeTro.Design
                 string inner = part.TrimStart('/');
                 foreach (FileSystem fs in FileManager.Current.FileSystems)
                 {
-                    if (fs.Name != null && fs.Name.StartsWith("!pkg") && fs.Find(inner))
+                    // Exists answers false for a package without the part's folder, where Find throws.
+                    if (fs.Name != null && fs.Name.StartsWith("!pkg") && FileManager.Current.Exists(fs.Name + "://" + inner))
                     {
                         return new Photo(fs.Name + "://" + inner);
                     }

@@ -1116,6 +1116,16 @@ namespace PelbeTro.Project
                             fs.Write(buf, 0, i);
                         }
                     }
+                    // The package mounts of this file (see Load) read its parts again, so the
+                    // photos read from them are found where the rewritten file holds them.
+                    Uri uri = new Uri(filename);
+                    foreach (FileSystem mount in FileManager.Current.FileSystems.ToArray())
+                    {
+                        if (mount is ZipFileSystem && mount.Uri == uri)
+                        {
+                            FileManager.Current.Assign(mount.Name, new ZipFileSystem(uri));
+                        }
+                    }
                 }
                 this.NeedToSave = false;
                 this.Filename = filename;
