@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Packaging;
 using System.Windows;
@@ -179,6 +180,45 @@ namespace PelbeTro.Project.Design.Entities
                 _textEffect.Update();
             }
         }
+        /// <summary>
+        /// The macro inlines of the text (fields of plug-ins, such as an automatic number or an
+        /// address) rebuild their content, e.g. for the copy being printed. IMacro is declared by
+        /// the rich text edit tool plug-in, so it is found by name, as PluginStore finds plug-ins.
+        /// </summary>
+        public override void UpdateContent()
+        {
+            base.UpdateContent();
+
+            List<DependencyObject> macros = new List<DependencyObject>();
+            FindMacros(_richTextBox.Document, macros);
+            foreach (DependencyObject macro in macros)
+            {
+                macro.GetType().GetInterface("PelbeTro.Plugins.IMacro").GetMethod("UpdateContent").Invoke(macro, null);
+            }
+            if (_textEffect != null)
+            {
+                _textEffect.Update();
+            }
+        }
+
+        /// <summary>
+        /// Collected first, as a macro changing its text changes the document being walked.
+        /// </summary>
+        private static void FindMacros(DependencyObject element, List<DependencyObject> macros)
+        {
+            if (element.GetType().GetInterface("PelbeTro.Plugins.IMacro") != null)
+            {
+                macros.Add(element);
+            }
+            foreach (object child in LogicalTreeHelper.GetChildren(element))
+            {
+                if (child is DependencyObject)
+                {
+                    FindMacros((DependencyObject)child, macros);
+                }
+            }
+        }
+
         /// <summary>
         /// Only text markup is read back: elements of text, brushes and transforms, and inlines of
         /// plug-ins (types of their own deriving from TextElement); no markup extensions.
