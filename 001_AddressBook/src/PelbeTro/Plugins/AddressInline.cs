@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Windows.Controls;
 using System.Windows.Documents;
 
 using PelbeTro.People;
@@ -10,13 +11,71 @@ namespace PelbeTro.Plugins
     /// Run of a rich text that shows the postal address of a mailing's recipient: the person of
     /// MailingsCommand.PersonList for the copy being printed (DocElement.PrintIndex), else the
     /// default person. MailingsCommand looks for it to know whether a document is a mailing. The
-    /// text is rebuilt only by UpdateContent.
+    /// text is rebuilt only by UpdateContent. AddressControl puts it in a text being edited.
     /// </summary>
-    public class AddressInline : Run
+    public class AddressInline : Run, IMacro
     {
+        private bool _editMode;
+        private InlineUIContainer _inlineUIContainer = new InlineUIContainer();
+
         public AddressInline()
         {
             this.UpdateContent();
+        }
+
+        public AddressInline(TextPointer insertionPosition)
+            : base("", insertionPosition)
+        {
+            this.UpdateContent();
+        }
+
+        public InlineUIContainer Content
+        {
+            get
+            {
+                return this._inlineUIContainer;
+            }
+        }
+
+        /// <summary>
+        /// As AutoNumInline: edit mode puts the run in a TextBlock inside Content, in the run's
+        /// place; leaving edit mode puts the run back.
+        /// </summary>
+        public bool EditMode
+        {
+            get
+            {
+                return this._editMode;
+            }
+            set
+            {
+                if (value != this._editMode)
+                {
+                    this._editMode = value;
+                    if (this._editMode)
+                    {
+                        Paragraph parent = this.Parent as Paragraph;
+                        if (parent != null)
+                        {
+                            parent.Inlines.InsertAfter(this, this._inlineUIContainer);
+                            parent.Inlines.Remove(this);
+                            this._inlineUIContainer.Child = new TextBlock(this);
+                        }
+                    }
+                    else
+                    {
+                        Paragraph paragraph = this._inlineUIContainer.Parent as Paragraph;
+                        if (paragraph != null)
+                        {
+                            ((TextBlock)this._inlineUIContainer.Child).Inlines.Clear();
+                            this._inlineUIContainer.Child = null;
+                            paragraph.Inlines.InsertAfter(this._inlineUIContainer, this);
+                            paragraph.Inlines.Remove(this._inlineUIContainer);
+                        }
+                    }
+                    this.UpdateContent();
+                }
+            }
         }
 
         public void UpdateContent()
