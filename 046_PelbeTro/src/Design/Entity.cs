@@ -554,19 +554,37 @@ namespace PelbeTro.Design
 
         /// <summary>
         /// A deep copy made by saving the entity and loading it into a new one of the same type.
+        /// The copy is loaded with undo recording off, as a document is, so copies made for
+        /// printing or pasting record nothing into the undo manager of a scene.
         /// </summary>
         public virtual Entity Clone()
         {
             Entity clone = (Entity)Activator.CreateInstance(GetType());
-            using (MemoryStream stream = new MemoryStream())
+            UndoManager undoManager = UndoManager.Current;
+            bool undoEnabled = undoManager != null && undoManager.IsEnabled;
+            if (undoManager != null)
             {
-                using (Package package = Package.Open(stream, FileMode.Create))
+                undoManager.IsEnabled = false;
+            }
+            try
+            {
+                using (MemoryStream stream = new MemoryStream())
                 {
-                    XmlDocument document = new XmlDocument();
-                    XmlElement element = document.CreateElement(GetType().ToString());
-                    document.AppendChild(element);
-                    Save(package, element);
-                    clone.Load(package, element);
+                    using (Package package = Package.Open(stream, FileMode.Create))
+                    {
+                        XmlDocument document = new XmlDocument();
+                        XmlElement element = document.CreateElement(GetType().ToString());
+                        document.AppendChild(element);
+                        Save(package, element);
+                        clone.Load(package, element);
+                    }
+                }
+            }
+            finally
+            {
+                if (undoManager != null)
+                {
+                    undoManager.IsEnabled = undoEnabled;
                 }
             }
             return clone;
