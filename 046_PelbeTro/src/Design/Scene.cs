@@ -53,6 +53,8 @@ namespace PelbeTro.Design
                     }
                 }
                 _current = value;
+                // Changes are recorded into the undo manager of the scene shown, the one its Undo reads.
+                Utilities.UndoManager.Current = value != null ? value.UndoManager : null;
             }
         }
 
