@@ -2,7 +2,6 @@ namespace PelbeTro.Plugins
 {
     using System;
     using System.Collections.Generic;
-    using System.Windows.Controls;
     using System.Windows.Documents;
     using PelbeTro.Utilities;
 
@@ -12,17 +11,14 @@ namespace PelbeTro.Plugins
     /// line per track with the values separated by " - ". CddbTitle picks the match of that
     /// title, else the first match. While nothing is found the run shows its Field.
     /// </summary>
-    public class CddbInline : Run, IMacro
+    public class CddbInline : MacroRun
     {
-        private bool _editMode;
-        private InlineUIContainer _inlineUIContainer = new InlineUIContainer();
-
         public CddbInline()
         {
         }
 
         public CddbInline(string field, string cddbTitle, TextPointer insertionPosition)
-            : base("", insertionPosition)
+            : base(insertionPosition)
         {
             this.Field = field;
             this.CddbTitle = cddbTitle;
@@ -33,56 +29,7 @@ namespace PelbeTro.Plugins
 
         public string CddbTitle { get; set; }
 
-        public InlineUIContainer Content
-        {
-            get
-            {
-                return this._inlineUIContainer;
-            }
-        }
-
-        /// <summary>
-        /// As AutoNumInline: edit mode puts the run in a TextBlock inside Content, in the run's
-        /// place; leaving edit mode puts the run back.
-        /// </summary>
-        public bool EditMode
-        {
-            get
-            {
-                return this._editMode;
-            }
-            set
-            {
-                if (value != this._editMode)
-                {
-                    this._editMode = value;
-                    if (this._editMode)
-                    {
-                        Paragraph parent = this.Parent as Paragraph;
-                        if (parent != null)
-                        {
-                            parent.Inlines.InsertAfter(this, this._inlineUIContainer);
-                            parent.Inlines.Remove(this);
-                            this._inlineUIContainer.Child = new TextBlock(this);
-                        }
-                    }
-                    else
-                    {
-                        Paragraph paragraph = this._inlineUIContainer.Parent as Paragraph;
-                        if (paragraph != null)
-                        {
-                            ((TextBlock)this._inlineUIContainer.Child).Inlines.Clear();
-                            this._inlineUIContainer.Child = null;
-                            paragraph.Inlines.InsertAfter(this._inlineUIContainer, this);
-                            paragraph.Inlines.Remove(this._inlineUIContainer);
-                        }
-                    }
-                    this.UpdateContent();
-                }
-            }
-        }
-
-        public void UpdateContent()
+        public override void UpdateContent()
         {
             this.Text = this.Field ?? string.Empty;
             if (this.Field == null)

@@ -1,46 +1,13 @@
 using System;
 using System.IO;
 using System.IO.Packaging;
-using System.Windows;
 using PelbeTro.IO;
-using PelbeTro.Project.Design.UndoActions;
-using PelbeTro.Utilities;
 using Xunit;
 
 namespace PelbeTro.Tests
 {
     public class OpenedDocumentTests
     {
-        private class Item : DependencyObject
-        {
-            public static readonly DependencyProperty SizeProperty = DependencyProperty.Register("Size", typeof(double), typeof(Item));
-            public double Size { get { return (double)GetValue(SizeProperty); } set { SetValue(SizeProperty, value); } }
-        }
-
-        [Fact]
-        public void PropertyChangesMadeWhileTheCurrentManagerIsOffRecordNothing()
-        {
-            var manager = new UndoManager();
-            UndoManager.Current = manager;
-            int changes = 0;
-            manager.UndoManagerChanged += sender => changes++;
-            var item = new Item { Size = 1 };
-            var action = new DependencyPropertyAction(item);
-
-            // Document.Load switches the current manager off while it builds the entities.
-            manager.IsEnabled = false;
-            item.Size = 2;
-            action.Register(1.0, Item.SizeProperty);
-            manager.IsEnabled = true;
-            Assert.Empty(manager.UndoList);
-            Assert.Equal(0, changes);
-
-            item.Size = 3;
-            action.Register(2.0, Item.SizeProperty);
-            manager.Undo();
-            Assert.Equal(2.0, item.Size);
-        }
-
         private static void SavePackage(string filename, string document, byte[] photo)
         {
             // As Document.Save: the package is built in memory, then written over the file.

@@ -39,5 +39,29 @@ namespace PelbeTro.Tests
             manager.Redo();
             Assert.Equal(3, item.Size);
         }
+
+        [Fact]
+        public void PropertyChangesMadeWhileTheCurrentManagerIsOffRecordNothing()
+        {
+            var manager = new UndoManager();
+            UndoManager.Current = manager;
+            int changes = 0;
+            manager.UndoManagerChanged += sender => changes++;
+            var item = new Item { Size = 1 };
+            var action = new DependencyPropertyAction(item);
+
+            // Document.Load switches the current manager off while it builds the entities.
+            manager.IsEnabled = false;
+            item.Size = 2;
+            action.Register(1.0, Item.SizeProperty);
+            manager.IsEnabled = true;
+            Assert.Empty(manager.UndoList);
+            Assert.Equal(0, changes);
+
+            item.Size = 3;
+            action.Register(2.0, Item.SizeProperty);
+            manager.Undo();
+            Assert.Equal(2.0, item.Size);
+        }
     }
 }

@@ -560,13 +560,7 @@ namespace PelbeTro.Design
         public virtual Entity Clone()
         {
             Entity clone = (Entity)Activator.CreateInstance(GetType());
-            UndoManager undoManager = UndoManager.Current;
-            bool undoEnabled = undoManager != null && undoManager.IsEnabled;
-            if (undoManager != null)
-            {
-                undoManager.IsEnabled = false;
-            }
-            try
+            WithoutUndo(() =>
             {
                 using (MemoryStream stream = new MemoryStream())
                 {
@@ -579,6 +573,25 @@ namespace PelbeTro.Design
                         clone.Load(package, element);
                     }
                 }
+            });
+            return clone;
+        }
+
+        /// <summary>
+        /// Runs the action with the current undo manager off, so the entities it builds or loads
+        /// record nothing; the manager's state is put back afterwards, also on failure.
+        /// </summary>
+        internal static void WithoutUndo(Action action)
+        {
+            UndoManager undoManager = UndoManager.Current;
+            bool undoEnabled = undoManager != null && undoManager.IsEnabled;
+            if (undoManager != null)
+            {
+                undoManager.IsEnabled = false;
+            }
+            try
+            {
+                action();
             }
             finally
             {
@@ -587,7 +600,6 @@ namespace PelbeTro.Design
                     undoManager.IsEnabled = undoEnabled;
                 }
             }
-            return clone;
         }
 
         #endregion

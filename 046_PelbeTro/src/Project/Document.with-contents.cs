@@ -1183,23 +1183,7 @@ namespace PelbeTro.Project
                             // Undo recording is off while the document is built, as in Scene.Load,
                             // so its entities record nothing into the undo manager of another
                             // scene and no document is marked modified.
-                            PelbeTro.Utilities.UndoManager undoManager = PelbeTro.Utilities.UndoManager.Current;
-                            bool undoEnabled = undoManager != null && undoManager.IsEnabled;
-                            if (undoManager != null)
-                            {
-                                undoManager.IsEnabled = false;
-                            }
-                            try
-                            {
-                                this.LoadDocument(package);
-                            }
-                            finally
-                            {
-                                if (undoManager != null)
-                                {
-                                    undoManager.IsEnabled = undoEnabled;
-                                }
-                            }
+                            PelbeTro.Design.Entity.WithoutUndo(() => this.LoadDocument(package));
                             Application.Current.MainWindow.Cursor = Cursors.Arrow;
                             PelbeTro.Photos.Photo.ForceLargeImage = false;
                             this.Filename = filename;

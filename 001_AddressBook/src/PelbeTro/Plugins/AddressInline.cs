@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Windows.Controls;
 using System.Windows.Documents;
 
 using PelbeTro.People;
@@ -13,72 +12,20 @@ namespace PelbeTro.Plugins
     /// default person. MailingsCommand looks for it to know whether a document is a mailing. The
     /// text is rebuilt only by UpdateContent. AddressControl puts it in a text being edited.
     /// </summary>
-    public class AddressInline : Run, IMacro
+    public class AddressInline : MacroRun
     {
-        private bool _editMode;
-        private InlineUIContainer _inlineUIContainer = new InlineUIContainer();
-
         public AddressInline()
         {
             this.UpdateContent();
         }
 
         public AddressInline(TextPointer insertionPosition)
-            : base("", insertionPosition)
+            : base(insertionPosition)
         {
             this.UpdateContent();
         }
 
-        public InlineUIContainer Content
-        {
-            get
-            {
-                return this._inlineUIContainer;
-            }
-        }
-
-        /// <summary>
-        /// As AutoNumInline: edit mode puts the run in a TextBlock inside Content, in the run's
-        /// place; leaving edit mode puts the run back.
-        /// </summary>
-        public bool EditMode
-        {
-            get
-            {
-                return this._editMode;
-            }
-            set
-            {
-                if (value != this._editMode)
-                {
-                    this._editMode = value;
-                    if (this._editMode)
-                    {
-                        Paragraph parent = this.Parent as Paragraph;
-                        if (parent != null)
-                        {
-                            parent.Inlines.InsertAfter(this, this._inlineUIContainer);
-                            parent.Inlines.Remove(this);
-                            this._inlineUIContainer.Child = new TextBlock(this);
-                        }
-                    }
-                    else
-                    {
-                        Paragraph paragraph = this._inlineUIContainer.Parent as Paragraph;
-                        if (paragraph != null)
-                        {
-                            ((TextBlock)this._inlineUIContainer.Child).Inlines.Clear();
-                            this._inlineUIContainer.Child = null;
-                            paragraph.Inlines.InsertAfter(this._inlineUIContainer, this);
-                            paragraph.Inlines.Remove(this._inlineUIContainer);
-                        }
-                    }
-                    this.UpdateContent();
-                }
-            }
-        }
-
-        public void UpdateContent()
+        public override void UpdateContent()
         {
             List<OlePerson> personList = MailingsCommand.PersonList;
             Person person = personList != null && DocElement.PrintIndex < personList.Count ? personList[DocElement.PrintIndex] : MailingsCommand.DefaultPerson;
