@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using System.Windows.Input;
 using System.Windows.Interop;
 
 using PelbeTro.Video.Capture;
@@ -41,6 +42,14 @@ namespace PelbeTro.Video.AddIn.Capture
         private void Stop_Click(object sender, RoutedEventArgs e)
         {
             StopCapture();
+        }
+
+        /// <summary>
+        /// As the other modules: the main window's wait cursor, set when the module was chosen, goes back to the arrow.
+        /// </summary>
+        private void CaptureModuleControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            Application.Current.MainWindow.Cursor = Cursors.Arrow;
         }
 
         private void CaptureModuleControl_Unloaded(object sender, RoutedEventArgs e)
