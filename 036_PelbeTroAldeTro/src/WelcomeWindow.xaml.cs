@@ -35,9 +35,19 @@ namespace PelbeTro.AldeTro
 		}
 
 		/// <summary>
-		/// Opens the editor window as the main window and closes the welcome screen.
+		/// Opens the editor window as the main window and closes the welcome screen. Called by
+		/// App.OnStartup for a file given at start, before Run has shown this window: the editor
+		/// is then opened once this window is loaded, so Run does not show a closed window.
 		/// </summary>
 		public void LaunchApplication()
+		{
+			if (IsLoaded)
+				OpenEditor();
+			else
+				Loaded += delegate { OpenEditor(); };
+		}
+
+		private void OpenEditor()
 		{
 			Window1 window = new Window1();
 			Application.Current.MainWindow = window;
