@@ -9,7 +9,8 @@ namespace PelbeTro.Plugins
     /// Run that shows CD data looked up on CDDB. Field names what it shows: "Artist", "AlbumTitle",
     /// or the track fields joined by '_' (for example "TrackNumber_TrackTitle"), which give one
     /// line per track with the values separated by " - ". CddbTitle picks the match of that
-    /// title, else the first match. While nothing is found the run shows its Field.
+    /// title, else the first match. When nothing is found the run keeps its text (saved with the
+    /// document); with none, it shows its Field.
     /// </summary>
     public class CddbInline : MacroRun
     {
@@ -31,7 +32,8 @@ namespace PelbeTro.Plugins
 
         public override void UpdateContent()
         {
-            this.Text = this.Field ?? string.Empty;
+            if (string.IsNullOrEmpty(this.Text))
+                this.Text = this.Field ?? string.Empty;
             if (this.Field == null)
                 return;
 

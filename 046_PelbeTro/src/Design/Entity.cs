@@ -786,21 +786,25 @@ namespace PelbeTro.Design
         }
 
         /// <summary>
-        /// The photo is read from the package of the opened document (mounted by the document as a
-        /// "!pkg" file system) when the part is there, else from its original file.
+        /// The "!pkg" mount of the document that Document.Load is reading; null outside a load.
+        /// </summary>
+        internal static string DocumentMount;
+
+        /// <summary>
+        /// The photo is read from the package of the document being opened (mounted by the document
+        /// as a "!pkg" file system), or for a copy from the mount its file names, when the part is
+        /// there; else from its original file.
         /// </summary>
         private static Photo LoadPhoto(Package package, string filename, string part)
         {
             if (!String.IsNullOrEmpty(part))
             {
                 string inner = part.TrimStart('/');
-                foreach (FileSystem fs in FileManager.Current.FileSystems)
+                string mount = DocumentMount ?? (filename.StartsWith("!pkg") ? filename.Substring(0, filename.IndexOf("://")) : null);
+                // Exists answers false for a package without the part's folder, where Find throws.
+                if (mount != null && FileManager.Current.Exists(mount + "://" + inner))
                 {
-                    // Exists answers false for a package without the part's folder, where Find throws.
-                    if (fs.Name != null && fs.Name.StartsWith("!pkg") && FileManager.Current.Exists(fs.Name + "://" + inner))
-                    {
-                        return new Photo(fs.Name + "://" + inner);
-                    }
+                    return new Photo(mount + "://" + inner);
                 }
                 if (String.IsNullOrEmpty(filename) || !File.Exists(filename))
                 {

@@ -1183,7 +1183,17 @@ namespace PelbeTro.Project
                             // Undo recording is off while the document is built, as in Scene.Load,
                             // so its entities record nothing into the undo manager of another
                             // scene and no document is marked modified.
-                            PelbeTro.Design.Entity.WithoutUndo(() => this.LoadDocument(package));
+                            // Photos are read from this document's own mount, not from another
+                            // open document's package that holds a part of the same name.
+                            PelbeTro.Design.Entity.DocumentMount = _pkg;
+                            try
+                            {
+                                PelbeTro.Design.Entity.WithoutUndo(() => this.LoadDocument(package));
+                            }
+                            finally
+                            {
+                                PelbeTro.Design.Entity.DocumentMount = null;
+                            }
                             Application.Current.MainWindow.Cursor = Cursors.Arrow;
                             PelbeTro.Photos.Photo.ForceLargeImage = false;
                             this.Filename = filename;

@@ -3,6 +3,7 @@ using System.Windows.Documents;
 
 using PelbeTro.People;
 using PelbeTro.Project;
+using PelbeTro.Utilities.Helpers;
 
 namespace PelbeTro.Plugins
 {
@@ -10,7 +11,8 @@ namespace PelbeTro.Plugins
     /// Run of a rich text that shows the postal address of a mailing's recipient: the person of
     /// MailingsCommand.PersonList for the copy being printed (DocElement.PrintIndex), else the
     /// default person. MailingsCommand looks for it to know whether a document is a mailing. The
-    /// text is rebuilt only by UpdateContent. AddressControl puts it in a text being edited.
+    /// text is rebuilt only by UpdateContent. AddressControl puts it in a text being edited; there,
+    /// with no person, it shows the label of the plug-in's string table, so it can be seen.
     /// </summary>
     public class AddressInline : MacroRun
     {
@@ -31,7 +33,7 @@ namespace PelbeTro.Plugins
             Person person = personList != null && DocElement.PrintIndex < personList.Count ? personList[DocElement.PrintIndex] : MailingsCommand.DefaultPerson;
             if (person == null)
             {
-                this.Text = string.Empty;
+                this.Text = this.EditMode ? typeof(AddressInline).GetString("addressField") : string.Empty;
                 return;
             }
             // One line each: "Mr John Smith", the address, the P.O. box, "75001 Paris", the country;
