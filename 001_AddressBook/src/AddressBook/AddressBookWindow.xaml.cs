@@ -105,8 +105,10 @@ namespace AddressBook
             switch (tabControlAddressBook.SelectedIndex)
             {
               
-                // The Index tab leaves _listViewCurrent unchanged.
+                // The Index tab brings back the list of its selected inner tab after a search.
                 case 0:
+                    if (_listViewCurrent == listViewSearch && tabControlIndex.SelectedIndex >= 0)
+                        _listViewCurrent = new ListView[] { listViewAll, listViewA, listViewD, listViewG, listViewL, listViewO, listViewR, listViewU, listViewX }[tabControlIndex.SelectedIndex];
                     break;
 
                 case 1:
@@ -627,6 +629,8 @@ namespace AddressBook
         /// <param name="e"></param>
         public void buttonDefSender_Click(object sender, RoutedEventArgs e)
         {
+            if (_listViewCurrent.SelectedItem == null)
+                return;
             // Sender par défaut.
             OlePerson olePerson = null;
             // Rechercher si il en existe un.
