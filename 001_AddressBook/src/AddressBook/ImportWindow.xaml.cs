@@ -114,7 +114,7 @@ namespace AddressBook
                     // Counts the quotes seen so far, including the opening one. An escaped "" pair
                     // makes the count even, so the pair cannot end the field.
                     int s1 = 1;
-                    while (a < strlen)
+                    while (a <= strlen)
                     {
                         int s2 = s.IndexOf('"', a);
                         if (s2 == -1)
