@@ -212,10 +212,12 @@ namespace AddressBook
       {
         // Memorize picture in database
         FileInfo file = new FileInfo(dlgOpenImage.FileName);
-        FileStream fs = file.OpenRead();
-        // The whole file is kept in memory and written to the database as the logo on OK.
-        byteLogoArray = new byte[fs.Length];
-        int n = fs.Read(byteLogoArray, 0, (int)fs.Length);
+        using (FileStream fs = file.OpenRead())
+        {
+          // The whole file is kept in memory and written to the database as the logo on OK.
+          byteLogoArray = new byte[fs.Length];
+          int n = fs.Read(byteLogoArray, 0, (int)fs.Length);
+        }
 
         BitmapImage image = new BitmapImage(new Uri(dlgOpenImage.FileName));
         ImageBrush ib = new ImageBrush(image);
@@ -242,9 +244,11 @@ namespace AddressBook
       {
         // Memorize picture in database
         FileInfo file = new FileInfo(dlgOpenImage.FileName);
-        FileStream fs = file.OpenRead();
-        bytePhotoArray = new byte[fs.Length];
-        int n = fs.Read(bytePhotoArray, 0, (int)fs.Length);
+        using (FileStream fs = file.OpenRead())
+        {
+          bytePhotoArray = new byte[fs.Length];
+          int n = fs.Read(bytePhotoArray, 0, (int)fs.Length);
+        }
 
         BitmapImage image = new BitmapImage(new Uri(dlgOpenImage.FileName));
         ImageBrush ib = new ImageBrush(image);
