@@ -18,8 +18,8 @@ namespace PelbeTro.Plugins
         public AutoNumProperty()
         {
             InitializeComponent();
-            // On load the boxes show the shared defaults, whether or not a number is bound.
-            this.Loaded += delegate { start.Value = AutoNumControl.Start; step.Value = AutoNumControl.Step; digit.Value = AutoNumControl.Digit; };
+            // On load the boxes show the bound number's values, or the shared defaults when none is bound.
+            this.Loaded += delegate { OnAutoNumChanged(null, this.AutoNumInline); };
         }
         public static readonly DependencyProperty AutoNumInlineProperty = DependencyProperty.Register("AutoNumInline", typeof(AutoNumInline), typeof(AutoNumProperty), new UIPropertyMetadata(null, new PropertyChangedCallback(OnAutoNumChanged)));
 
