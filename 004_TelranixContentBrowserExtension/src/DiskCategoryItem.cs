@@ -86,6 +86,7 @@ namespace Telranix.ContentBrowser.Extension
             if (_searchIndex == null)
             {
                 if (IsESDVersion && !basepath.ToLower().Contains("layouts - blanks\\en-us"))
+                lock (searchIndexDict)
                 {
                     bool isdefaultpath = true;
                     if(this.Path.ToLower() == basepath.ToLower())
@@ -196,6 +197,7 @@ namespace Telranix.ContentBrowser.Extension
                     if (_searchIndex == null)
                     {
                         if (IsESDVersion)
+                        lock (searchIndexDict)
                         {
                             if (searchIndexDict.Count == 0)
                             {
@@ -231,6 +233,8 @@ namespace Telranix.ContentBrowser.Extension
 
                     // If no index could be found for this node, _searchIndex is still null at this
                     // point.
+                    if (_searchIndex != null)
+                    {
                     SearchResult<SearchItemIntId> srs = _searchIndex.QueryItemsBySearchExpression(keyword);
 
                     // Index ids may start at 0 or 1 depending on the subclass. With base 1, id 1
@@ -248,6 +252,8 @@ namespace Telranix.ContentBrowser.Extension
                         {
                             Welridex.CSReportError.ReportError("Search index is out of range. Content path: " + this.Path);
                         }
+                    }
+
                     }
 
                     // Blank layouts also match on the item name, adding only items that are not
@@ -331,7 +337,14 @@ namespace Telranix.ContentBrowser.Extension
             AsynLoadSearchIndexDelegate del = ar.AsyncDelegate as AsynLoadSearchIndexDelegate;
             // EndInvoke is required to complete the BeginInvoke call and to surface any exception
             // the load threw.
-            del.EndInvoke(iar);
+            try
+            {
+                del.EndInvoke(iar);
+            }
+            catch (Exception)
+            {
+                Welridex.CSReportError.ReportError("Search index load failed. Content path: " + this.Path);
+            }
         }
 
         protected virtual int GetSearchIndexBase()
@@ -505,8 +518,8 @@ namespace Telranix.ContentBrowser.Extension
         }
 
         /// <summary>
-        /// Stored indexes are 1-based, matching ContentIndex. In ESD layouts the stored index is
-        /// used directly with no -1. An index out of range ends marking for the rest of that node.
+        /// Stored indexes are 1-based, matching ContentIndex, in ESD layouts as elsewhere. An
+        /// index out of range ends marking for the rest of that node.
         /// </summary>
         private void MarkFavoriteFlag(Dictionary<string, List<int>> favorateMap)
         {
@@ -528,8 +541,8 @@ namespace Telranix.ContentBrowser.Extension
                                 //DataPack calls GetContentCategoryList with ESD version, so there's no way
                                 //to tell if it's DataPackCategoryItem. Unfortunately, need use a different
                                 //method to decide if it's Template/Layout
-                                if (basepath.ToLower().Contains("layouts")) //Layout is different
-                                    (this.ContentChildren[idx] as DiskContentItem).IsFavorite = true;
+                                if (basepath.ToLower().Contains("layouts")) //Layout also stores the 1-based ContentIndex
+                                    (this.ContentChildren[idx - 1] as DiskContentItem).IsFavorite = true;
                                 else
                                     (this.ContentChildren[idx - 1] as DiskContentItem).IsFavorite = true;
                             }

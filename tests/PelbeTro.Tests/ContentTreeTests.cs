@@ -39,5 +39,47 @@ namespace PelbeTro.Tests
                 Directory.Delete(folder, true);
             }
         }
+
+        // An ESD layouts tree (its folder name holds "layouts") with one category of three items.
+        private static TemplateCategoryItem LoadEsdLayouts(string folder)
+        {
+            File.WriteAllText(Path.Combine(folder, "ContentTree.xml"),
+                "<tree><category name=\"Layouts\">" +
+                "<category name=\"Cards\" path=\"Cards.lax\" hascontent=\"1\">" +
+                "<image name=\"a\"/><image name=\"b\"/><image name=\"c\"/></category>" +
+                "</category></tree>");
+            var root = new TemplateCategoryItem();
+            root.IsESDVersion = true;
+            root.LoadContentTree(Path.Combine(folder, "ContentTree.xml"));
+            return root;
+        }
+
+        [Fact]
+        public void EsdLayoutFavoritesComeBackOnTheSavedItemsAndSearchWithoutIndexFindsNothing()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "Layouts-" + System.Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                string favorites = Path.Combine(folder, "favorites.xml");
+                var root = LoadEsdLayouts(folder);
+                root.LoadFavorites(favorites);
+                var items = root.CategoryChildren[0].ContentChildren.Cast<DiskContentItem>().ToList();
+                items[0].IsFavorite = true;
+                items[2].IsFavorite = true;
+                root.SaveFavorites();
+
+                var reloaded = LoadEsdLayouts(folder);
+                reloaded.LoadFavorites(favorites);
+                Assert.Equal(new[] { true, false, true }, reloaded.CategoryChildren[0].ContentChildren.Cast<DiskContentItem>().Select(i => i.IsFavorite));
+
+                // No ContentTree_index.dat lies beside the tree.
+                Assert.Empty(reloaded.GetSearchResult("a"));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
     }
 }
