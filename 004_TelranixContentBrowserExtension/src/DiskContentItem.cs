@@ -210,7 +210,7 @@ namespace Telranix.ContentBrowser.Extension
 
         /// <summary>
         /// Converts through LEADTOOLS and re-encodes to PNG so WPF can decode the result. On
-        /// failure it returns an empty, uninitialised BitmapImage rather than null.
+        /// failure it returns null.
         /// </summary>
         protected static BitmapImage GetBitmapFromLeadTool(byte[] imageData)
         {
@@ -242,7 +242,7 @@ namespace Telranix.ContentBrowser.Extension
             catch (Exception ex)
             {
                 ex.ToString();
-                return bmpImage;
+                return null;
             }
 
             return bmpImage;
@@ -267,7 +267,7 @@ namespace Telranix.ContentBrowser.Extension
                 catch (Exception ex)
                 {
                     ex.ToString();
-                    return image;
+                    return null;
                 }
             }
             return image;
