@@ -32,21 +32,20 @@ public class LimitListBoxSelection
         // _suspendEvent ignores the re-entrant calls caused by deselecting items below.
         if (_list.SelectedItems.Count > _maxCount && !_suspendEvent)
         {
-            List<ListBoxItem> itemsSelected = new List<ListBoxItem>();
+            List<object> itemsSelected = new List<object>();
             this._suspendEvent = true;
 
             //take the later seleted items
             for (int i = _maxCount; i <= _list.SelectedItems.Count - 1; i++)
             {
-                // Returns null for items that have no generated container, and setting IsSelected
-                // on that null throws.
-                ListBoxItem itemSelected = _list.ItemContainerGenerator.ContainerFromItem(_list.SelectedItems[i]) as ListBoxItem;
-                itemsSelected.Add(itemSelected);
+                // Items scrolled out of view may have no generated container, so the data items
+                // are collected and deselected through SelectedItems.
+                itemsSelected.Add(_list.SelectedItems[i]);
             }
 
-            foreach (ListBoxItem item in itemsSelected)
+            foreach (object item in itemsSelected)
             {
-                item.IsSelected = false;
+                _list.SelectedItems.Remove(item);
             }
             this._suspendEvent = false;
         }
