@@ -337,6 +337,8 @@ namespace PAShell.Feature.Browser
                     }
                     catch (Exception)
                     {
+                        if (!File.Exists(strTmpFile))
+                            throw;
                     }
                 }
             }
@@ -653,7 +655,8 @@ namespace PAShell.Feature.Browser
 
             // Completed is attached before Freeze because a frozen storyboard can no longer be
             // modified.
-            sb.Freeze();
+            if (sb.CanFreeze)
+                sb.Freeze();
 
             this._animationLayer.Children.Add(img);
             sb.Begin();
