@@ -75,10 +75,10 @@ namespace PAShell.Feature.ElementSkater
 
             Vector offset = snapshotCurrent.Position - snapshotOriginal.Position;
             // On the first tick the queue holds only the current snapshot, so the time difference
-            // is 0 and the division yields NaN or infinity.
+            // is 0 and the speed is reported as zero.
             double timeOffset = (snapshotCurrent.Tick - snapshotOriginal.Tick).TotalSeconds;
 
-            InternalChangeSpeed(new Vector(offset.X / timeOffset, offset.Y / timeOffset));
+            InternalChangeSpeed(timeOffset > 0 ? new Vector(offset.X / timeOffset, offset.Y / timeOffset) : new Vector(0, 0));
             InternalChangeOffset(new Vector(ptCurrent.X - _ptStart.X, ptCurrent.Y - _ptStart.Y));
         }
 
