@@ -236,12 +236,18 @@ namespace PAShell.PASystem
                     RegistryKey regDeveloperSettingsKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(path, false);
                     if (regDeveloperSettingsKey != null)
                     {
-                        // GetValueKind throws if the value is missing. Unlike the string getter,
-                        // this call is not wrapped in a try block.
-                        Microsoft.Win32.RegistryValueKind kind = regDeveloperSettingsKey.GetValueKind(subKey);
-                        if (kind == Microsoft.Win32.RegistryValueKind.DWord)
+                        // GetValueKind throws if the value is missing. As in the string getter,
+                        // this call is wrapped in a try block.
+                        try
                         {
-                            num = (int)regDeveloperSettingsKey.GetValue(subKey);
+                            Microsoft.Win32.RegistryValueKind kind = regDeveloperSettingsKey.GetValueKind(subKey);
+                            if (kind == Microsoft.Win32.RegistryValueKind.DWord)
+                            {
+                                num = (int)regDeveloperSettingsKey.GetValue(subKey);
+                            }
+                        }
+                        catch (Exception)
+                        {
                         }
                     }
                 }
