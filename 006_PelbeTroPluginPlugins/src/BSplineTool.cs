@@ -92,8 +92,8 @@ namespace PelbeTro.Plugin.Plugins
 
                 // Undo is off while the new path's properties are set, so those setters leave no
                 // undo steps; the single AddAction below covers the whole creation.
-                bool saveUndoEnabled = scene.UndoManager.IsEnabled;
-                scene.UndoManager.IsEnabled = false;
+                bool saveUndoEnabled = scene != null && scene.UndoManager.IsEnabled;
+                if (scene != null) scene.UndoManager.IsEnabled = false;
 
                 Project.Design.Entities.Path path = new Project.Design.Entities.Path();
                 path.Width = pg.Bounds.Width;
@@ -102,7 +102,7 @@ namespace PelbeTro.Plugin.Plugins
                 path.PathGeometry = pg;
                 path.Background = Project.Design.Entities.Shape.DefaultBackground.CloneCurrentValue();
 
-                scene.UndoManager.IsEnabled = saveUndoEnabled;
+                if (scene != null) scene.UndoManager.IsEnabled = saveUndoEnabled;
 
                 if (scene != null)
                 {
@@ -112,8 +112,8 @@ namespace PelbeTro.Plugin.Plugins
                     path.Rotation += scene.Rotation * scene.ScaleX * scene.ScaleY -
                                         scene.ActiveContainer.Rotation * scene.ActiveContainer.ScaleX * scene.ActiveContainer.ScaleY;
 
-                    path.ScaleX *= scene.ScaleX * scene.ActiveContainer.ScaleX;
-                    path.ScaleY *= scene.ScaleY * scene.ActiveContainer.ScaleY;
+                    path.ScaleX *= scene.ScaleX / scene.ActiveContainer.ScaleX;
+                    path.ScaleY *= scene.ScaleY / scene.ActiveContainer.ScaleY;
 
                     var transform = AdornedElement.TransformToVisual(scene.ActiveContainer);
 
