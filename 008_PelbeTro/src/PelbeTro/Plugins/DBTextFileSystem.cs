@@ -101,7 +101,7 @@ namespace PelbeTro.Plugins
                         // The recursive call resolves path + "/" + name again from the root. The
                         // same thread re-enters Lock, which Monitor allows.
                         if (recursion)
-                            result.AddRange(GetPath(path + "/" + name, recursion));
+                            result.AddRange(GetPath((path == "." ? "" : path) + "/" + name, recursion));
                     }
                 }
                 return result;
@@ -246,6 +246,8 @@ namespace PelbeTro.Plugins
                     for (int iVar = 0; iVar < 4; iVar++)
                     {
                         int index2 = val.IndexOf('#', index + 1);
+                        if (index2 < 0)
+                            break;
                         string Texte = "";
                         if (index2 >= 0)
                         {
