@@ -390,11 +390,11 @@ namespace EditPaper
         {
             SimplifyPaper();
             Paper.Title = paperName.Text;
-            // A new paper takes its id again at save time from the last entry of the list. An
+            // A new paper takes its id again at save time, after the highest id of the list. An
             // edited paper keeps its id and replaces the entry with that id, which moves it to the
             // end of the list.
             if (_papers.Any() && !_modifyPaper)
-            { Paper.Id = _papers[_papers.Count - 1].Id + 1; }
+            { Paper.Id = _papers.Max(p => p.Id) + 1; }
 
             if (_modifyPaper)
             { _papers.Remove(_papers.FirstOrDefault(c => c.Id == Paper.Id));
