@@ -126,7 +126,7 @@ namespace EditPaper.Adorners
                 }
                 if (i == 3)
                 {
-                    _editBoxes[i].Value = Paper.Size.Height - Paper.Zones[SelectedZone].Positions[0].Y - Paper.Zones[SelectedZone].Element.Size.Height;
+                    _editBoxes[i].Value = Paper.Size.Height - Paper.Zones[SelectedZone].Positions[0].Y - (Paper.Zones[SelectedZone].Element.Size.Height * Paper.Zones[SelectedZone].Rows.Count + Paper.Zones[SelectedZone].Rows.Margin * (Paper.Zones[SelectedZone].Rows.Count - 1));
                 }
                 if (i == 4)
                 {
@@ -134,7 +134,7 @@ namespace EditPaper.Adorners
                 }
                 if (i == 5)
                 {
-                    _editBoxes[i].Value = Paper.Size.Width - Paper.Zones[SelectedZone].Positions[0].X - Paper.Zones[SelectedZone].Element.Size.Width;
+                    _editBoxes[i].Value = Paper.Size.Width - Paper.Zones[SelectedZone].Positions[0].X - (Paper.Zones[SelectedZone].Element.Size.Width * Paper.Zones[SelectedZone].Columns.Count + Paper.Zones[SelectedZone].Columns.Margin * (Paper.Zones[SelectedZone].Columns.Count - 1));
                 }
                 _editBoxes[i].ValueChanged += new RoutedPropertyChangedEventHandler<double>(editBox_ValueChanged);
                 AddVisualChild(_editBoxes[i]);
@@ -175,7 +175,7 @@ namespace EditPaper.Adorners
             _editBoxes[4].Value = Paper.Zones[SelectedZone].Positions[0].X;
             _editBoxes[5].Value = (Paper.Size.Width - Paper.Zones[SelectedZone].Positions[0].X - (Paper.Zones[SelectedZone].Element.Size.Width * Paper.Zones[SelectedZone].Columns.Count + Paper.Zones[SelectedZone].Columns.Margin * (Paper.Zones[SelectedZone].Columns.Count - 1)));
             _locked = false;
-            this.InvalidateArrange();
+            this.InvalidateVisual();
         }
 
         /// <summary>
