@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml;
 
 namespace PelbeTro.IO
@@ -120,28 +121,35 @@ namespace PelbeTro.IO
       // The cast fails on any child that is not an element, such as a comment or text node.
       foreach (XmlElement element in documentElement.ChildNodes)
       {
-        // Folders are always added, even when only files were asked for; searchPattern and
-        // includeDirs are not applied.
+        // Folders are added only when they were asked for and their name fits searchPattern.
         if (element.Name == "fileSet" && element.HasAttribute("name"))
         {
           string attribute = element.GetAttribute("name");
-          list.Add(attribute);
+          if (includeDirs && MatchesSearchPattern(attribute, searchPattern))
+            list.Add(attribute);
           if (searchOption != SearchOption.TopDirectoryOnly)
           {
-            // Entries found deeper down are added by their bare names, with no parent folder in
-            // front.
-            list.AddRange(InternalGetFileDirectoryNames(path + Path.DirectorySeparatorChar + attribute, userPathOriginal + Path.DirectorySeparatorChar + attribute, searchPattern, includeFiles, includeDirs, searchOption));
+            // Entries found deeper down are added with their parent folder in front.
+            foreach (string name in InternalGetFileDirectoryNames(path + Path.DirectorySeparatorChar + attribute, userPathOriginal + Path.DirectorySeparatorChar + attribute, searchPattern, includeFiles, includeDirs, searchOption))
+              list.Add(attribute + Path.DirectorySeparatorChar + name);
           }
         }
         else if (includeFiles && element.Name == "file" && element.HasAttribute("name"))
         {
-          list.Add(element.GetAttribute("name"));
+          if (MatchesSearchPattern(element.GetAttribute("name"), searchPattern))
+            list.Add(element.GetAttribute("name"));
         }
       }
       // Sorting happens at each level, so one recursive call returns its names sorted in one
       // block.
       list.Sort();
       return list.ToArray();
+    }
+
+    private static bool MatchesSearchPattern(string name, string searchPattern)
+    {
+      string regex = "^" + Regex.Escape(searchPattern).Replace("\\*", ".*").Replace("\\?", ".") + "$";
+      return searchPattern == "*.*" || Regex.IsMatch(name, regex, RegexOptions.IgnoreCase);
     }
 
     public DirectoryInfo CreateDirectory(string path)
@@ -202,7 +210,7 @@ namespace PelbeTro.IO
       }
       catch (WebException webEx)
       {       
-        // Only a 404 is reported, as a not-found exception; all other failures are ignored.
+        // A 404 is reported as a not-found exception; all other web failures are passed on.
         if (webEx.Status == WebExceptionStatus.ProtocolError)
         {
           HttpWebResponse webResponse2 = (HttpWebResponse) webEx.Response;
@@ -212,9 +220,11 @@ namespace PelbeTro.IO
               string.Format("Impossible de trouver une partie du chemin d'accès '{0}'.", userPath));
           }
         }
+        throw;
       }
       catch (Exception)
       {
+        throw;
       }    
     }
 
@@ -324,9 +334,11 @@ namespace PelbeTro.IO
       }
       catch (WebException)
       {
+        throw;
       }
       catch (Exception)
       {
+        throw;
       }
     }
 
@@ -357,9 +369,11 @@ namespace PelbeTro.IO
       }
       catch (WebException)
       {
+        throw;
       }
       catch (Exception)
       {
+        throw;
       }
     }
 
