@@ -21,14 +21,14 @@ namespace Welridex
 	    {
 	    	public uint dwOemId;
 	    	public uint dwPageSize;
-	    	public uint lpMinimumApplicationAddress;
-	    	public uint lpMaximumApplicationAddress;
-	    	public uint dwActiveProcessorMask;
+	    	public IntPtr lpMinimumApplicationAddress;
+	    	public IntPtr lpMaximumApplicationAddress;
+	    	public UIntPtr dwActiveProcessorMask;
 	    	public uint dwNumberOfProcessors;
 	    	public uint dwProcessorType;
 	    	public uint dwAllocationGranularity;
-	    	public uint dwProcessorLevel;
-	    	public uint dwProcessorRevision;
+	    	public ushort dwProcessorLevel;
+	    	public ushort dwProcessorRevision;
 
 	    }
 
@@ -217,9 +217,9 @@ namespace Welridex
 
 			    try
 			    {
-				    // FileMode.Create truncates the same file that ReportError appends to, so
-				    // every error entry logged before this call is lost.
-				    fs = new FileStream(strErrorFilePath, FileMode.Create, FileAccess.Write);
+				    // FileMode.Append keeps the error entries that ReportError logged to the
+				    // same file before this call.
+				    fs = new FileStream(strErrorFilePath, FileMode.Append, FileAccess.Write);
 				    sw = new StreamWriter(fs, Encoding.Unicode);
 
 				    sw.WriteLine("System Information\r\n---------------------\r\n");
@@ -734,15 +734,15 @@ namespace Welridex
 			{
 				// Instead of asserting all the time for special permissions
 				// I just use this approach.  I let the current process
-				// resposnd if it already has it loaded.  Otherwise, we load it.
+				// resposnd if it already has it loaded.  Otherwise, we read it from the system folder.
 				foreach( ProcessModule CurrModule in proc.Modules )
 				{
 					// The module name is compared exactly, case included, so "COMCTL32.DLL" would
 					// not match "comctl32.dll".
 					if( strDllName == CurrModule.ModuleName )
 					{
-						// This is the file version string, for example "6.10.19041.1110", a
-						// different source from the assembly version used in the fallback.
+						// This is the file version string, for example "6.10.19041.1110", the
+						// same source the fallback reads.
 						strDllVersion = CurrModule.FileVersionInfo.FileVersion.ToString();
 						bFound = true;
 						break;
@@ -752,10 +752,10 @@ namespace Welridex
 
 				if(!bFound) // Make sure we are not duplicating it again.
 				{
-					System.Reflection.Assembly pDllAssembly = 
-						System.Reflection.Assembly.Load(strDllName);
+					FileVersionInfo pDllVersionInfo = 
+						FileVersionInfo.GetVersionInfo(Path.Combine(Environment.SystemDirectory, strDllName));
 
-					strDllVersion = pDllAssembly.GetName().Version.ToString();
+					strDllVersion = pDllVersionInfo.FileVersion;
 
 					if (strDllVersion != null)
 						bFound = true;
