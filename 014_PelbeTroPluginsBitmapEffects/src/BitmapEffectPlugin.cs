@@ -138,6 +138,7 @@ namespace PelbeTro.Plugins.BitmapEffects
 			// At 32 bits per pixel the rows need no padding, so the result copies back as one
 			// contiguous block of the same size.
 			Marshal.Copy(image.Data, pixels, 0, width * height * 4);
+			image.Dispose();
 		}
 
 		void command_Progress(object sender, RasterCommandProgressEventArgs e)
