@@ -76,6 +76,12 @@ namespace PelbeTro.Plugins.BitmapEffects
             return (byte)(x + (((y - x) * s) >> 8));
         }
 
+        private byte DoPremultipliedAlpha(byte x, byte y, byte s)
+        {
+            // y is already multiplied by its alpha s, so it is added to what remains of x.
+            return (byte)System.Math.Min(255, y + ((x * (255 - s)) / 255));
+        }
+
         private void Blit(byte[] dest, int destX, int destY, int destWidth, byte[] src, Int32Rect rect, int srcWidth, bool alpha)
         {
             // Clipping on the left or top moves the start of the source rectangle by the same
@@ -115,13 +121,13 @@ namespace PelbeTro.Plugins.BitmapEffects
                         while (width-- > 0)
                         {
                             byte s = *(srcPixels + 3); //src alpha
-                            *destPixels = DoAlpha(*destPixels, *srcPixels, s);//blue
+                            *destPixels = DoPremultipliedAlpha(*destPixels, *srcPixels, s);//blue
                             ++srcPixels;
                             ++destPixels;
-                            *destPixels = DoAlpha(*destPixels, *srcPixels, s);//green
+                            *destPixels = DoPremultipliedAlpha(*destPixels, *srcPixels, s);//green
                             ++srcPixels;
                             ++destPixels;
-                            *destPixels = DoAlpha(*destPixels, *srcPixels, s);//red
+                            *destPixels = DoPremultipliedAlpha(*destPixels, *srcPixels, s);//red
                             ++srcPixels;
                             ++destPixels;
                             // The destination alpha byte is skipped and keeps its value.
