@@ -202,8 +202,8 @@ namespace PelbeTro.Plugins.BitmapEffects
                 int w = tb.PixelWidth;
                 int h = tb.PixelHeight;
                 byte[] data = new byte[w * h * 4];
-                // The stride is w * 4, which assumes the decoded format has 4 bytes per pixel.
-                tb.CopyPixels(data, w * 4, 0);
+                // The stride is w * 4, matching the 32-bit Bgra32 format the pixels are converted to.
+                new FormatConvertedBitmap(tb, PixelFormats.Bgra32, null, 0).CopyPixels(data, w * 4, 0);
 
                 // Compute nice rectangles for the image and target.
                 Rect target = new Rect(0, 0, width, height);
