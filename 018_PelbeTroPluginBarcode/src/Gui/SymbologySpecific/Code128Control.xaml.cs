@@ -147,11 +147,16 @@ namespace PelbeTro.Plugin.Barcode.Gui.SymbologySpecific
                         BarcodeEntity = DataContext as BarcodeEntity;
                         if (BarcodeEntity == null)
                         {
-                            // Once released, the code and quiet-zone handlers stay detached, even
-                            // for a later valid DataContext.
+                            // The code and quiet-zone handlers are detached until a valid
+                            // DataContext is bound again.
                             ReleaseHandlers();
                             return;
                         }
+
+                        ReleaseHandlers();
+                        TXT_CODE.TextChanged += TXT_CODE_TextChanged;
+                        SL_QZW.ValueChanged += SL_QZW_ValueChanged;
+                        SL_QZH.ValueChanged += SL_QZW_ValueChanged;
 
                         if (BarcodeEntity.BarcodeCreator.Symbology != Symbology.Code128)
                             throw new ArgumentException("Code128Control is for Code128 symbology only.");
