@@ -179,11 +179,17 @@ namespace PelbeTro.Plugin.Barcode.Gui.SymbologySpecific
                 this.BarcodeEntity = this.DataContext as BarcodeEntity;
                 if (this.BarcodeEntity == null)
                 {
-                    // A null context detaches the code and quiet-zone handlers; they are not
-                    // reattached if a later entity arrives.
+                    // A null context detaches the code and quiet-zone handlers; they are
+                    // reattached when a later entity arrives.
                     this.ReleaseHandlers();
                     return;
                 }
+
+                // Detach first so the handlers are never attached twice, then attach them again.
+                this.ReleaseHandlers();
+                TXT_CODE.TextChanged += TXT_CODE_TextChanged;
+                SL_QZW.ValueChanged += SL_QZW_ValueChanged;
+                SL_QZH.ValueChanged += SL_QZW_ValueChanged;
 
                 // This panel only knows Code 39 settings; any other symbology is rejected outright
                 // so it cannot edit the wrong barcode.
