@@ -110,8 +110,8 @@ namespace PelbeTro.Plugin.Barcode.Gui.SymbologySpecific
 
             InitializeComponent();
 
-            // A null context unhooks only the code handler here, and nothing hooks it again. The
-            // quiet zone sliders stay attached.
+            // A null context unhooks only the code handler here, and a bound entity hooks it again.
+            // The quiet zone sliders stay attached.
             DataContextChanged += delegate
             {
                 BarcodeEntity = DataContext as BarcodeEntity;
@@ -121,6 +121,9 @@ namespace PelbeTro.Plugin.Barcode.Gui.SymbologySpecific
                     ReleaseHandlers();
                     return;
                 }
+
+                TXT_CODE.TextChanged -= TXT_CODE_TextChanged;
+                TXT_CODE.TextChanged += TXT_CODE_TextChanged;
 
                 // Only DataMatrix entities are accepted. Any other symbology throws from the
                 // DataContextChanged handler.
