@@ -132,8 +132,12 @@ namespace PelbeTro.Plugin.Barcode.Gui.SymbologySpecific
         /// <param name="e"></param>
         private void BTN_DefaultCode_Click(object sender, RoutedEventArgs e)
         {
-            // Assumes a BarcodeEntity is present; with no data context this line throws a null
-            // reference.
+            // Without a BarcodeEntity (no data context) there is no default code to show.
+            if (this.BarcodeEntity == null)
+            {
+                return;
+            }
+
             this.TXT_CODE.Text = this.BarcodeEntity.GetDefaultCode();
 
             this.UpdateBackground();
@@ -177,11 +181,14 @@ namespace PelbeTro.Plugin.Barcode.Gui.SymbologySpecific
                 this.BarcodeEntity = this.DataContext as BarcodeEntity;
                 if (this.BarcodeEntity == null)
                 {
-                    // A null context detaches both text handlers; they are not reattached if a
+                    // A null context detaches both text handlers; they are reattached when a
                     // later entity arrives.
                     ReleaseHandlers();
                     return;
                 }
+                ReleaseHandlers();
+                TXT_CODE.TextChanged += TXT_CODE_TextChanged;
+                TXT_SUPPCODE.TextChanged += TXT_SUPPCODE_TextChanged;
                 // EAN-13 and UPC-A share this panel; any other symbology is rejected so the sizes
                 // below are never applied to an unrelated code.
                 if (this.BarcodeEntity.BarcodeCreator.Symbology != Symbology.Ean13 && this.BarcodeEntity.BarcodeCreator.Symbology != Symbology.UPCA)
