@@ -30,6 +30,10 @@ namespace PelbeTro.Plugin.Barcode.Gui.SymbologySpecific
           return;
         }
 
+        ReleaseHandlers();
+        TXT_CODE.TextChanged += TXT_CODE_TextChanged;
+        TXT_SUPPCODE.TextChanged += TXT_SUPPCODE_TextChanged;
+
         if (BarcodeEntity.BarcodeCreator.Symbology != Symbology.EAN8)
         {
           throw new ArgumentException("Ean8Control is for Ean8 symbology only.");
