@@ -119,8 +119,7 @@ namespace PelbeTro.Plugin.Barcode.Gui.SymbologySpecific
             };
 
             // Each new data context becomes the bound entity. A null or non-barcode context
-            // unhooks the code and quiet zone handlers, and these are never hooked again
-            // afterwards.
+            // unhooks the code and quiet zone handlers, and a later entity hooks them again.
             DataContextChanged += delegate
             {
                 BarcodeEntity = DataContext as BarcodeEntity;
@@ -135,6 +134,11 @@ namespace PelbeTro.Plugin.Barcode.Gui.SymbologySpecific
                 // the DataContextChanged handler.
                 if (BarcodeEntity.BarcodeCreator.Symbology != Neodynamic.WPF.Symbology.Interleaved2of5)
                     throw new ArgumentException("Interleaved2of5Control is for Interleaved2of5 symbology only.");
+
+                ReleaseHandlers();
+                TXT_CODE.TextChanged += TXT_CODE_TextChanged;
+                SL_QZW.ValueChanged += SL_QZW_ValueChanged;
+                SL_QZH.ValueChanged += SL_QZW_ValueChanged;
 
                 // Every entity shown here is forced to carry a checksum and no caption text.
                 BarcodeEntity.BarcodeCreator.AddChecksum = true;
