@@ -161,8 +161,8 @@ namespace PelbeTro.Plugin.Barcode.Gui.SymbologySpecific
                         BarcodeEntity = DataContext as BarcodeEntity;
                         if (BarcodeEntity == null)
                         {
-                            // A null or non-BarcodeEntity context detaches the text handler, and
-                            // it is never attached again, so later contexts do not get code edits.
+                            // A null or non-BarcodeEntity context detaches the text handler until
+                            // a valid entity arrives again.
                             ReleaseHandlers();
                             return;
                         }
@@ -171,6 +171,9 @@ namespace PelbeTro.Plugin.Barcode.Gui.SymbologySpecific
                         // DataContextChanged handler.
                         if (BarcodeEntity.BarcodeCreator.Symbology != Symbology.ISBN)
                             throw new ArgumentException("IsbnControl is for ISBN symbology only.");
+
+                        ReleaseHandlers();
+                        TXT_CODE.TextChanged += TXT_CODE_TextChanged;
 
                         BarcodeEntity.BarcodeCreator.BarcodeUnit = BarcodeUnit.Inches;
                         BarcodeEntity.BarcodeCreator.BarWidth = 0.013;
