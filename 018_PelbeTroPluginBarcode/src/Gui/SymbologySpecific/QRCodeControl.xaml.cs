@@ -126,6 +126,8 @@ namespace PelbeTro.Plugin.Barcode.Gui.SymbologySpecific
                 // entity has them.
                 BarcodeEntity.BarcodeCreator.AddChecksum = true;               
                 BarcodeEntity.BarcodeCreator.Text = string.Empty;
+                TXT_CODE.TextChanged -= new TextChangedEventHandler(TXT_CODE_TextChanged);
+                TXT_CODE.TextChanged += new TextChangedEventHandler(TXT_CODE_TextChanged);
                 FillCombobox();
             };
         }
