@@ -137,6 +137,9 @@ namespace PelbeTro.Plugin.Barcode.Gui.SymbologySpecific
                 BarcodeEntity.BarcodeCreator.QuietZone = new Thickness(0.091, 0, 0.091, 0);
                 BarcodeEntity.BarcodeCreator.Text = string.Empty;
                 FillCombobox();
+                ReleaseHandlers();
+                TXT_CODE.TextChanged += new TextChangedEventHandler(TXT_CODE_TextChanged);
+                TXT_SUPPCODE.TextChanged += new TextChangedEventHandler(TXT_SUPPCODE_TextChanged);
             };
         }
 
