@@ -17,9 +17,9 @@ namespace PelbeTro.Plugin
 			System.Object[] a1 = plugin1.GetCustomAttributes(typeof(IconablePluginAttribute), true);
 			System.Object[] a2 = plugin2.GetCustomAttributes(typeof(IconablePluginAttribute), true);
 			
-			// Returns 1 when either type has no IconablePluginAttribute.
-			if(a1 == null || a1.Length <= 0) return 1;
-			if(a2 == null || a2.Length <= 0) return 1;
+			// Types without an IconablePluginAttribute sort after those with one.
+			if(a1 == null || a1.Length <= 0) return (a2 == null || a2.Length <= 0) ? 0 : 1;
+			if(a2 == null || a2.Length <= 0) return -1;
 			
 			if( (a1[0] as IconablePluginAttribute).UIOrder < (a2[0] as IconablePluginAttribute).UIOrder )
 				return -1;
@@ -36,16 +36,16 @@ namespace PelbeTro.Plugin
 		/// </summary>
 		public static int CompareFrameworkElementTaggedWithUIOrder(FrameworkElement element1, FrameworkElement element2)
 		{
-			// Returns 1 when either Tag is not a Type, including a null Tag.
-			if (!(element1.Tag is System.Type)) return 1;
-			if (!(element2.Tag is System.Type)) return 1;
+			// Elements whose Tag is not a Type, including a null Tag, sort last.
+			if (!(element1.Tag is System.Type)) return (element2.Tag is System.Type) ? 1 : 0;
+			if (!(element2.Tag is System.Type)) return -1;
 			if (element1.Tag == null || element2.Tag == null) return 1;
 			
 			System.Object[] a1 = (element1.Tag as System.Type).GetCustomAttributes(typeof(IconablePluginAttribute), true);
 			System.Object[] a2 = (element2.Tag as System.Type).GetCustomAttributes(typeof(IconablePluginAttribute), true);
 			
-			if(a1 == null || a1.Length <= 0) return 1;
-			if(a2 == null || a2.Length <= 0) return 1;
+			if(a1 == null || a1.Length <= 0) return (a2 == null || a2.Length <= 0) ? 0 : 1;
+			if(a2 == null || a2.Length <= 0) return -1;
 			
 			if( (a1[0] as IconablePluginAttribute).UIOrder < (a2[0] as IconablePluginAttribute).UIOrder )
 				return -1;
