@@ -316,7 +316,14 @@ namespace PelbeTro.ObjectRemover
             Parameters.ActualMask = buff8Msk;
 
             // Calc params
+            int requestedHorizontalSkip = this.HorizontalPatchSkip;
+            int requestedVerticalSkip = this.VerticalPatchSkip;
             CalcParams(Parameters.MaximumDataCorruption);
+            if (!automaticParameters)
+            {
+                this.HorizontalPatchSkip = requestedHorizontalSkip;
+                this.VerticalPatchSkip = requestedVerticalSkip;
+            }
 
             // Init buffers
             Parameters.WorkingInput = new byte[Parameters.WorkingWidth * Parameters.WorkingHeight * 4];
@@ -386,6 +393,10 @@ namespace PelbeTro.ObjectRemover
             {
                 // Agents are only built when NbAgents > 1. CreateAgents rejects values below 2.
                 CreateAgents(this.NbAgents);
+            }
+            else
+            {
+                Agents = null;
             }
 
             // Create new working meta data & context
@@ -509,13 +520,14 @@ namespace PelbeTro.ObjectRemover
                         foreach (SmartEraserAgent agt in Agents)
                         {
                             var candidatePatch = agt.BestPatch;
-                            // The first agent's patch is taken without computing its SSD, and
-                            // bestSSD stays at MaxValue. A later non-null candidate with any SSD
-                            // therefore replaces it.
+                            // The first agent's patch is taken and its SSD becomes bestSSD, so a
+                            // later candidate only replaces it with an equal or lower SSD.
                             if (best == null)
                             {
                                 best = candidatePatch;
                                 founderAgent = agt;
+                                if (best != null)
+                                    bestSSD = _wrapper.SSD(toReplacePatch, best);
                             }
                             else if (candidatePatch != null)
                             {
@@ -730,14 +742,15 @@ namespace PelbeTro.ObjectRemover
             Directory.CreateDirectory(dbgDir);
             Directory.CreateDirectory(maskDir);
 
-            // Init
-            Resets = new ManualResetEvent[nbAgents];
-            Agents = new SmartEraserAgent[nbAgents];
-
             // Split WorkingSource in X agents
             double nbSqrt = Math.Sqrt(nbAgents);
             double wStep = (int)nbSqrt;
             double hStep = (int)((double)nbAgents / wStep);
+            nbAgents = (int)(wStep * hStep);
+
+            // Init
+            Resets = new ManualResetEvent[nbAgents];
+            Agents = new SmartEraserAgent[nbAgents];
             double stepWidth = (double)Parameters.WorkingWidth / wStep;
             double stepHeight = (double)Parameters.WorkingHeight / hStep;
             double[] origX = new double[nbAgents];
