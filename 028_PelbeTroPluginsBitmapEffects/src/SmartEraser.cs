@@ -141,12 +141,14 @@ namespace PelbeTro.Plugins.BitmapEffects
 
             handle.Free();
             var patchsize = 9;
-            var limit = Limit;
-            var searchFactor = SearchFactor;
+            var limit = 0;
+            var searchFactor = 0;
             // Dependency properties may only be read on the thread that owns this object, so
-            // PatchSize is read through the UI dispatcher and copied into a local for the worker.
+            // they are read through the UI dispatcher and copied into locals for the worker.
             Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (NoArgumentDelegate)delegate
             {
+                limit = Limit;
+                searchFactor = SearchFactor;
                 patchsize = PatchSize;
                 // An even size is bumped to the next odd one so each patch has a centre pixel,
                 // e.g. 10 becomes 11.
