@@ -365,8 +365,8 @@ namespace PelbeTro.IO {
                 } catch (Exception) {
                     foreach (string s in _lastSearchedFileSystem) {
                         if (Contains(s)) {
-                            FileSystem f = this[s];
-                            if (type == null || type == f.GetType())
+                            foreach (FileSystem f in _fs)
+                            if (f.Name == s && (type == null || type == f.GetType()))
                                 if (f.Find(file)) {
                                     // The list is reordered inside its own foreach, but the method
                                     // returns right after, so the enumerator is never advanced
@@ -416,13 +416,13 @@ namespace PelbeTro.IO {
             string p = path;
             FileSystem[] fss = null;
             // An explicit id is used as given. Otherwise the path is searched among all sources,
-            // and a single matching source handles it with the unprefixed path.
+            // and the sources under the id found handle it with the unprefixed path.
             try {
                 fss = GetFileSystems(path, out p);
             } catch (Exception) {
                 string s = Find(path);
                 if (s.Length > 0 && this.Contains(s))
-                    fss = new FileSystem[] { this[s] };
+                    fss = _fs.FindAll(x => x.Name == s).ToArray();
             }
 
             string result = "";
@@ -452,7 +452,7 @@ namespace PelbeTro.IO {
             } catch (Exception) {
                 string s = Find(file);
                 if (s.Length > 0 && this.Contains(s))
-                    fss = new FileSystem[] { this[s] };
+                    fss = _fs.FindAll(x => x.Name == s).ToArray();
             }
 
             string result = "";
@@ -492,7 +492,7 @@ namespace PelbeTro.IO {
             } catch (Exception) {
                 string s = Find(file);
                 if (s.Length > 0 && this.Contains(s))
-                    fss = new FileSystem[] { this[s] };
+                    fss = _fs.FindAll(x => x.Name == s).ToArray();
             }
 
             if (fss != null)
@@ -516,7 +516,7 @@ namespace PelbeTro.IO {
             } catch (Exception) {
                 string s = Find(file);
                 if (s.Length > 0 && this.Contains(s))
-                    fss = new FileSystem[] { this[s] };
+                    fss = _fs.FindAll(x => x.Name == s).ToArray();
             }
 
             if (fss != null)
@@ -539,7 +539,7 @@ namespace PelbeTro.IO {
             } catch (Exception) {
                 string s = Find(path);
                 if (s.Length > 0 && this.Contains(s))
-                    fss = new FileSystem[] { this[s] };
+                    fss = _fs.FindAll(x => x.Name == s).ToArray();
             }
 
             if (fss != null)
@@ -582,7 +582,7 @@ namespace PelbeTro.IO {
             } catch (Exception) {
                 string s = Find(file);
                 if (s.Length > 0 && this.Contains(s))
-                    fss = new FileSystem[] { this[s] };
+                    fss = _fs.FindAll(x => x.Name == s).ToArray();
             }
 
             // The first source that does not throw wins. A (0,0) size means every source failed or
@@ -620,7 +620,7 @@ namespace PelbeTro.IO {
             {
                 string s = Find(file);
                 if (s.Length > 0 && this.Contains(s))
-                    fss = new FileSystem[] { this[s] };
+                    fss = _fs.FindAll(x => x.Name == s).ToArray();
             }
 
             if (fss != null)
