@@ -386,6 +386,7 @@ namespace PelbeTro.IO
 						System.Windows.Media.Imaging.PngBitmapEncoder encoder = new System.Windows.Media.Imaging.PngBitmapEncoder();
 						encoder.Frames.Add(System.Windows.Media.Imaging.BitmapFrame.Create(bmp));
 						encoder.Save(stream);
+						stream.Position = 0;
 					}
 				}
 				catch (Exception e)
@@ -484,8 +485,9 @@ namespace PelbeTro.IO
 			Stream stream = client.OpenRead(Uri);
 			if (stream != null)
 			{
+				bool canRead = stream.CanRead;
 				stream.Close();
-				return stream.CanRead;
+				return canRead;
 			}
 			else
 				return false;
@@ -600,6 +602,7 @@ namespace PelbeTro.IO
 				s_connection.Dispose();
 				s_connection = null;
 			}
+			s_path = null;
 		}
 	}
 
@@ -746,7 +749,7 @@ namespace PelbeTro.IO
 								// Bit 3 means a data descriptor follows the data. Twelve bytes are
 								// skipped (crc-32 plus both sizes), which assumes the optional
 								// descriptor signature is absent.
-								if (((flags >> 2) & 1) != 0)
+								if (((flags >> 3) & 1) != 0)
 									fs.Seek(4 + 4 + 4, System.IO.SeekOrigin.Current);  // data descriptor
 							}
 							break;
@@ -787,11 +790,12 @@ namespace PelbeTro.IO
 
 			foreach (KeyValuePair<String, ZipDirectory> pair in zipDirectory.Directories)
 			{
-				// Keys are single segment names, not full paths, so the nested entries returned
-				// under recursion lose their parent path.
+				// Keys are single segment names, so the nested entries returned under recursion
+				// are prefixed with their parent path.
 				dirList.Add(pair.Key);
 				if (recursion)
-					dirList.AddRange(GetPath(pair.Value, recursion));
+					foreach (String sub in GetPath(pair.Value, recursion))
+						dirList.Add(pair.Key + "/" + sub);
 			}
 			return dirList;
 		}
