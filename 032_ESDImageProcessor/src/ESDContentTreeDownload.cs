@@ -43,6 +43,8 @@ namespace ESDImageProcessor
             byte[] fHash = GetFileHash(fullName);
             string newfName = fullName.Replace(ESDImageProcessor.ESDImgProcessor.appFolder, "");
             byte[] oHash = GetOnlineHash(newfName);
+            if (fHash == null || oHash == null)
+                return false;
             return fHash.SequenceEqual(oHash);
         }
 
