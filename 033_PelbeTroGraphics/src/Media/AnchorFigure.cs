@@ -131,17 +131,17 @@ namespace PelbeTro.Graphics.Media
 
         public void Write(System.IO.BinaryWriter writer)
         {
-            writer.Write(AnchorToStart);
-            writer.Write(AnchorToEnd);
+            writer.Write((float)AnchorToStart);
+            writer.Write((float)AnchorToEnd);
             writer.Write(IsRepeating);
-            writer.Write(StartRepeatHandle);
-            writer.Write(EndRepeatHandle);
+            writer.Write((float)StartRepeatHandle);
+            writer.Write((float)EndRepeatHandle);
             writer.Write(AnchorPoints.Count);
             foreach (var pntInfo in AnchorPoints)
             {
                 writer.Write(pntInfo.Key);
-                writer.Write(pntInfo.Value.AnchorToStart);
-                writer.Write(pntInfo.Value.AnchorToEnd);
+                writer.Write((float)pntInfo.Value.AnchorToStart);
+                writer.Write((float)pntInfo.Value.AnchorToEnd);
             }
         }
     }
