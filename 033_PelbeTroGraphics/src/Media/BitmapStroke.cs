@@ -316,6 +316,11 @@ namespace PelbeTro.Graphics.Media
 
                     AddSegment(mesh, startPosition, startVertical * dhw, vt1, endPosition, endVertical * dhw, vt2, 0, _headSectionLength / (double)Length, 0);
 
+                    // Stays on a segment that crossed the head end, so the body loop draws its
+                    // remainder.
+                    if (endFraction < end.Fraction) {
+                        break;
+                    }
                     iSegment++;
                 }
             }
@@ -386,11 +391,11 @@ namespace PelbeTro.Graphics.Media
                 // Clips a segment that began inside the head, so the body starts exactly at
                 // BeginNewStroke.
                 if (start.Fraction < BeginNewStroke) {
-                    double interpolation = (BeginNewStroke - start.Fraction) / (end.Fraction - start.Fraction);
+                    double interpolation = (BeginNewStroke - start.Fraction) / (endFraction - start.Fraction);
                     startPosition = PointHelper.Lerp(startPosition, endPosition, interpolation);
                     startVertical = VectorHelper.Lerp(startVertical, endVertical, interpolation);
                     startVertical.Normalize();
-                    startFraction = start.Fraction + interpolation * (end.Fraction - start.Fraction);
+                    startFraction = start.Fraction + interpolation * (endFraction - start.Fraction);
                 }
 
                 // Maps body distance to 0..repeatTimes, so AddSegment splits at each tile
@@ -399,11 +404,18 @@ namespace PelbeTro.Graphics.Media
                 double u2 = (endFraction - BeginNewStroke) / (BeginTailStroke - BeginNewStroke);
                 u1 *= repeatTimes;
                 u2 *= repeatTimes;
+                u1 = System.Math.Min(u1, repeatTimes);
+                u2 = System.Math.Min(u2, repeatTimes);
                 double uv1 = _headSectionLength / (double)Length;
                 double uv2 = uv1 + Body / (double)Length;
 
                 AddSegment(mesh, startPosition, startVertical * dhw, u1, endPosition, endVertical * dhw, u2, uv1, uv2, 0);
 
+                // Stays on a segment that crossed the tail start, so the tail loop draws its
+                // remainder.
+                if (endFraction < end.Fraction) {
+                    break;
+                }
                 iSegment++;
             }
 
