@@ -169,6 +169,8 @@ namespace PelbeTro.Graphics.Media
 			{
 				PathFigure newFigure = new PathFigure();
 
+				newFigure.IsClosed = figure.IsClosed;
+
 				Point p = figure.StartPoint;
 
 				ContourEdge currentEdge = GetEdgeAtLength( p.X );
@@ -342,6 +344,8 @@ namespace PelbeTro.Graphics.Media
 			foreach( PathFigure figure in Stroke.RenderGeometry.Figures )
 			{
 				PathFigure newFigure = new PathFigure();
+
+				newFigure.IsClosed = figure.IsClosed;
 
 				Point p = figure.StartPoint;
 
