@@ -33,7 +33,7 @@ namespace PelbeTro.Graphics.Media
             double rd = width;
             // Example: width 10 and length 100 give a dot of diameter 10 at 5, then at 20 a
             // diameter of 1+9*0.8=8.2. Diameters shrink toward 10% of width at the end.
-            while (at < length)
+            while (rd > 0 && at < length)
             {
                 flattenedGeometry.GetPointAtFractionLength(at / length, out pntAt, out pntNo);
                 EllipseGeometry rectGeometry = new EllipseGeometry(pntAt, rd * 0.5, rd * 0.5);
