@@ -67,11 +67,11 @@ namespace PelbeTro.Graphics.Media
         public void Save(Stream stream)
         {
             BinaryWriter writer = new BinaryWriter(stream);
-            // _strokeDefinitionBox:
-            writer.Write(_strokeDefinitionBox.X);
-            writer.Write(_strokeDefinitionBox.Y);
-            writer.Write(_strokeDefinitionBox.Width);
-            writer.Write(_strokeDefinitionBox.Height);
+            // _strokeDefinitionBox, as 4-byte floats like the rest of the binary form:
+            writer.Write((float)_strokeDefinitionBox.X);
+            writer.Write((float)_strokeDefinitionBox.Y);
+            writer.Write((float)_strokeDefinitionBox.Width);
+            writer.Write((float)_strokeDefinitionBox.Height);
             //_strokeGeometry:
             string data = _strokeGeometry.ToString();
             // Turns decimal commas into points and then semicolon separators into commas. The
