@@ -169,6 +169,8 @@ namespace PelbeTro.Plugin.Plugins
 
         protected virtual void OnParametersChanged(InnerSelectionParameters oldValue, InnerSelectionParameters newValue)
         {
+            if (oldValue != null)
+                oldValue.PropertyChanged -= new PropertyChangedEventHandler(Parameters_PropertyChanged);
             if (IsActivated)
             {
                 if (newValue == null)
@@ -215,8 +217,9 @@ namespace PelbeTro.Plugin.Plugins
             }
 
             // This subscribes the current Parameters instance on every change, including while not
-            // activated. It is skipped only by the null return above.
-            this.Parameters.PropertyChanged += new PropertyChangedEventHandler(Parameters_PropertyChanged);
+            // activated. It is skipped when the new value is null.
+            if (newValue != null)
+                newValue.PropertyChanged += new PropertyChangedEventHandler(Parameters_PropertyChanged);
            
         }
         #endregion
@@ -326,8 +329,8 @@ namespace PelbeTro.Plugin.Plugins
         protected virtual void OnIsCopyPasteEnabledChanged(bool oldValue, bool newValue)
         {
             this.RaiseEvent(new RoutedPropertyChangedEventArgs<bool>(oldValue, newValue, IsCopyPasteEnabledChangedEvent));
-            // The old button is detached and hidden. When enabled, a new button is created with
-            // the click handler attached.
+            // The button is detached and hidden. When enabled, the same toolbar button is shown
+            // again with the click handler attached.
             if (_btnValidate != null)
             {
                 _btnValidate.Click -= new RoutedEventHandler(_btnValidate_Click);
@@ -335,7 +338,7 @@ namespace PelbeTro.Plugin.Plugins
             }
             if (newValue == true)
             {
-                _btnValidate = new Button();
+                if (_btnValidate == null) _btnValidate = new Button();
                 _btnValidate.Click += new RoutedEventHandler(_btnValidate_Click);
                 this._btnValidate.Visibility = Visibility.Visible;
 
@@ -1188,6 +1191,8 @@ namespace PelbeTro.Plugin.Plugins
             // Removes the pen adorner and returns focus here so that key handling resumes in this
             // tool.
             _layer.Remove(_pentool);
+            this._pentool = null;
+            this._pentoolfinished = false;
             this.InvalidateVisual();
             this.Focus();
         }
