@@ -137,7 +137,7 @@ namespace PelbeTro.AldeTro {
                 if (msg == WM_QUERYENDSESSION)                      
                 {                   
                     // ENDSESSION_CLOSEAPP means Windows will relaunch the app itself.
-                    if (lParam.ToInt32() == ENDSESSION_CLOSEAPP)                
+                    if ((lParam.ToInt64() & ENDSESSION_CLOSEAPP) != 0)                
                         s_restartManager = true;             
                 } 
                 return IntPtr.Zero;
