@@ -156,20 +156,11 @@ namespace PelbeTro.AldeTro
         }
 
         /// <summary>
-        /// Plugins are unloaded and the download aborted before the user is asked, so choosing
-        /// Cancel keeps the window open with both already stopped.
+        /// Plugins are unloaded and the download aborted only after the user has been asked, so
+        /// choosing Cancel keeps the window open with both still running.
         /// </summary>
         private void Window1_Closing(object sender, CancelEventArgs e)
         {
-            // desactivation des plugins
-            Plugins.Unload();
-
-            // abort thread swf
-            if(_threadSwf != null && _threadSwf.IsAlive)
-            {
-                _threadSwf.Abort();
-            }
-
             //si il reste des documents non sauvegardés, on demande une confirmation...
             if (mainControl.HasDocumentToSave() && !App.s_restartManager)
             {
@@ -187,6 +178,20 @@ namespace PelbeTro.AldeTro
                         break;
                 }
             }   
+
+            if (e.Cancel)
+            {
+                return;
+            }
+
+            // desactivation des plugins
+            Plugins.Unload();
+
+            // abort thread swf
+            if(_threadSwf != null && _threadSwf.IsAlive)
+            {
+                _threadSwf.Abort();
+            }
         }
 
         private void MinimizeOnClick(object sender, RoutedEventArgs e)
