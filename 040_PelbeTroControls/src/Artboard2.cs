@@ -42,8 +42,8 @@ namespace PelbeTro.Controls
 		private GridAdorner _gridAdorner;
 
 		/// <summary>
-		/// Starts hidden; GridAdorner is created with its own state, so the first change is what
-		/// syncs HideGrid.
+		/// Starts hidden; OnApplyTemplate copies the value to the new GridAdorner, and each later
+		/// change syncs HideGrid.
 		/// </summary>
 		public static readonly DependencyProperty IsGridVisibleProperty =
 			DependencyProperty.Register("IsGridVisible", typeof (bool), typeof (Artboard2),
@@ -54,8 +54,8 @@ namespace PelbeTro.Controls
 											 typeof(RoutedPropertyChangedEventHandler<Boolean>), typeof(Artboard2));
 
 		/// <summary>
-		/// Starts true, and the handler runs only on a change, so the grid adorner's initial margin
-		/// state is whatever GridAdorner defaults to.
+		/// Starts true, and the handler runs only on a change, so OnApplyTemplate copies the initial
+		/// margin state to the grid adorner.
 		/// </summary>
 		public static readonly DependencyProperty IsMarginVisibleProperty =
 		    DependencyProperty.Register("IsMarginVisible", typeof (bool), typeof (Artboard2),
@@ -370,6 +370,8 @@ namespace PelbeTro.Controls
 			AdornerLayer.Add(ArtboardAdorner);
 
 			_gridAdorner = new GridAdorner(ZoomContentPresenter);
+			_gridAdorner.HideGrid = !IsGridVisible;
+			_gridAdorner.IsMarginVisible = IsMarginVisible;
 			AddAdorner(_gridAdorner);
 
 			var zoomIn = GetTemplateChild("PART_ZoomIn");
@@ -384,6 +386,7 @@ namespace PelbeTro.Controls
 			HorizontalRuler = GetTemplateChild("PART_HorizontalRuler") as Ruler;
 			if (HorizontalRuler != null)
 			{
+				HorizontalRuler.Visibility = IsRulerVisible ? Visibility.Visible : Visibility.Collapsed;
 				HorizontalRuler.RulersAdorner = new RulersAdorner(ZoomContentPresenter);
 				BindingOperations.SetBinding(HorizontalRuler.RulersAdorner, RulersAdorner.PaddingProperty, binding);
 				// Partly transparent so the artboard stays visible under the ruler overlay.
@@ -397,6 +400,7 @@ namespace PelbeTro.Controls
 			VerticalRuler = GetTemplateChild("PART_VerticalRuler") as Ruler;
 			if (VerticalRuler != null)
 			{
+				VerticalRuler.Visibility = IsRulerVisible ? Visibility.Visible : Visibility.Collapsed;
 				VerticalRuler.RulersAdorner = new RulersAdorner(ZoomContentPresenter);
 				BindingOperations.SetBinding(VerticalRuler.RulersAdorner, RulersAdorner.PaddingProperty, binding);
 				VerticalRuler.RulersAdorner.Opacity = 0.7;
