@@ -109,6 +109,8 @@ namespace PelbeTro.Controls
         {
             InitializeComponent();
 
+            SetCurrentValue(PathListProperty, new ObservableCollection<string>());
+
             Loaded += new RoutedEventHandler(BrowseFolderBox_Loaded);
 
             BROWSEBUTTON.Click += new RoutedEventHandler(BROWSEBUTTON_Click);
