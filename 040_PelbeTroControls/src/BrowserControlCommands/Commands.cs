@@ -12,8 +12,7 @@ namespace PelbeTro.Controls.BrowserControlCommands
         public static readonly RoutedUICommand RotRightCommand;
         public static readonly RoutedUICommand AddCommand;
         /// <summary>
-        /// PrintCommand is never assigned in the static constructor, so it stays null; binding to
-        /// it attaches nothing.
+        /// PrintCommand is assigned in the static constructor like the other commands.
         /// </summary>
         public static readonly RoutedUICommand PrintCommand;
         public static readonly RoutedUICommand DeleteCommand;
@@ -33,6 +32,7 @@ namespace PelbeTro.Controls.BrowserControlCommands
             RotLeftCommand = new RoutedUICommand("Rotate to left", "RotLeftCommand", typeof(Commands));
             RotRightCommand = new RoutedUICommand("Rotate to right", "RotRightCommand", typeof(Commands));
             AddCommand = new RoutedUICommand("Add this item", "AddCommand", typeof(Commands));
+            PrintCommand = new RoutedUICommand("Print", "PrintCommand", typeof(Commands));
             DeleteCommand = new RoutedUICommand("Delete", "DeleteCommand", typeof(Commands));
             RecycleBinCommand = new RoutedUICommand("Recycle", "RecycleBinCommand", typeof(Commands));
             MultiAddCommand = new RoutedUICommand("MultiAddItem", "MultiAddCommand", typeof(Commands));
