@@ -126,8 +126,8 @@ namespace PelbeTro.Controls
             
             // Work on a clone so resetting the transform and endpoints never alters the bound
             // Brush.
-            System.Windows.Media.Brush brush = Brush.Clone();
-            brush.Transform = Transform.Identity;
+            System.Windows.Media.Brush brush = Brush != null ? Brush.Clone() : null;
+            if (brush != null) brush.Transform = Transform.Identity;
 
             System.Windows.Media.LinearGradientBrush linearBrush = brush as System.Windows.Media.LinearGradientBrush;
             System.Windows.Media.RadialGradientBrush radialBrush = brush as System.Windows.Media.RadialGradientBrush;
@@ -215,11 +215,11 @@ namespace PelbeTro.Controls
         private void _popup_Closed(object sender, System.EventArgs e)
         {
             _popup.IsOpen = false;
-            if (_cursorIndex != -1)
+            if (_editedStop != null)
             {
                 // Writes the colour back when the popup closes, as well as through the two-way
                 // binding.
-                GradientStops[_cursorIndex].Color = _colPic.Color;
+                _editedStop.Color = _colPic.Color;
             }
         }
 
@@ -235,6 +235,8 @@ namespace PelbeTro.Controls
         private bool _cursorJustAdded = true;
 
         private System.Windows.Threading.DispatcherTimer _closerTimer = new System.Windows.Threading.DispatcherTimer();
+
+        private System.Windows.Media.GradientStop _editedStop;
 
         protected override void OnMouseLeftButtonDown(System.Windows.Input.MouseButtonEventArgs e)
         {
@@ -281,6 +283,7 @@ namespace PelbeTro.Controls
                         Binding colorBinding = new Binding("Color");
                         colorBinding.Mode = BindingMode.TwoWay;
                         colorBinding.Source = GradientStops[i];
+                        _editedStop = GradientStops[i];
                         _colPic.SetBinding(PelbeTro.Controls.ColorPicker.ColorProperty, colorBinding);
 
                         _popup.Placement = System.Windows.Controls.Primitives.PlacementMode.Mouse;
