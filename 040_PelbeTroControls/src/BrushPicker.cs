@@ -21,13 +21,24 @@ namespace PelbeTro.Controls
             // Brushes.Yellow is a frozen, shared brush. The control hands only clones to the inner
             // control, so edits there never reach the default.
             BrushProperty = DependencyProperty.Register("Brush", typeof (Brush), typeof (BrushPicker),
-                                                        new UIPropertyMetadata(Brushes.Yellow));
+                                                        new UIPropertyMetadata(Brushes.Yellow, OnBrushPropertyChanged));
 
             DefaultStyleKeyProperty.OverrideMetadata(typeof (BrushPicker),
                                                      new FrameworkPropertyMetadata(typeof (BrushPicker)));
         }
 
         private ComicBrushControl _brushControl;
+        private bool _syncingBrush;
+
+        private static void OnBrushPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            BrushPicker bp = (BrushPicker) d;
+            if (bp._brushControl != null && !bp._syncingBrush)
+            {
+                Brush newBrush = (Brush) e.NewValue;
+                bp._brushControl.Brush = newBrush != null ? newBrush.Clone() : null;
+            }
+        }
         public override void OnApplyTemplate()
         {
             base.OnApplyTemplate();
@@ -55,7 +66,15 @@ namespace PelbeTro.Controls
         {
             // The brush is copied back as a new clone, so Brush never shares an instance with the
             // inner control. A null brush passes through as null.
-            Brush = _brushControl.Brush != null ? _brushControl.Brush.Clone() : null ;
+            _syncingBrush = true;
+            try
+            {
+                Brush = _brushControl.Brush != null ? _brushControl.Brush.Clone() : null ;
+            }
+            finally
+            {
+                _syncingBrush = false;
+            }
         }
 
 
