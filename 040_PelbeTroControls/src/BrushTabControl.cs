@@ -160,7 +160,7 @@ namespace PelbeTro.Controls
 
             // A copy is kept so later changes to Brush do not alter the remembered solid colour.
             SolidColorBrush lastBrushSolid = Brush as SolidColorBrush;
-            if (lastBrushSolid != null)
+            if (lastBrushSolid != null && lastBrushSolid.Color != Colors.Transparent)
             {
                 LastSolidBrush = new SolidColorBrush(lastBrushSolid.Color);
             }
@@ -303,7 +303,7 @@ namespace PelbeTro.Controls
                 // The transparent brush is never stored as the last solid colour, so returning to
                 // the solid tab does not give an invisible fill.
                 if ((Brush is SolidColorBrush)
-                    && !(Brush as SolidColorBrush).Equals(Brushes.Transparent))
+                    && (Brush as SolidColorBrush).Color != Colors.Transparent)
                 {
                     LastSolidBrush = Brush as SolidColorBrush;
                 }
