@@ -71,7 +71,7 @@ namespace PelbeTro.Controls
                 {
                     item = ItemContainerGenerator.ContainerFromItem(SelectedItem) as ComboButtonItem;
                 }
-                if (_button != null)
+                if (_button != null && item != null)
                 {
                     _button.Command = item.Command;
                     _button.CommandParameter = item.CommandParameter;
@@ -150,7 +150,7 @@ namespace PelbeTro.Controls
                 {
                     item = ItemContainerGenerator.ContainerFromItem(e.AddedItems[0]) as ComboButtonItem;
                 }
-                if (_button != null)
+                if (_button != null && item != null)
                 {
                     _button.Command = item.Command;
                     _button.CommandParameter = item.CommandParameter;
