@@ -37,8 +37,10 @@ namespace PelbeTro.Controls.Converters
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            // Returns the parameter's alignment whatever the bool is, so unchecking a button would
-            // also set it. An unknown name gives null.
+            // Returns the parameter's alignment only when the bool is true; unchecking a button
+            // leaves the source as it is. An unknown name gives null.
+            if (!true.Equals(value))
+                return Binding.DoNothing;
             switch ((string)parameter)
             {
                 case "Left":
