@@ -18,7 +18,7 @@ namespace PelbeTro.Controls.Converters
             bool ok = sel.SelectedItem == values[0];
             if (ok)
             {
-                MessageBox.Show("SELECTED ITEM !!!!!!!!!!!!!!!!!!!!!!!!!!");
+                Trace.WriteLine("SELECTED ITEM !!!!!!!!!!!!!!!!!!!!!!!!!!");
             }
             return ok;
         }
