@@ -287,7 +287,7 @@ namespace PelbeTro.Controls.Dialogs
                     BORDER_OPTIONS.Child = new JpegOptions(codecs);
                     break;
                 case RasterImageFormat.Png:
-                    BORDER_OPTIONS.Child = new PngOptions(Codecs);
+                    BORDER_OPTIONS.Child = new PngOptions(codecs);
                     break;
                 default:
                     BORDER_OPTIONS.Child = null;
