@@ -348,6 +348,9 @@ namespace PelbeTro.Controls
             // still over the control.
             MouseEnterAction();
 
+            if (Icon == null)
+                return;
+
             // create animation for icon
             ScaleTransform transform = new ScaleTransform(1.1, 1.1);
 
@@ -368,6 +371,9 @@ namespace PelbeTro.Controls
         {
             // WINF-829: Don't show the popup if the cursor has left
             _confirmationTimer.Stop();
+
+            if (Icon == null)
+                return;
 
             // Undoes the hover scale and glow set on mouse enter.
             Icon.RenderTransform = null;
