@@ -331,9 +331,9 @@ namespace PelbeTro.Controls
                         // The item is expanded so the newly added child can be seen.
                         IsExpanded = true;
                     }
-                    // Setting -1 clears the cached depth, so Level is recomputed from the new
-                    // position on its next read.
-                    sourceItem.Level = -1;
+                    // Setting -1 clears the cached depth of the item and its shown descendants,
+                    // so Level is recomputed from the new position on its next read.
+                    ResetLevel(sourceItem);
                 }
                 catch (Exception ex)
                 {
@@ -345,6 +345,18 @@ namespace PelbeTro.Controls
             }
             _bdCenter.Background = _bdUp.Background = _bdDown.Background = null;
             e.Handled = true;
+        }
+        private static void ResetLevel(DragTreeViewItem item)
+        {
+            item.Level = -1;
+            foreach (object child in item.Items)
+            {
+                DragTreeViewItem childItem = item.ItemContainerGenerator.ContainerFromItem(child) as DragTreeViewItem;
+                if (childItem != null)
+                {
+                    ResetLevel(childItem);
+                }
+            }
         }
         private Border _bdUp;
         private Border _bdCenter;
