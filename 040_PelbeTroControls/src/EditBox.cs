@@ -25,6 +25,11 @@ namespace PelbeTro.Controls
       /// </summary>
       internal bool _isMixed = false;
 
+      /// <summary>
+      /// The text last written into the text box by UpdateValueString.
+      /// </summary>
+      private string _shownText = null;
+
       public static readonly DependencyProperty CornerRadiusProperty = DependencyProperty.Register("CornerRadius", typeof(CornerRadius), typeof(EditBox), new UIPropertyMetadata(new CornerRadius()));
       public static readonly RoutedEvent ValueChangedEvent = EventManager.RegisterRoutedEvent("ValueChanged", RoutingStrategy.Bubble, typeof(RoutedPropertyChangedEventHandler<double>), typeof(EditBox));
       /// <summary>
@@ -202,6 +207,7 @@ namespace PelbeTro.Controls
 
                textBox.Text = newText;
             }
+            _shownText = textBox.Text;
          }
       }
 
@@ -228,6 +234,8 @@ namespace PelbeTro.Controls
       private void textBox_LostFocus(object sender, RoutedEventArgs e)
       {
          TextBox textBox = (TextBox)sender;
+         if (textBox.Text == _shownText)
+            return;
          this._isMixed = false;
          // Parses the text in the display unit and divides by Multiplier to undo the display
          // scaling, then clamps to the range.
@@ -250,9 +258,13 @@ namespace PelbeTro.Controls
          if ((e.Key == Key.Return) || (e.Key == Key.Escape))
          {
             TextBox textBox = (TextBox)sender;
-            this._isMixed = false;
-            this.Value = System.Math.Max(Minimum, System.Math.Min(Maximum, ConvertFromString(textBox.Text)));
-            UpdateValueString(Value);
+            // Unedited text ("---" or the rounded value) is not parsed and written back.
+            if (textBox.Text != _shownText)
+            {
+               this._isMixed = false;
+               this.Value = System.Math.Max(Minimum, System.Math.Min(Maximum, ConvertFromString(textBox.Text)));
+               UpdateValueString(Value);
+            }
 
             if (e.Key == Key.Return)
                textBox.SelectAll();
