@@ -55,9 +55,9 @@ namespace PelbeTro.Controls
                 oldValue, newValue, GradientStopsChangedEvent));
 
             // Selects the first stop whenever the collection is replaced. An empty collection
-            // throws here, because index 0 is read.
+            // leaves no stop selected.
             if (newValue != oldValue)
-                ActiveStop = newValue != null ? newValue[0] : null;
+                ActiveStop = newValue != null && newValue.Count > 0 ? newValue[0] : null;
         }
 
         public Color CurrentColor
