@@ -86,7 +86,7 @@ namespace PelbeTro.Controls
             {
                 // Example: H = 90 gives sectorPos 1.5, sector 1 and fraction 0.5. With S = 1 and B
                 // = 1 that is p = 0 and q = 0.5, which yields r = 0.5, g = 1, b = 0.
-                double sectorPos = hsb.H / 60.0;
+                double sectorPos = (hsb.H % 360.0) / 60.0;
                 int sectorNumber = (int)(System.Math.Floor(sectorPos)) % 6;
                 double fractionalSector = sectorPos - sectorNumber;
 
