@@ -22,24 +22,29 @@ namespace PelbeTro.Controls
 
     /// <summary>
     /// Content and InputGestureText are filled only while still null, so values set before the
-    /// command keep precedence. The command is cast to RoutedUICommand, so it must be one.
+    /// command keep precedence. Only a RoutedUICommand supplies these values.
     /// </summary>
     private static void OnCommandChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
       if (e.NewValue != null)
       {
         ImageButton btn = (ImageButton)d;
+        RoutedUICommand command = btn.Command as RoutedUICommand;
 
-        if (btn.Content == null)
+        if (btn.Content == null && command != null)
         {
-          btn.Content = (btn.Command as RoutedUICommand).Text;
+          btn.Content = command.Text;
         }
 
-        // Only the first gesture is shown, and it must be a KeyGesture; its display string follows
+        // Only the first gesture is shown, and only when it is a KeyGesture; its display string follows
         // the current culture.
-        if (btn.InputGestureText == null && (btn.Command as RoutedUICommand).InputGestures.Count > 0)
+        if (btn.InputGestureText == null && command != null && command.InputGestures.Count > 0)
         {
-          btn.InputGestureText = ((btn.Command as RoutedUICommand).InputGestures[0] as KeyGesture).GetDisplayStringForCulture(CultureInfo.CurrentCulture);
+          KeyGesture gesture = command.InputGestures[0] as KeyGesture;
+          if (gesture != null)
+          {
+            btn.InputGestureText = gesture.GetDisplayStringForCulture(CultureInfo.CurrentCulture);
+          }
         }
       }
     }
