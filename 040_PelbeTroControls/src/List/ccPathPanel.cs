@@ -8,7 +8,8 @@ namespace PelbeTro.Controls.List
 {
     /// <summary>
     /// Lays children out centred on evenly spaced points along a path; with no path set they sit
-    /// along a horizontal line as wide as the available size.
+    /// along a horizontal line as wide as the available size, or as the children together when
+    /// the available width is unbounded.
     /// </summary>
     public class ccPathPanel : Panel
     {
@@ -50,9 +51,19 @@ namespace PelbeTro.Controls.List
             if (PathAlignement == null)
             {
                 _pathGeo = new PathGeometry();
-                // The fallback line runs from x = 0 to the available width, so an infinite
-                // available width gives an infinite line.
-                _pathGeo.AddGeometry(new LineGeometry(new Point(0, 0), new Point(availableSize.Width, 0)));
+                // The fallback line runs from x = 0 to the available width; an infinite
+                // available width is replaced by the children's total desired width.
+                double lineWidth = availableSize.Width;
+                if (Double.IsInfinity(lineWidth))
+                {
+                    lineWidth = 0;
+                    foreach (UIElement child in Children)
+                    {
+                        child.Measure(measureSize);
+                        lineWidth += child.DesiredSize.Width;
+                    }
+                }
+                _pathGeo.AddGeometry(new LineGeometry(new Point(0, 0), new Point(lineWidth, 0)));
             }
             else
             {
