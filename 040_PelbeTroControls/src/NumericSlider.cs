@@ -290,6 +290,7 @@ namespace PelbeTro.Controls
             _textBox = (TextBox)GetTemplateChild("PART_textBox");
 
             _textBox.Visibility = Visibility.Collapsed;
+            UpdateTextBlock();
         }
 
         protected override void OnRender(DrawingContext drawingContext)
@@ -456,6 +457,11 @@ namespace PelbeTro.Controls
             string temp = (sender as  TextBox ).Text;
 
             // Convert.ToChar throws unless e.Text is exactly one character.
+            if (e.Text.Length != 1)
+            {
+                e.Handled = e.Text.Any(c => c != '-' && c != ',' && c != '.' && !char.IsDigit(c));
+                return;
+            }
             char newChar = System.Convert.ToChar(e.Text);
 
             // Only digits, minus, comma and point are accepted as typed characters.
@@ -526,8 +532,11 @@ namespace PelbeTro.Controls
                     // drag clamp, so Maximum wins if the bounds are reversed.
                     Value = System.Math.Min(System.Math.Max(parsed, Minimum), Maximum);
                     // Overwrites the text set by UpdateTextBlock during the Value change with the
-                    // typed text, so Decimals is not applied here.
-                    _textBlock.Text = _textBox.Text + Unit;
+                    // typed text when it was in range, so Decimals is not applied there.
+                    if (Value == parsed)
+                        _textBlock.Text = _textBox.Text + Unit;
+                    else
+                        UpdateTextBlock();
                 }
             }
 
