@@ -98,7 +98,7 @@ namespace PelbeTro.Controls
         }
         public PenControl()
         {
-            this.Pen = new Pen(Brushes.Black, 1);
+            this.Pen = new Pen(new SolidColorBrush(Colors.Black), 1);
             this.Loaded += new RoutedEventHandler(PenControl_Loaded);
         }
         public PenControl(Brush brush, double thickness)
