@@ -139,6 +139,11 @@ namespace PelbeTro.Controls
         }
         #endregion
 
+        public PenListControl()
+        {
+            SetCurrentValue(WidthsProperty, new ObservableCollection<double>());
+        }
+
         static PenListControl()
         {
             DefaultStyleKeyProperty.OverrideMetadata(typeof(PenListControl), new FrameworkPropertyMetadata(typeof(PenListControl)));
