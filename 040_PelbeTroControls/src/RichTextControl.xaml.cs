@@ -198,7 +198,17 @@ namespace PelbeTro.Controls
                     // A mixed-size selection does not return a double and is ignored. The size is
                     // truncated to an int, so 10.5 becomes 10.
                     if (fontsizeResult is double)
-                        this.fontSize.Value = (int)((double)fontsizeResult);
+                    {
+                        fontSize.ValueChanged -= fontSize_ValueChanged;
+                        try
+                        {
+                            this.fontSize.Value = (int)((double)fontsizeResult);
+                        }
+                        finally
+                        {
+                            fontSize.ValueChanged += fontSize_ValueChanged;
+                        }
+                    }
                 }
                 catch (Exception)
                 {
