@@ -48,6 +48,8 @@ namespace PelbeTro.Controls
 				if (_button != null)
 				{
 					var box = SelectedItem as SplitRadioButtonItem;
+					if (box == null && SelectedItem != null)
+						box = this.ItemContainerGenerator.ContainerFromItem(SelectedItem) as SplitRadioButtonItem;
 
 					if (box != null)
 					{
@@ -175,7 +177,7 @@ namespace PelbeTro.Controls
 					box = this.ItemContainerGenerator.ContainerFromItem(SelectedItem) as SplitRadioButtonItem;
 				}
 				
-				if (_button != null)
+				if (_button != null && box != null)
 				{
 					_button.Command = box.Command;
 					_button.CommandParameter = box.CommandParameter;
@@ -298,15 +300,19 @@ namespace PelbeTro.Controls
 			if (e.AddedItems.Count > 0)
 			{
 				// Selecting an item makes its command the button's action and runs that command at
-				// once.
+				// once, unless the list is open, in which case closing the list runs it.
 				var box = e.AddedItems[0] as SplitRadioButtonItem;
+				if (box == null)
+					box = this.ItemContainerGenerator.ContainerFromItem(e.AddedItems[0]) as SplitRadioButtonItem;
 
 
-				if (_button != null)
+				if (_button != null && box != null)
 				{
 					_button.Command = box.Command;
 					_button.CommandParameter = box.CommandParameter;
 					this.Tag = (box.Tag is System.Windows.Controls.Image) ? CloneImage(box.Tag as System.Windows.Controls.Image) : box.Tag;
+					if (IsDropDownOpen)
+						return;
 					if (_button.Command != null)
 					{
 						if (_button.Command.CanExecute(_button.CommandParameter))
