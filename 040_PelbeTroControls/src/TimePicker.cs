@@ -205,15 +205,14 @@ namespace PelbeTro.Controls
 
         /// <summary>
         /// An empty box on losing focus sets its field to 0 and writes "0" back; a box that still
-        /// has text is left as it is.
+        /// has text sets its field to the number shown.
         /// </summary>
         void _H_LostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
         {
             TextBox ttb = sender as TextBox;
-            if (ttb.Text.Length > 0)
-                return;
-
             int toSet = 0;
+            if (ttb.Text.Length > 0 && !int.TryParse(ttb.Text, out toSet))
+                return;
             if (ttb == _H)
                 Time = ValidateTime(new TimeSpan(0, toSet, Time.Minutes, Time.Seconds, Time.Milliseconds));
             else if (ttb == _M)
@@ -374,7 +373,7 @@ namespace PelbeTro.Controls
             // Any input containing a non-digit is refused as a whole.
             foreach (char s in e.Text)
             {
-                if (!Char.IsDigit(s))
+                if (s < '0' || s > '9')
                 {
                     e.Handled = true;
                     return;
