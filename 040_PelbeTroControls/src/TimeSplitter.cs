@@ -102,6 +102,16 @@ namespace PelbeTro.Controls
         }
         protected virtual void OnDurationChanged(TimeSpan oldValue, TimeSpan newValue)
         {
+            if (this.IsLoaded)
+            {
+                if (this.EndTime > newValue)
+                {
+                    this.EndTime = newValue;
+                }
+                _Lposx = TimeToThumb(this.StartTime);
+                _Rposx = TimeToThumb(this.EndTime);
+                UpdateThumbs();
+            }
             RaiseEvent(new RoutedPropertyChangedEventArgs<TimeSpan>(oldValue, newValue, DurationChangedEvent));
         }
 
@@ -147,6 +157,7 @@ namespace PelbeTro.Controls
                 if (this.StartTime.TotalMilliseconds != newStart)
                 {
                     this.StartTime = TimeSpan.FromMilliseconds(newStart);
+                    return;
                 }
             }
             RaiseEvent(new RoutedPropertyChangedEventArgs<TimeSpan>(oldValue, newValue, StartTimeChangedEvent));
@@ -193,6 +204,7 @@ namespace PelbeTro.Controls
                     // The right thumb position is re-derived from the clamped time so the handle
                     // shows where the range really ends.
                     _Rposx = TimeToThumb(this.EndTime);
+                    return;
                 }
             }
             RaiseEvent(new RoutedPropertyChangedEventArgs<TimeSpan>(oldValue, newValue, EndTimeChangedEvent));
