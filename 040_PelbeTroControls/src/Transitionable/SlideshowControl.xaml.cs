@@ -205,8 +205,8 @@ namespace PelbeTro.Controls.Transitionable
 
             // Whole seconds only; a zero duration gives a zero interval.
             _photoTimer.Interval = new TimeSpan(0, 0, PhotoDuration);
-            // A new Tick handler is attached on every Play while the timer is reused, so Play
-            // without Pause adds handlers to the same timer.
+            // Any earlier Tick handler is detached first, so a reused timer keeps a single handler.
+            _photoTimer.Tick -= new EventHandler(_photoTimer_Tick);
             _photoTimer.Tick += new EventHandler(_photoTimer_Tick);
             _photoTimer.Start();
         }
