@@ -12,8 +12,8 @@ namespace PelbeTro.Controls
     /// </summary>
     public abstract class WheelControl : Control
     {
-        public static readonly DependencyProperty WheelBrushProperty = DependencyProperty.Register("WheelBrush", typeof(Brush), typeof(LinearGradientControl), new FrameworkPropertyMetadata(Brushes.White, FrameworkPropertyMetadataOptions.AffectsRender));
-        public static readonly DependencyProperty HandleBrushProperty = DependencyProperty.Register("HandleBrush", typeof(Brush), typeof(LinearGradientControl), new FrameworkPropertyMetadata(Brushes.Blue, FrameworkPropertyMetadataOptions.AffectsRender));
+        public static readonly DependencyProperty WheelBrushProperty = DependencyProperty.Register("WheelBrush", typeof(Brush), typeof(WheelControl), new FrameworkPropertyMetadata(Brushes.White, FrameworkPropertyMetadataOptions.AffectsRender));
+        public static readonly DependencyProperty HandleBrushProperty = DependencyProperty.Register("HandleBrush", typeof(Brush), typeof(WheelControl), new FrameworkPropertyMetadata(Brushes.Blue, FrameworkPropertyMetadataOptions.AffectsRender));
 
 
         // Dependency property backing variables.
