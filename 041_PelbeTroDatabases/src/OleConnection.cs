@@ -138,12 +138,14 @@ namespace PelbeTro.Databases
 		{
 			try
 			{
-				// With no connection nothing runs, and the method still returns true.
+				// With no connection nothing runs, and the method returns false.
 				if (_connection != null)
 				{
 					DbCommand CmdExec = new OleDbCommand(stringQuery, this._connection);
 					CmdExec.ExecuteNonQuery();
 				}
+				else
+					return false;
 			}
 			catch (Exception)
 			{
