@@ -219,9 +219,14 @@ namespace PelbeTro.Metafile {
                 g.DrawImage(metafile, 0, 0, w, h);
 
                 var rect=Int32Rect.Empty;
-                bitmapSource = Imaging.CreateBitmapSourceFromHBitmap(bmp.GetHbitmap(), IntPtr.Zero, rect, 
-                    BitmapSizeOptions.FromEmptyOptions());
-                clone = bitmapSource.Clone();
+                IntPtr hBitmap=bmp.GetHbitmap();
+                try{
+                    bitmapSource = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, rect, 
+                        BitmapSizeOptions.FromEmptyOptions());
+                    clone = bitmapSource.Clone();
+                }finally{
+                    DeleteGdiObject(hBitmap);
+                }
                 // The rasterized image replaces every shape drawn so far.
                 _canvas.Children.Clear();
                 AddImage(clone);
@@ -248,6 +253,9 @@ namespace PelbeTro.Metafile {
                 throw new ArgumentException("The clipart dimensions are out of range.");
             return (int)w*4*(int)h;
         }
+
+        [DllImport("gdi32.dll", EntryPoint = "DeleteObject")]
+        private static extern bool DeleteGdiObject(IntPtr hObject);
 
         public static Viewbox Convert(Stream stream){
             WPFClipart cls=new WPFClipart(stream);
@@ -279,9 +287,14 @@ namespace PelbeTro.Metafile {
                 g=Graphics.FromImage(bmp);
                 g.DrawImage(metafile, 0, 0, w, h);
                 var rect=Int32Rect.Empty;
-                bitmapSource = Imaging.CreateBitmapSourceFromHBitmap(bmp.GetHbitmap(), IntPtr.Zero, rect, 
-                    BitmapSizeOptions.FromEmptyOptions());
-                clone = bitmapSource.Clone();
+                IntPtr hBitmap=bmp.GetHbitmap();
+                try{
+                    bitmapSource = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, rect, 
+                        BitmapSizeOptions.FromEmptyOptions());
+                    clone = bitmapSource.Clone();
+                }finally{
+                    DeleteGdiObject(hBitmap);
+                }
                 Marshal.FreeHGlobal(new IntPtr((void *)ptr));
 
                 return clone;
