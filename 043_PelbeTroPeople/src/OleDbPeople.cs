@@ -145,7 +145,16 @@ namespace PelbeTro.People
                 return null;
             }
             OlePerson olePerson = new OlePerson();
-            olePerson.LoadData(_oleReader);
+            try
+            {
+                olePerson.LoadData(_oleReader);
+            }
+            catch (Exception)
+            {
+                // Une ligne illisible termine la lecture: aucune personne à moitié chargée n'est rendue.
+                CloseReader();
+                return null;
+            }
             return olePerson;
         }
 

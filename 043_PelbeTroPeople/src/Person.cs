@@ -1106,6 +1106,7 @@ namespace PelbeTro.People
                 }
 
                 oleReader = null;
+                throw;
             }
         }
     }

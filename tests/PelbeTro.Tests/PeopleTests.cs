@@ -53,5 +53,18 @@ namespace PelbeTro.Tests
                 Assert.False(reader.NextRow());
             Assert.False(new OleReader(null).NextRow());
         }
+
+        [Fact]
+        public void AColumnThatCannotBeReadIsReportedToTheCaller()
+        {
+            var table = new DataTable();
+            table.Columns.Add("ref", typeof(string));
+            table.Rows.Add("x");
+            using (var reader = new OleReader(table.CreateDataReader()))
+            {
+                Assert.True(reader.NextRow());
+                Assert.Throws<InvalidCastException>(() => new OlePerson().LoadData(reader));
+            }
+        }
     }
 }
