@@ -416,9 +416,9 @@ namespace PelbeTro.Photos
             {
                 using (RasterCodecs codecs = new RasterCodecs())
                 {
+                    RasterImage image = null;
                     try
                     {
-                        RasterImage image = null;
                         // The codec calls run on the application dispatcher thread, and Invoke
                         // blocks until they finish. Because of that, image and info are set before
                         // the code below reads them.
@@ -545,6 +545,11 @@ namespace PelbeTro.Photos
                     catch (Exception ex)
                     {
                         Trace.TraceError(ex.Message);
+                    }
+                    finally
+                    {
+                        if (image != null)
+                            image.Dispose();
                     }
                 }
             }
