@@ -80,11 +80,15 @@ namespace PelbeTro.Print.Adorners
                     foreach (PrintContainerEntity child1 in Scene.Current.Children)
                     {
                         Geometry geom = child1.Geometry;
+                        // In recto-verso the backs follow all the fronts, one per zone in zone
+                        // order, so past the last zone the index wraps round to the back's zone.
+                        int zoneCount = PrintDocument.Current.Paper.Zones.Count;
+                        int folds = PrintDocument.Current.Paper.Zones[zoneIndex % zoneCount].Element.Folds.Count;
                         if (child1.Children.Count == 0)
                         {
                             // An empty text means no label is drawn for this panel.
                             string text = "";
-                            if (PrintDocument.Current.Paper.Zones[zoneIndex].Element.Folds.Count > 0)
+                            if (folds > 0)
                             {
                                 // Faces are numbered from one, so contractIndex 0 shows as face 1.
                                 text = string.Format("{0} {1}", StringTableHelper.GetString(typeof(Designer), "face"), (contractIndex + 1).ToString());
@@ -96,7 +100,7 @@ namespace PelbeTro.Print.Adorners
                                 // when its zone has folds, "verso" otherwise.
                                 if (entityIndex == Scene.Current.Children.Count - 1)
                                 {
-                                    if (PrintDocument.Current.Paper.Zones[zoneIndex].Element.Folds.Count > 0)
+                                    if (folds > 0)
                                     {
                                         text = StringTableHelper.GetString(typeof(Designer), "inside");
                                     }
@@ -143,8 +147,8 @@ namespace PelbeTro.Print.Adorners
                         }
 
                         // With N folds a zone has N + 1 faces; the counter moves on to the next
-                        // zone only once it has gone past N.
-                        if (PrintDocument.Current.Paper.Zones[zoneIndex].Element.Folds.Count < contractIndex)
+                        // zone once it has reached N. Each back is a zone of its own.
+                        if (zoneIndex >= zoneCount || folds <= contractIndex)
                         {
                             contractIndex = 0;
                             zoneIndex++;
