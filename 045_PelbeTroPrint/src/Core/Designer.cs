@@ -896,6 +896,7 @@ namespace PelbeTro.Print.Core
                     GridAdorner.InvalidateVisual();
             }
             // Each container change adds this handler again without removing the earlier one.
+            if (Scene.Current.ActiveContainer != null)
             Scene.Current.ActiveContainer.Children.CollectionChanged += new
             System.Collections.Specialized.NotifyCollectionChangedEventHandler(Children_CollectionChanged);
            
