@@ -201,6 +201,8 @@ namespace PelbeTro.Print.Core
                     // in order with a gap between them.
                     foreach (double curr in zone.Element.Folds)
                     {
+                        if (paperZoneIndex >= PrintDocument.Current.DocElements.Count)
+                            break;
                         fold = PrintDocument.Current.DocElements[paperZoneIndex].Entities[foldIndex] as Entity;
                         foldIndex++;
 
