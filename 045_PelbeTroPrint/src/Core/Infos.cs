@@ -91,8 +91,8 @@ namespace PelbeTro.Print.Core
                 // and a missing attribute gives ".fkg".
                 if (_extension == ".")
                 {
-                    XmlNodeList nodes = XmlDocument.SelectNodes("/Application");
-                    XmlAttribute att = nodes[0].Attributes["Extension"];
+                    XmlNodeList nodes = XmlDocument != null ? XmlDocument.SelectNodes("/Application") : null;
+                    XmlAttribute att = (nodes != null && nodes.Count > 0) ? nodes[0].Attributes["Extension"] : null;
                     if (att != null)
                         _extension += att.Value;
                     else
