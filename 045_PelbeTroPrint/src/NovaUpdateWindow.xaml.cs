@@ -60,9 +60,9 @@ namespace PelbeTro.Print
 			_client.DownloadFileCompleted -= this.client_DownloadFileCompleted;
 
 			var update = Updates[0];
-			update.IsFinished = true;
+			update.IsFinished = e.Error == null;
 
-			DialogResult = !canceling;
+			DialogResult = !canceling && e.Error == null;
 		}
 
 		private void Window_Closing(object sender, CancelEventArgs e)
