@@ -88,7 +88,7 @@ namespace PelbeTro.Print.Panels
                     }
                 }
 
-                toolBar.Items.Add(new Button() { Content = new Image() { Source = icon.Source }, Margin = new Thickness(5), Width = 24, Height = 24, Command = Commands.DataEditTool, CommandParameter = pair.Key, Style = this.Resources["PanelButtonStyle"] as Style, ToolTip = Resources["tooltip_horizontalFlip"] as string });
+                toolBar.Items.Add(new Button() { Content = new Image() { Source = icon != null ? icon.Source : null }, Margin = new Thickness(5), Width = 24, Height = 24, Command = Commands.DataEditTool, CommandParameter = pair.Key, Style = this.Resources["PanelButtonStyle"] as Style, ToolTip = Resources["tooltip_horizontalFlip"] as string });
             }
         }
 
