@@ -255,8 +255,8 @@ namespace PelbeTro.Print.Panels
             if (e.NewValue != null && e.NewValue is PrintScene)
                 ((PrintScene)e.NewValue).SelectionChanged += new SelectionChangedEventHandler(Current_SelectionChanged);
 
-            // Paper must be non-null here, unlike in the delete-button check.
-            CurrentPaper = PrintDocument.Current.Paper.Title;
+            // Paper may be null here, as in the delete-button check.
+            CurrentPaper = PrintDocument.Current.Paper != null ? PrintDocument.Current.Paper.Title : "";
         }
 
         private void Current_SelectionChanged(object sender, SelectionChangedEventArgs e)
