@@ -288,7 +288,7 @@ namespace PelbeTro.Print
 										Name = "ChooseaDesign",
 										Content = new Image()
 										{
-											Source = TemplateContorl.Source,
+											Source = TemplateContorl != null ? TemplateContorl.Source : null,
 											Width = 24,
 											Height = 24,
 											Style = FindResource("toolbarImageStyle") as Style
@@ -444,7 +444,7 @@ namespace PelbeTro.Print
 						// "C:\x\Card.fkg" with two pages this gives Card1.png and Card2.png. A
 						// null Filename uses "Document".
 						filename = Path.GetTempPath() + (PrintDocument.Current.Filename != null ? Path.GetFileNameWithoutExtension(PrintDocument.Current.Filename) : "Document") + (tempfiles.Count + 1) + ".png";
-						using (FileStream s = new FileStream(filename, FileMode.OpenOrCreate))
+						using (FileStream s = new FileStream(filename, FileMode.Create))
 						{
 							PngBitmapEncoder encoder = new PngBitmapEncoder();
 							encoder.Frames.Add(BitmapFrame.Create(renderBitmap));
@@ -727,7 +727,7 @@ namespace PelbeTro.Print
 							// Read the file and save to disk
 							using (Stream readStream = PelbeTro.IO.FileManager.Current.Read(filename, true, out info))
 							{
-								using (System.IO.FileStream stream = new System.IO.FileStream(newFile, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.ReadWrite))
+								using (System.IO.FileStream stream = new System.IO.FileStream(newFile, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite))
 								{
 									byte data = 0;
 									System.IO.BinaryReader BinaryDataReader = new System.IO.BinaryReader(readStream);
