@@ -129,9 +129,12 @@ namespace PelbeTro.Design
                     {
                         rotation = 0.0f;
                         RotationOnly = true;
-                        // Once rotations differ the result can no longer change, so the rest of
-                        // the items are skipped.
-                        break;
+                        // Once rotations differ only CanRotate can still change, so the rest of
+                        // the items are skipped once it is false.
+                        if (CanRotate == false)
+                        {
+                            break;
+                        }
                     }
                 }
 
@@ -920,7 +923,7 @@ namespace PelbeTro.Design
             {
                 rotateThumb.X = Width - rotateThumb.X;
             }
-            if (PointHelper.DistanceSquared(position, rotateThumb) < threshold)
+            if (CanRotate && PointHelper.DistanceSquared(position, rotateThumb) < threshold)
             {
                 RegisterRotateAction();
                 _unsnappedRotation = Rotation;
