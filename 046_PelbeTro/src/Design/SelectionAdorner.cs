@@ -573,8 +573,8 @@ namespace PelbeTro.Design
                             {
                                 i.Rotation = i.Rotation + this.Container.Rotation * this.Container.ScaleX * this.Container.ScaleY - container.Rotation * container.ScaleX * container.ScaleY;
 
-                                i.ScaleX = i.ScaleX * this.Container.ScaleX * container.ScaleX;
-                                i.ScaleY = i.ScaleY * this.Container.ScaleY * container.ScaleY;
+                                i.ScaleX = i.ScaleX * this.Container.ScaleX / container.ScaleX;
+                                i.ScaleY = i.ScaleY * this.Container.ScaleY / container.ScaleY;
 
                                 GeneralTransform trans = this.Container.TransformToVisual(container);
                                 this.Container.Children.Remove(i);
