@@ -75,7 +75,7 @@ namespace PelbeTro.Project.Design.Adorners
             _start = _end = e.GetPosition(this);
 
             // Only types with a public parameterless constructor can be created; otherwise Child
-            // stays null and later mouse handlers will dereference it.
+            // stays null and no drag is started.
             var cstr = EntityType.GetConstructor(new Type[] { });
             if (cstr != null)
             {
@@ -103,7 +103,8 @@ namespace PelbeTro.Project.Design.Adorners
             }
 
 
-            IsDragging = true;
+            if (_child != null)
+                IsDragging = true;
         }
 
         protected override void OnMouseMove(MouseEventArgs e)
