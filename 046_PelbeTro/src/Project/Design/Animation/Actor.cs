@@ -561,9 +561,9 @@ namespace PelbeTro.Project.Design.Animation
                 Matrix root = parent.Model;
                 root.Invert();
                 position = root.Transform(position);
-
-                Parent = parent;
             }
+
+            Parent = parent;
 
             PositionX = position.X;
             PositionY = position.Y;
@@ -606,7 +606,10 @@ namespace PelbeTro.Project.Design.Animation
             }
 
             List<Actor> actors = new List<Actor>();
-            Insert(this, actors);
+            foreach (Actor actor in GetSubactors())
+            {
+                Insert(actor, actors);
+            }
 
             foreach (Actor child in actors)
             {
@@ -627,7 +630,7 @@ namespace PelbeTro.Project.Design.Animation
                 // Parent comes first in the list, so its Model is already updated for this time.
                 if (child.Parent != null)
                 {
-                    matrix.Prepend(child.Parent.Model);
+                    matrix.Append(child.Parent.Model);
                 }
                 child.Model = matrix;
 
