@@ -118,7 +118,7 @@ namespace PelbeTro.Project.Design.Animation.Adorners
 
 			double scale = VisualHelper.ScaleToScreen(this);
 
-			Actor[] actors = current.GetSelectedActors();
+			Actor[] actors = current != null ? current.GetSelectedActors() : new Actor[0];
 			// Path and keys are drawn only when exactly one actor is selected.
 			Actor actor = actors.Length == 1 ? actors[0] : null;
 
@@ -142,8 +142,9 @@ namespace PelbeTro.Project.Design.Animation.Adorners
 
 							if (!keysPositions.Contains(position))
 							{
-								keysTimes.Add(keyFrame.Time);
-								keysPositions.Add(position);
+								int index = ~keysTimes.BinarySearch(keyFrame.Time);
+								keysTimes.Insert(index, keyFrame.Time);
+								keysPositions.Insert(index, position);
 							}
 						}
 					}
