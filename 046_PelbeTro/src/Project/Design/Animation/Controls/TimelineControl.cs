@@ -162,6 +162,8 @@ namespace PelbeTro.Project.Design.Animation.Controls
 		{
 			if( Animation.Current != null )
 			{
+				UpdateSelectedKeys();
+
 				Actor[] actors = Animation.Current.GetSelectedActors();
 
 				// The undo entry covers every selected actor and is taken before the curves
@@ -641,6 +643,25 @@ namespace PelbeTro.Project.Design.Animation.Controls
 		{
 			TimelineControl control = (TimelineControl)sender;
 
+			// With no current animation there is no selection to refresh, no undo entry and no update.
+			if( Animation.Current != null )
+				control.UpdateSelectedKeys();
+
+			List<Actor> actorList = new List<Actor>();
+
+			foreach( SelectedKey item in control._selectedKey )
+			{
+				if( !actorList.Contains( item.Actor ) )
+				{
+					actorList.Add( item.Actor );
+				}
+			}
+
+			if( actorList.Count > 0 && Animation.Current != null )
+			{
+				Animation.Current.UndoManager.Register( new ActorEnvelopeChangedAction( actorList.ToArray(), ActorEnvelopeChangedAction.UpdateFlags.Keyframes ) );
+			}
+
 			// Walks backwards so RemoveAt leaves the unvisited entries in place.
 			for( int i = control._selectedKey.Count; i-- > 0; )
 			{
@@ -650,6 +671,9 @@ namespace PelbeTro.Project.Design.Animation.Controls
 			}
 
 			Scene.Current.RestoreKeyZero();
+
+			if( Animation.Current != null )
+				Animation.Current.Update();
 
 			control.InvalidateVisual();
 
