@@ -1,3 +1,5 @@
+using System;
+using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Media;
@@ -35,6 +37,8 @@ namespace PelbeTro.Project.Design.Animation
         //Contient l'instance actuelle du MP3
         static FilgraphManager graphManager;
 
+        static readonly object playLock = new object();
+
 
         public csSound()
         {
@@ -54,6 +58,14 @@ namespace PelbeTro.Project.Design.Animation
         {
             // Each load builds a new graph and replaces the static references, so later calls act
             // on the newest file.
+            if (mp3control != null)
+            {
+                mp3control.Stop();
+            }
+            if (graphManager != null && Marshal.IsComObject(graphManager))
+            {
+                Marshal.ReleaseComObject(graphManager);
+            }
             graphManager = new FilgraphManagerClass();
 
             mp3position = (IMediaPosition)graphManager;
@@ -69,11 +81,14 @@ namespace PelbeTro.Project.Design.Animation
         /// </summary>
         private void PlayAMp3(string args)
         {
-            //Charge le MP3
-            Loadmp3(args);
+            lock (playLock)
+            {
+                //Charge le MP3
+                Loadmp3(args);
 
-            //Indique qu'on peut lancer le MP3 maintenant !
-            mp3control.Run();
+                //Indique qu'on peut lancer le MP3 maintenant !
+                mp3control.Run();
+            }
         }
 
         public void PlayMp3()
@@ -126,35 +141,41 @@ namespace PelbeTro.Project.Design.Animation
             else
             {
                 // On informe que l'on doit relancé le MP3
-                mp3control.Run();                
+                if (mp3control != null)
+                {
+                    mp3control.Run();
+                }
             }
 
             // On inverse l'état du MP3 (en lecture / en pause)
-            isInPause = !isInPause; 
+            if (mp3control != null)
+            {
+                isInPause = !isInPause;
+            }
         }
 
         /// <summary>
-        /// Only raises the volume when it is below 10. DirectShow volume runs from -10000 to 0
+        /// Only raises the volume when it is below 0. DirectShow volume runs from -10000 to 0
         /// hundredths of a decibel.
         /// </summary>
         public void Inc_Volume()
         {
             IBasicAudio basic = graphManager as IBasicAudio;
-            if (basic != null && basic.Volume < 10)
+            if (basic != null && basic.Volume < 0)
             {
-                basic.Volume += 10;
+                basic.Volume = System.Math.Min(basic.Volume + 10, 0);
             }
         }
 
         /// <summary>
-        /// Only lowers the volume while it is above 10.
+        /// Only lowers the volume while it is above -10000.
         /// </summary>
         public void Dec_Volume()
         {
             IBasicAudio basic = graphManager as IBasicAudio;
-            if (basic != null && basic.Volume > 10)
+            if (basic != null && basic.Volume > -10000)
             {
-                basic.Volume -= 10;
+                basic.Volume = System.Math.Max(basic.Volume - 10, -10000);
             }
         }
     }
