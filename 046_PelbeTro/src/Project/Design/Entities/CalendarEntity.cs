@@ -26,7 +26,7 @@ namespace PelbeTro.Project.Design.Entities
         #region Dependency properties
 
         [Argument(Name = "name_DateTime", ControlType = "DatePicker", Category = "category_Calendar")]
-        public static readonly DependencyProperty DateTimeProperty = DependencyProperty.Register("DateTime", typeof(DateTime), typeof(CalendarEntity), new UIPropertyMetadata(null));
+        public static readonly DependencyProperty DateTimeProperty = DependencyProperty.Register("DateTime", typeof(DateTime), typeof(CalendarEntity), new UIPropertyMetadata(DateTime.Today));
         public DateTime DateTime
         {
             get { return (DateTime)GetValue(DateTimeProperty); }
