@@ -659,13 +659,64 @@ namespace PelbeTro.Project.Design.Entities
             {
                 if (node.Name == "Strokes")
                 {
-                    Pens = XamlReader.Parse(node.InnerXml) as PenCollection;
+                    if (IsTrustedMarkup(node))
+                        Pens = XamlReader.Parse(node.InnerXml) as PenCollection;
                 }
                 else if (node.Name == "WrapGrid")
                 {
-                    WrapGrid = XamlReader.Parse(node.InnerXml) as WrapGrid;
+                    if (IsTrustedMarkup(node))
+                        WrapGrid = XamlReader.Parse(node.InnerXml) as WrapGrid;
                 }
             }
+        }
+
+        private static bool IsTrustedMarkup(XmlElement root)
+        {
+            foreach (XmlElement node in root.SelectNodes("descendant::*"))
+            {
+                if (!IsTrustedXamlName(node.NamespaceURI, node.LocalName))
+                    return false;
+                foreach (XmlAttribute attr in node.Attributes)
+                {
+                    string ns = attr.NamespaceURI;
+                    if (ns == "http://www.w3.org/2000/xmlns/" || ns == "http://www.w3.org/XML/1998/namespace" || ns == "http://schemas.microsoft.com/winfx/2006/xaml")
+                        continue;
+                    if ((ns.Length > 0 || attr.LocalName.Contains(".")) && !IsTrustedXamlName(ns.Length > 0 ? ns : node.GetNamespaceOfPrefix(""), attr.LocalName))
+                        return false;
+                    string value = attr.Value.TrimStart();
+                    if (value.StartsWith("{") && !value.StartsWith("{}"))
+                    {
+                        string ext = value.Substring(1).Split(' ', ',', '}')[0].Trim();
+                        int colon = ext.IndexOf(':');
+                        string extNs = node.GetNamespaceOfPrefix(colon < 0 ? "" : ext.Substring(0, colon));
+                        if (!IsTrustedXamlName(extNs, ext.Substring(colon + 1)))
+                            return false;
+                    }
+                }
+            }
+            return true;
+        }
+
+        private static bool IsTrustedXamlName(string ns, string name)
+        {
+            int dot = name.IndexOf('.');
+            if (dot >= 0)
+                name = name.Substring(0, dot);
+            if (ns == "http://schemas.microsoft.com/winfx/2006/xaml/presentation")
+            {
+                if (typeof(Pen).Assembly.GetType("System.Windows.Media." + name) != null)
+                    return true;
+                Type baseType = typeof(Point).Assembly.GetType("System.Windows." + name);
+                return baseType != null && baseType.IsValueType;
+            }
+            if (ns == "http://schemas.microsoft.com/winfx/2006/xaml")
+                return name == "Array" || name == "Null" || name == "Type" || name == "Static";
+            if (ns == "clr-namespace:System;assembly=mscorlib")
+            {
+                Type t = typeof(int).Assembly.GetType("System." + name);
+                return t != null && (t.IsPrimitive || t == typeof(string));
+            }
+            return ns.StartsWith("clr-namespace:PelbeTro.", StringComparison.Ordinal) || ns.StartsWith("clr-namespace:PelbeTro;", StringComparison.Ordinal);
         }
     }
 }
