@@ -84,9 +84,13 @@ namespace PelbeTro.Project.Design.UndoActions
             }
             else
             {
-                // Items are inserted in their stored order. For rising indices this rebuilds the
+                // Items are inserted in order of rising stored index, which rebuilds the
                 // original positions.
-                for (int i = 0; i < ((object[])_items).Length; i++)
+                int[] sequence = new int[_order.Length];
+                for (int k = 0; k < sequence.Length; k++)
+                    sequence[k] = k;
+                Array.Sort((int[])_order.Clone(), sequence);
+                foreach (int i in sequence)
                 {
                     _parent.Children.Insert(_order[i], (Entity)((object[])_items)[i]);
 
