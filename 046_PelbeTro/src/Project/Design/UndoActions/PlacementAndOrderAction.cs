@@ -58,6 +58,7 @@ namespace PelbeTro.Project.Design.UndoActions
             // The present order is captured before anything changes and becomes the target of the
             // next Commit.
             int[] redoOrder = SaveOrder();
+            bool keepOrder = _order == null;
 
             if (_order == null)
                 _order = redoOrder;
@@ -76,10 +77,11 @@ namespace PelbeTro.Project.Design.UndoActions
                 entity.Height = _placements[i].Height;
 
                 // An entity that has been moved to another container is put back into its recorded
-                // parent.
-                if (entity.Parent != _placements[i].Parent && entity.Parent != null)
+                // parent, when both its current and its recorded parent are containers.
+                ContainerEntity currentParent = entity.Parent as ContainerEntity;
+                if (entity.Parent != _placements[i].Parent && currentParent != null && _placements[i].Parent != null)
                 {
-                    (entity.Parent as ContainerEntity).Children.Remove(entity);
+                    currentParent.Children.Remove(entity);
                     _placements[i].Parent.Children.Add(entity);
                 }
                 _placements[i] = placement;
@@ -88,14 +90,22 @@ namespace PelbeTro.Project.Design.UndoActions
 
             // Apply order
 
+            if (keepOrder)
+                return;
+
             EntityCollection coll = ((ContainerEntity)((Entity)((object[])_items)[0]).Parent).Children;
 
-            // Every item is removed first, so the stored indices refer to the list without them.
+            // Every item is removed first, then the items are inserted in order of rising stored
+            // index, which rebuilds the original positions.
             foreach (Entity entity in (object[])_items)
                 coll.Remove(entity);
 
-            for (i = 0; i < ((object[])_items).Length; i++)
-                coll.Insert(_order[i], (Entity)((object[])_items)[i]);
+            int[] sequence = new int[_order.Length];
+            for (int k = 0; k < sequence.Length; k++)
+                sequence[k] = k;
+            Array.Sort((int[])_order.Clone(), sequence);
+            foreach (int j in sequence)
+                coll.Insert(_order[j], (Entity)((object[])_items)[j]);
 
             _order = redoOrder;
         }
