@@ -99,11 +99,12 @@ namespace PelbeTro.Project.Design.UndoActions
                 item.Width      = _placements[i].Width;
                 item.Height     = _placements[i].Height;
 
-                // Reparents only when the item currently has a parent and the recorded one
-                // differs; an item with no parent stays parentless even if a parent was recorded.
-                if ((item.Parent != _placements[i].Parent) && (item.Parent != null))
+                // Reparents only when the item's current parent and the recorded one are both
+                // containers and differ; an item with no parent stays parentless even if a parent was recorded.
+                ContainerEntity currentParent = item.Parent as ContainerEntity;
+                if ((item.Parent != _placements[i].Parent) && (currentParent != null) && (_placements[i].Parent != null))
                 {
-                    (item.Parent as ContainerEntity).Children.Remove(item);
+                    currentParent.Children.Remove(item);
                     _placements[i].Parent.Children.Add(item);
                 }
 
