@@ -1028,7 +1028,7 @@ namespace PelbeTro.Project
             }
             if (documentNode.HasAttribute("IsLandscape"))
             {
-                this.IsLandscape = bool.Parse(documentNode.Attributes["IsLandscape"].Value);
+                this.IsLandscape = bool.Parse(documentNode.Attributes["IsLandscape"].Value) != (this.Paper.Orientation == Orientation.Horizontal);
             }
             if (documentNode.HasAttribute("IsRectoVerso"))
             {
@@ -1102,11 +1102,8 @@ namespace PelbeTro.Project
                     {
                         SaveDocument(filename, package, thumb);
                     }
-                    if (File.Exists(filename))
-                    {
-                        File.Delete(filename);
-                    }
-                    using (FileStream fs = new FileStream(filename, FileMode.OpenOrCreate))
+                    string tmp = filename + ".tmp";
+                    using (FileStream fs = new FileStream(tmp, FileMode.Create))
                     {
                         ms.Seek(0, System.IO.SeekOrigin.Begin);
                         byte[] buf = new byte[512];
@@ -1116,6 +1113,11 @@ namespace PelbeTro.Project
                             fs.Write(buf, 0, i);
                         }
                     }
+                    if (File.Exists(filename))
+                    {
+                        File.Delete(filename);
+                    }
+                    File.Move(tmp, filename);
                     // The package mounts of this file (see Load) read its parts again, so the
                     // photos read from them are found where the rewritten file holds them.
                     Uri uri = new Uri(filename);
