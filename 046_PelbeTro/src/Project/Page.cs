@@ -442,15 +442,29 @@ namespace PelbeTro.Project
 					if (element.FoldsOrientation == Orientation.Vertical)
 					{
 						nextSize.X = nextOffset.X;
-						// This moves back by one panel width, so the next panel ends where this
-						// one starts.
-						nextOffset.X -= visual.Width;
+						// This moves back to the nearest fold before this panel, or to the origin,
+						// so the next panel ends where this one starts.
+						nextOffset.X = 0;
+						foreach (double f in element.Folds)
+						{
+							if (f * unitCoefficient < nextSize.X)
+							{
+								nextOffset.X = System.Math.Max(nextOffset.X, f * unitCoefficient);
+							}
+						}
 					}
 
 					if (element.FoldsOrientation == Orientation.Horizontal)
 					{
 						nextSize.Y = nextOffset.Y;
-						nextOffset.Y -= visual.Height;
+						nextOffset.Y = 0;
+						foreach (double f in element.Folds)
+						{
+							if (f * unitCoefficient < nextSize.Y)
+							{
+								nextOffset.Y = System.Math.Max(nextOffset.Y, f * unitCoefficient);
+							}
+						}
 					}
 				}
 			}
