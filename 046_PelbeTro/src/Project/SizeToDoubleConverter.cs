@@ -31,9 +31,9 @@ namespace PelbeTro.Project
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
             string s = parameter as string;
-            // Dots become commas before parsing, so this only parses with a culture that uses a
-            // comma as the decimal mark.
-            double d = double.Parse(((string)value).Replace('.', ','));
+            // Commas become dots before parsing with the invariant culture, so either a dot or a
+            // comma is read as the decimal mark.
+            double d = double.Parse(((string)value).Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
 
             if (s == "Width") _currentsize.Width = d;
             else if (s == "Height") _currentsize.Height = d;
