@@ -184,9 +184,11 @@ namespace PelbeTro.Project.Controls
         Control.InvalidateVisual();
 
         _pages = GetPages();
-        // Returning here leaves the wait cursor, IsPrinting and the overlay in place.
+        // With no pages the control is restored and the overlay removed before returning.
         if (_pages.Count == 0)
         {
+          Control.RestoreAfterPrint();
+          _printAdornerLayer.Remove(_printAdorner);
           return false;
         }
 
@@ -206,6 +208,8 @@ namespace PelbeTro.Project.Controls
         catch (Exception exc)
         {
           exc.TraceException();
+          Control.RestoreAfterPrint();
+          _printAdornerLayer.Remove(_printAdorner);
         }
       }
       else
@@ -302,6 +306,8 @@ namespace PelbeTro.Project.Controls
       catch (Exception exc)
       {
         exc.TraceException();
+        Control.RestoreAfterPrint();
+        _printAdornerLayer.Remove(_printAdorner);
       }
       _document = null;
     }
