@@ -125,6 +125,24 @@ namespace PelbeTro.Project.Controls
     }
 
     /// <summary>
+    /// The control is hosted as this adorner's visual child while the adorner is on a layer and
+    /// let go when it is taken off, since the resource lookup may hand the same instance to the
+    /// next overlay, and a visual can have only one parent.
+    /// </summary>
+    protected override void OnVisualParentChanged(DependencyObject oldParent)
+    {
+      base.OnVisualParentChanged(oldParent);
+
+      if (_child == null)
+        return;
+
+      if (VisualParent != null && VisualTreeHelper.GetParent(_child) == null)
+        AddVisualChild(_child);
+      else if (VisualParent == null && VisualTreeHelper.GetParent(_child) == this)
+        RemoveVisualChild(_child);
+    }
+
+    /// <summary>
     /// Always reports exactly one visual child, the loaded control.
     /// </summary>
     protected override int VisualChildrenCount
