@@ -14,7 +14,7 @@ namespace PelbeTro.Utilities.Converters
       , object parameter, CultureInfo culture)
     {
       if (value == null || parameter == null)
-        return false;
+        return Visibility.Collapsed;
 
       string checkValue = value.ToString();
       string targetValue = parameter.ToString();
