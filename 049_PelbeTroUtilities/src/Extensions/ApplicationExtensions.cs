@@ -32,7 +32,7 @@ namespace PelbeTro.Utilities.Extensions
             string appDetailTempFolderName = Application.Current.MainWindow.Title.Replace("*", "");
             appDetailTempFolderName = appDetailTempFolderName.Replace(Path.DirectorySeparatorChar.ToString(), "");
             appDetailTempFolderName = appDetailTempFolderName.Replace(Path.AltDirectorySeparatorChar.ToString(), "");
-            foreach (char c in Path.GetInvalidPathChars())
+            foreach (char c in Path.GetInvalidFileNameChars())
             {
                 appDetailTempFolderName = appDetailTempFolderName.Replace(c.ToString(), "");
             }
@@ -53,10 +53,9 @@ namespace PelbeTro.Utilities.Extensions
         /// </summary>
         public static string GetTempFilename(this System.Windows.Application value1, string extension)
         {
-            Random rnd = new Random();
-            // The number is 0 to 999 (0.4567 gives 456), so ".tmp" yields
-            // "Temporary_file_456.tmp". No dot is added, so the extension must bring its own.
-            int rand = (int)(rnd.NextDouble() * 1000);
+            // A new GUID in 32 hex digits is used, so ".tmp" yields
+            // "Temporary_file_<guid>.tmp". No dot is added, so the extension must bring its own.
+            string rand = Guid.NewGuid().ToString("N");
 
             string tempFilename = "Temporary_file_" + rand + extension;
 
