@@ -101,7 +101,7 @@ namespace PelbeTro.Utilities.Extensions
         {
             Matrix matrix = new Matrix();
             matrix.RotateAt(angle, centerX, centerY);
-            return matrix.Transform(vector);
+            return (Vector)matrix.Transform((Point)vector);
         }
 
         /// <summary>
@@ -115,7 +115,7 @@ namespace PelbeTro.Utilities.Extensions
         {
             Matrix matrix = new Matrix();
             matrix.RotateAt(angle, center.X, center.Y);
-            return matrix.Transform(vector);
+            return (Vector)matrix.Transform((Point)vector);
         }
     }
 }
