@@ -109,7 +109,7 @@ namespace PelbeTro.Utilities.Helpers
 			}
 			else
 			{
-				if (a1 > 0 || a1 < b1)
+				if (b1 == 0 || a1 > 0 || a1 < b1)
 					return false;
 			}
 
@@ -197,6 +197,13 @@ namespace PelbeTro.Utilities.Helpers
 							}
 						}
 					}
+
+					if (f.IsClosed)
+					{
+						var ci = SegmentSegmentIntersect(lastP, f.StartPoint, start, end);
+						if (ci.HasValue)
+							opts.Add(ci.Value);
+					}
 				}
 			}
 
@@ -250,6 +257,9 @@ namespace PelbeTro.Utilities.Helpers
 							}
 						}
 					}
+
+					if (f.IsClosed)
+						opts.AddRange(PathSegmentIntersect(path2, false, lastP, f.StartPoint));
 				}
 			}
 
