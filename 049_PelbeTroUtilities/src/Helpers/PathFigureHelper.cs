@@ -93,15 +93,36 @@ namespace PelbeTro.Utilities.Helpers
             return false;
         }
 
+        private static int CountPoints(PathFigure pf)
+        {
+            int count = 1;
+            foreach (PathSegment element in pf.Segments)
+            {
+                if (element is QuadraticBezierSegment)
+                {
+                    count += 2;
+                }
+                else if (element is BezierSegment)
+                {
+                    count += 3;
+                }
+                else
+                {
+                    count++;
+                }
+            }
+            return count;
+        }
+
         /// <summary>
         /// Control-point numbering: 0 is StartPoint, then every point of each line, quadratic or
         /// cubic segment in order. For example, with Line then Bezier, 1 is the line end and 2, 3,
-        /// 4 are Point1..Point3. The bound check only uses the segment count, so valid point
-        /// indexes past it throw. Other segment types still take up one index but return nothing.
+        /// 4 are Point1..Point3. The bound check uses this point count, so indexes past it
+        /// throw. Other segment types still take up one index but return nothing.
         /// </summary>
         public static Point FindPoint(PathFigure pf, int index)
         {
-            if (index >= 0 && index < pf.Segments.Count)
+            if (index >= 0 && index < CountPoints(pf))
             {
                 if (index == 0)
                 {
@@ -165,7 +186,7 @@ namespace PelbeTro.Utilities.Helpers
                 throw new System.ArgumentException("Control point handle : Bad index");
             }
 
-            // This is reached when the index lies within the segment count but matches no point,
+            // This is reached when the index lies within the point count but matches no point,
             // for example one that falls on an arc segment.
             return new Point();
         }
