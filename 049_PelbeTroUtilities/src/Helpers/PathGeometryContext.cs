@@ -218,6 +218,7 @@ namespace PelbeTro.Utilities.Helpers
         public void ArcTo(Point point, Size size, double rotationAngle, bool isLargeArc, SweepDirection sweepDirection)
         {
             PathFigure figure = new PathFigure();
+            figure.StartPoint = _startPoint;
             figure.Segments.Add(new ArcSegment(
                 point,
                 size,
@@ -495,6 +496,7 @@ namespace PelbeTro.Utilities.Helpers
         public void ArcTo(Point point, Size size, double rotationAngle, bool isLargeArc, SweepDirection sweepDirection, double tolerance)
         {
             PathFigure figure = new PathFigure();
+            figure.StartPoint = _startPoint;
             figure.Segments.Add(new ArcSegment(
                 point,
                 size,
