@@ -494,11 +494,14 @@ namespace PelbeTro.Utilities.Helpers
             double offsety = source.Bounds.Y;
 
             PathGeometry resGeom = new PathGeometry();
+            resGeom.FillRule = source.FillRule;
 
             foreach (PathFigure pf in source.Figures)
             {
                 PathFigure figure = new PathFigure();
                 figure.StartPoint = new Point(pf.StartPoint.X - offsetx, pf.StartPoint.Y - offsety);
+                figure.IsFilled = pf.IsFilled;
+                figure.IsClosed = pf.IsClosed;
 
                 foreach (PathSegment ps in pf.Segments)
                 {
@@ -812,9 +815,10 @@ namespace PelbeTro.Utilities.Helpers
                     tmpFigure.Segments.Add(seg);
                     tmpGeom.Figures.Add(tmpFigure);
 
-                    // A segment whose bounds have zero width or height is never tested, and
-                    // neither is a cursor outside the segment's bounds.
-                    if (tmpGeom.Bounds.Width != 0 && tmpGeom.Bounds.Height != 0 && tmpGeom.Bounds.Contains(mousePos))
+                    // A cursor more than dist outside the segment's bounds is not tested.
+                    Rect searchBounds = tmpGeom.Bounds;
+                    searchBounds.Inflate(dist, dist);
+                    if (searchBounds.Contains(mousePos))
                     {
                         // The first sample within dist is returned, which is not necessarily the
                         // closest one on the segment.
@@ -1211,9 +1215,8 @@ namespace PelbeTro.Utilities.Helpers
             double minSupX = System.Double.MaxValue;
             double maxInfY = System.Double.MinValue;
             double minSupY = System.Double.MaxValue;
-            // Unlike the overload above, these loops start at 0, so the first row and column are
-            // recomputed as well.
-            for (int line = 0; line < grid.Height; line++)
+            // As in the overload above, only interior rows and columns are computed here.
+            for (int line = 1; line < grid.Height; line++)
             {
                 Point lineMin = res[0, line];
                 Point lineMax = res[(int)grid.Width, line];
@@ -1232,7 +1235,7 @@ namespace PelbeTro.Utilities.Helpers
                 alineLine = (lineMin.Y - lineMax.Y) / (lineMin.X - lineMax.X);
                 blineLine = lineMax.Y - lineMax.X * alineLine;
 
-                for (int column = 0; column < grid.Width; column++)
+                for (int column = 1; column < grid.Width; column++)
                 {
                     Point colMin = res[column, 0];
                     Point colMax = res[column, (int)grid.Height];
@@ -1377,7 +1380,7 @@ namespace PelbeTro.Utilities.Helpers
                 bool test = pg.FillContains(ptc);
                 // A positive alpha must leave the control point outside the fill, and a negative
                 // alpha inside it. When FillContains disagrees, the direction is flipped.
-                if (test == alpha < 0)
+                if (test != alpha < 0)
                 {
                     dirTotranslate.X = -dirTotranslate.X;
                     dirTotranslate.Y = -dirTotranslate.Y;
@@ -1402,7 +1405,7 @@ namespace PelbeTro.Utilities.Helpers
 
             // we test wether the translated point is exploding or imploding and then change the translation
             bool test1 = pg.FillContains(ptc);
-            if (test1 == alpha < 0)
+            if (test1 != alpha < 0)
             {
                 dirTotranslate1.X = -dirTotranslate1.X;
                 dirTotranslate1.Y = -dirTotranslate1.Y;
