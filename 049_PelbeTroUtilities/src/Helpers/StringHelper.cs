@@ -50,7 +50,11 @@ namespace PelbeTro.Utilities.Helpers
 					return 0;
 			}
 
-			if (s[stopIndex] == '-' || s[stopIndex] == '+')
+			if ((s[stopIndex] == '-' || s[stopIndex] == '+') &&
+				(IsDigitAt(s, stopIndex + 1) ||
+				(stopIndex + 1 < s.Length &&
+				(s[stopIndex + 1] == '.' || s[stopIndex + 1] == ',') &&
+				IsDigitAt(s, stopIndex + 2))))
 				dblStr += s[stopIndex++];
 
 			if (stopIndex == s.Length)
@@ -107,7 +111,11 @@ namespace PelbeTro.Utilities.Helpers
 					return 0;
 			}
 
-			if (s[stopIndex] == 'e' || s[stopIndex] == 'E')
+			if ((s[stopIndex] == 'e' || s[stopIndex] == 'E') &&
+				(IsDigitAt(s, stopIndex + 1) ||
+				(stopIndex + 1 < s.Length &&
+				(s[stopIndex + 1] == '-' || s[stopIndex + 1] == '+') &&
+				IsDigitAt(s, stopIndex + 2))))
 			{
 				dblStr += s[stopIndex++];
 				if (s[stopIndex] == '-' || s[stopIndex] == '+')
@@ -138,6 +146,11 @@ namespace PelbeTro.Utilities.Helpers
 				return double.Parse(dblStr);
 			else
 				return 0;
+		}
+
+		private static bool IsDigitAt(string s, int index)
+		{
+			return index < s.Length && s[index] >= '0' && s[index] <= '9';
 		}
 
 		/// <summary>
