@@ -27,6 +27,17 @@ namespace PelbeTro.Utilities.Helpers
             throw new ArgumentException("Couldn't find node within parent");
         }
 
+        private static int GetElementPosition(XmlNode node)
+        {
+            int position = 1;
+            for (XmlNode sibling = node.PreviousSibling; sibling != null; sibling = sibling.PreviousSibling)
+            {
+                if (sibling.NodeType == XmlNodeType.Element && sibling.Name == node.Name)
+                    ++position;
+            }
+            return position;
+        }
+
         public static string GetNodeXPath(XmlNode node)
         {
             var builder = new StringBuilder();
@@ -41,8 +52,8 @@ namespace PelbeTro.Utilities.Helpers
                         node = ((XmlAttribute)node).OwnerElement;
                         break;
                     case XmlNodeType.Element:
-                        // Calculate the position of the current node among the child nodes of its parent
-                        int position = GetNodePosition(node);
+                        // Calculate the position of the current node among its same-named sibling elements
+                        int position = GetElementPosition(node);
 
                         // Prefix the xpath with the current node
                         builder.Insert(0, "/" + node.Name + "[" + position + "]");
