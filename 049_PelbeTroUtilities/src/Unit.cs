@@ -176,9 +176,8 @@ namespace PelbeTro.Utilities {
 
         public static Unit Parse(string s) {
             Unit resUnit = new Unit();
-            // Trim returns a new string; the result is discarded, so s itself keeps its
-            // surrounding whitespace.
-            s.Trim();
+            // Surrounding whitespace is removed before parsing.
+            s = s.Trim();
 
             int i = StringHelper.IndexNotOf(s, validchars);
             if (i != s.Length) {
@@ -234,10 +233,10 @@ namespace PelbeTro.Utilities {
                 int pow = 1;
                 i = token.IndexOf("^");
                 if (i != -1) {
-                    // Only the text after '^' is kept, and it must be a positive integer;
-                    // int.Parse throws FormatException otherwise.
-                    token = token.Substring(i + 1);
-                    pow = int.Parse(token);
+                    // The text after '^' must be a positive integer and the name before it is
+                    // kept; int.Parse throws FormatException otherwise.
+                    pow = int.Parse(token.Substring(i + 1));
+                    token = token.Substring(0, i);
                     if (pow <= 0) {
                         throw new FormatException(string.Format("Invalid integer exponent in '{0}'",
                                                   token));
