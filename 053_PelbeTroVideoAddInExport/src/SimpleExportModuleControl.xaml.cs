@@ -124,13 +124,11 @@ namespace PelbeTro.Video.AddIn.Export
 				return;
 			}
 
-			// The position of the clicked item in ItemsSource picks the addin by index, which
-			// works because InitializeAddins adds profiles in addin order; an addin whose
-			// ProfileContent is not an EncodingProfileContentObject would shift this mapping.
+			// The addin whose ProfileContent is the clicked item's Tag is picked by index.
 			int addinIndex = 0;
-			foreach (object item in lbExportFormats.ItemsSource)
+			while (addinIndex < _addins.Count)
 			{
-				if (item == (sender as Button).Tag)
+				if (_addins[addinIndex].ProfileContent == (sender as Button).Tag)
 				{
 					break;
 				}
@@ -213,7 +211,7 @@ namespace PelbeTro.Video.AddIn.Export
 							BindingOperations.SetBinding(progressInfo, ProgressInfo.ProgressProperty, binding);
 						}
 
-						renderer.OutputFilePath = Path + System.IO.Path.DirectorySeparatorChar + title.Name + "." + renderer.OutputExtension;
+						renderer.OutputFilePath = Path + System.IO.Path.DirectorySeparatorChar + string.Join("_", title.Name.Split(System.IO.Path.GetInvalidFileNameChars())) + "." + renderer.OutputExtension;
 						// GetNextFilePath is applied so that an existing file of the same title
 						// name is not overwritten.
 						renderer.OutputFilePath = PathUtilities.GetNextFilePath(renderer.OutputFilePath);
