@@ -169,9 +169,8 @@ namespace PelbeTro.Video.AddIn.Export.YouTube.ViewModels
                 string videoUrl = null;
                 string thumbUrl = null;
                 bool retry = false;
-                // The loop repeats the login dialog until the YouTube upload returns an entry
-                // whose content URL can be read; cancelling the dialog leaves the method, so the
-                // Twitter step never runs.
+                // The loop repeats the login dialog until the YouTube upload succeeds; cancelling
+                // the dialog leaves the method, so the Twitter step never runs.
                 while (retry == false)
                 {
                     LoginView loginView = new LoginView();
@@ -224,6 +223,7 @@ namespace PelbeTro.Video.AddIn.Export.YouTube.ViewModels
                         try
                         {
                             YouTubeEntry newEntry = tube.Upload(entry);
+                            retry = true;
                             try
                             {
                                 videoUrl = newEntry.Media.Content.Url;
