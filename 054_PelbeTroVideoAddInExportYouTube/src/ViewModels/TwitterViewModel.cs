@@ -26,7 +26,7 @@ namespace PelbeTro.Video.AddIn.Export.YouTube.ViewModels
         public int CharactersAvailable
         {
             // This can go negative: a 150-character message gives -10.
-            get { return 140 - Message.Length; }
+            get { return 140 - (Message == null ? 0 : Message.Length); }
         }
 
 
@@ -57,8 +57,8 @@ namespace PelbeTro.Video.AddIn.Export.YouTube.ViewModels
         {
             base.UpdateCanConnect();
             // A message of exactly 140 characters is still allowed; 141 characters disables
-            // sending.
-            CanConnect = CanConnect && Message.Length <= 140;
+            // sending. A null message counts as empty.
+            CanConnect = CanConnect && CharactersAvailable >= 0;
         }
         
     }
