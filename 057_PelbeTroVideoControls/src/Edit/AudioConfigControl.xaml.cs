@@ -43,6 +43,16 @@ namespace PelbeTro.Video.Controls.Edit
             {
                 _previewTimeline.Dispose();
             }
+            else
+            {
+                _previewTimeline = new VideoTimeline()
+                {
+                    OutputWidth = 120,
+                    OutputHeight = 90,
+                    OutputFps = 15d
+                };
+                RebuildTimeline();
+            }
         }
 
         /// <summary>
