@@ -425,10 +425,10 @@ namespace PelbeTro.Video.Controls.Edit
             else
             {
                 // Clamps so the viewport never goes past the extent; when the extent is narrower
-                // than the viewport this gives a negative offset.
+                // than the viewport the offset stays at zero.
                 if (offset + _viewport.Width >= _extent.Width)
                 {
-                    offset = _extent.Width - _viewport.Width;
+                    offset = System.Math.Max(0, _extent.Width - _viewport.Width);
                 }
             }
             _offset.X = offset;
