@@ -147,6 +147,18 @@ namespace PelbeTro.Video.Controls.Edit
             // content.
             foreach (ContentObject obj in e.RemovedItems)
             {
+                MediaGraphPreview removedPreview = obj.ContentControl.Content as MediaGraphPreview;
+                if (removedPreview != null)
+                {
+                    try
+                    {
+                        removedPreview.Renderer.Dispose();
+                        removedPreview.Timeline.Dispose();
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
                 obj.ContentControl.Content = null;
             }
         }
