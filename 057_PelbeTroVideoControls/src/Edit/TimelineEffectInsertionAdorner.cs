@@ -76,8 +76,10 @@ namespace PelbeTro.Video.Controls.Edit
         {
             // Index equal to Items.Count passes this check, but no container exists there, so it
             // falls through to the bottom edge of the list.
-            if (listBox == null || index < 0 || index > listBox.Items.Count || listBox.Items.Count == 0)
+            if (listBox == null || index < 0 || listBox.Items.Count == 0)
                 return 0;
+            if (index > listBox.Items.Count)
+                index = listBox.Items.Count;
 
             // Retrieve an item contained in the ListBox
             FrameworkElement item = listBox.ItemContainerGenerator.ContainerFromIndex(index) as FrameworkElement;
