@@ -155,9 +155,10 @@ namespace PelbeTro.Video.Controls.Edit
                 else
                     parent.AddChildren(dataList);
             }
-            // If control key is not pressed, we are moving the item instead
+            // If control key is not pressed and the source allows a move, we are moving the item instead
             // of copying. Remove the original copy from its parent.
-            if ((e.KeyStates & DragDropKeyStates.ControlKey) != DragDropKeyStates.ControlKey)
+            if ((e.KeyStates & DragDropKeyStates.ControlKey) != DragDropKeyStates.ControlKey
+                && (e.AllowedEffects & DragDropEffects.Move) == DragDropEffects.Move)
             {
                 if (originalDataList[0].Parent != null)
                 {
