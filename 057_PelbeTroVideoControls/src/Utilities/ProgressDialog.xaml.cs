@@ -60,10 +60,23 @@ namespace PelbeTro.Video.Controls.Utilities
 
         void ActionCallback(IAsyncResult result)
         {
-            _action.EndInvoke(result);
+            Exception error = null;
+            try
+            {
+                _action.EndInvoke(result);
+            }
+            catch (Exception ex)
+            {
+                error = ex;
+            }
             // The callback runs off the UI thread, so the close is marshalled through the
             // dispatcher.
             Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Normal, new System.Action(() => this.Close()));
+            if (error != null)
+            {
+                // Any error from the action is raised again on the UI thread.
+                Dispatcher.BeginInvoke(new System.Action(() => { throw new InvalidOperationException(error.Message, error); }));
+            }
         }
 
         private void Window_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
