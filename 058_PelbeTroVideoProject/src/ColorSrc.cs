@@ -51,9 +51,8 @@ namespace PelbeTro.Video.Project
             set
             {
                 Colors.Clear();
-                // An empty string splits into one empty item, which ColorConverter cannot parse,
-                // so an empty attribute throws on load.
-                string[] Values = value.Split(',');
+                // Empty items are skipped, so an empty attribute loads as an empty list.
+                string[] Values = value.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 foreach (string c in Values)
                     Colors.Add((Color)ColorConverter.ConvertFromString(c));
             }
