@@ -700,6 +700,7 @@ namespace PelbeTro.Video.Project
         {
         }
 
+        [XmlIgnore]
         public BitmapSource Icon { get; set; }
 
         [XmlAttribute]
