@@ -312,8 +312,8 @@ namespace PelbeTro.Video.Project
 						{
 						}
 
-						// An exception from here on is caught below and only traced, so Save can
-						// return without having written the file.
+						// An exception from here on is traced below and rethrown, so the caller
+						// learns the file was not written.
 						File.Move(tempFile, file);
 
 						if (oldPathWasRemoved)
@@ -344,6 +344,11 @@ namespace PelbeTro.Video.Project
 				catch (Exception ex)
 				{
 					Trace.WriteLine("Failed to save project " + file + " : " + ex.Message);
+
+					if (saveSucceeded)
+					{
+						throw;
+					}
 				}
 			}
 		}
