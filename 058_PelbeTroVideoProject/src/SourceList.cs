@@ -118,7 +118,7 @@ namespace PelbeTro.Video.Project
 				{
 					// A gap after this clip absorbs that much of a right shift before the next
 					// clip moves. Example: shift 3, gap 2 leaves 1 for the next clip.
-					temp -= (i < Count - 1) ? Math.Max(0, this[i + 1].Start - this[i].Stop) : 0;
+					temp -= (i < Count - 1) ? Math.Max(0, this[i + 1].Start - (this[i].Stop - temp)) : 0;
 				}
 			}
 		}
@@ -318,9 +318,10 @@ namespace PelbeTro.Video.Project
 					(track.Sources[index] as VideoClip).TransitionIn.Duration : 0);
 			}
 
-			if ((index < 0) && (itemsToMove[0].Start >= Duration))
+			// A drop at or past the end of the target track appends there.
+			if ((index < 0) && (insertionTime[0] >= track.Sources.Duration))
 			{
-				index = Count;
+				index = track.Sources.Count;
 			}
 
 			if (index < 0)
