@@ -339,7 +339,7 @@ public abstract class TimelineObject
       child.Stop  = Duration;
     } 
     if (child.Start > Duration) {
-      var delta = Duration - child.Start;
+      var delta = child.Stop - Duration;
       var dur   = child.Duration;
       child.Start = Math.Max(0, child.Start - delta);
       child.Stop  = child.Start + dur;
