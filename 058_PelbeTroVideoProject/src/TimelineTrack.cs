@@ -498,7 +498,7 @@ namespace PelbeTro.Video.Project
                     Video vSrc = src as Video;
                     if (vSrc != null)
                     {
-                        vSrc.AudioTrack.Muted = !vSrc.AudioTrack.Muted;
+                        vSrc.AudioTrack.Muted = muted;
                     }
                 }
             }
