@@ -639,6 +639,8 @@ namespace PelbeTro.Video.Project
         {
             int tempW = _thumbWidth;
             int tempH = _thumbHeight;
+            BitmapSource tempThumb = _thumbnail;
+            _thumbnail = null;
 
             // The size is swapped in only for this call. A render still running afterwards reads
             // the fields after they have been restored.
@@ -647,6 +649,7 @@ namespace PelbeTro.Video.Project
 
             _thumbWidth = tempW;
             _thumbHeight = tempH;
+            _thumbnail = tempThumb;
             return ret;
         }
 
