@@ -389,7 +389,7 @@ namespace PelbeTro.Video.Capture
         {
             // With no allocator this does nothing. Otherwise the back buffer is set later on the
             // dispatcher, so callers on other threads do not block.
-            if (m_pAllocator == null) return;
+            if (m_pAllocator == null || _d3dImage == null) return;
 
             SimpleDelegate run = new SimpleDelegate(ImageSetBackBuffer);
             object[] args = new object[0];
