@@ -24,7 +24,10 @@ namespace PelbeTro.Video.Capture
 
 		private unsafe void DestructorHelper()
 		{
+            if (m_pDevice == null)
+                return;
             Graph_UnManaged.OperatorDelete((void*)m_pDevice);
+            m_pDevice = null;
 		}
 
 		public unsafe string FriendlyName
@@ -32,6 +35,8 @@ namespace PelbeTro.Video.Capture
 			get
 			{
 				// Reads a null-terminated UTF-16 string that starts 4 bytes into the block.
+				if (m_pDevice == null)
+					throw new ObjectDisposedException(GetType().Name);
 				string str = new string((char*)((byte*)m_pDevice + 4));
 				return str;
 			}
@@ -42,6 +47,8 @@ namespace PelbeTro.Video.Capture
             get
             {
                 // Works like FriendlyName, but starts at byte offset 516.
+                if (m_pDevice == null)
+                    throw new ObjectDisposedException(GetType().Name);
                 string str = new string((char*)((byte*)m_pDevice + 516));
                 return str;
             }
