@@ -43,15 +43,17 @@ namespace PelbeTro.Video.Core
         #region Methods
 
         /// <summary>
-        /// Always returns true; decoding is deferred and errors from a bad path surface later, not
-        /// here. _path must be absolute for the Uri constructor.
+        /// Always returns true on completion; errors from a bad path may be thrown during
+        /// initialization. _path must be absolute for the Uri constructor.
         /// </summary>
         public bool GetResizedImage(ref BitmapSource frame, int width, int height)
         {
             frame = new BitmapImage();
+            (frame as BitmapImage).BeginInit();
             (frame as BitmapImage).DecodePixelWidth = width;
             (frame as BitmapImage).DecodePixelHeight = height;
             (frame as BitmapImage).UriSource = new Uri(_path);
+            (frame as BitmapImage).EndInit();
             return true;
         }
         #endregion
