@@ -495,7 +495,7 @@ namespace PelbeTro.Video.Core
 				','
 			});
 			Color[] result;
-			if (array.Length == 0)
+			if (array.Length == 0 || str.Length == 0)
 			{
 				array2 = new Color[1];
 				array2[0] = Colors.Black;
