@@ -133,7 +133,7 @@ namespace PelbeTro.Video.Core
         }
 
         /// <summary>
-        /// There is only a getter, so BorderColor is written to XML but not read back from it.
+        /// Writes BorderColor to XML as a string and reads it back from it.
         /// </summary>
         [XmlAttribute("BorderColor")]
         public string XmlBorderColor
@@ -144,6 +144,9 @@ namespace PelbeTro.Video.Core
                 ColorConverter converter = new ColorConverter ();
                 string val = converter.ConvertToString (BorderColor);
                 return val;
+            }
+            set {
+                BorderColor = (Color)ColorConverter.ConvertFromString (value);
             }
         }
 
