@@ -106,7 +106,7 @@ namespace EasyMovieCreator
                {
                    VideoFile video = MediaFile.FromPath(path) as VideoFile;
                    if (video == null)
-                       return;
+                       continue;
 
                    // Appends the clip after everything already on the track. With a 30 s track and
                    // a 12 s clip, it spans 30 to 42.
