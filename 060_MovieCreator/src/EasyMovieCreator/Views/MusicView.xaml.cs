@@ -57,6 +57,17 @@ namespace EasyMovieCreator.Views
 
         private void ClearMusic_Click(object sender, RoutedEventArgs e)
         {
+            Project project = DataContext as Project;
+            if (_audio != null && project != null)
+            {
+                project.Titles[0].Tracks[2].Sources.RemoveItem(_audio, false);
+                _audio = null;
+                if (PreviewControl != null)
+                {
+                    project.Titles[0].BuildTimeline(PreviewControl.Timeline);
+                    PreviewControl.Renderer.Rebuild();
+                }
+            }
             AudioPath.Text = "";
             SelectedRoot.Visibility = Visibility.Collapsed;
             UnselectedRoot.Visibility = Visibility.Visible;
