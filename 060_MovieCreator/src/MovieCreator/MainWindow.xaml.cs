@@ -632,7 +632,11 @@ namespace MovieCreator
           return false;
 
         if (res == MessageBoxResult.Yes)
+        {
           SaveProject();
+          if (_project.FileName == null)
+            return false;
+        }
       }
       return true;
     }
