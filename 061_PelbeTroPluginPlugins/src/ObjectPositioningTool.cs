@@ -87,24 +87,22 @@ namespace PelbeTro.Plugin.Plugins
 			// Growing a clone keeps the real entity unchanged until the final size is known.
 			Entity temp = (Entity)entity.Clone();
 			
-			Random r = new Random();
-			
 			// start small
 			temp.Width = System.Math.Min(entity.Width, mcw * 0.5);
 			temp.Height = System.Math.Min(entity.Height, mch * 0.5);
 
+			// A zero width (a straight line) stays zero while the height grows by 1.
+			double wStep = temp.Width > 0 ? 1 : 0;
+			double hStep = temp.Width > 0 ? temp.Height / temp.Width : 1;
+
 			// Grows one unit at a time until either drawn dimension reaches its target, so the
 			// result touches one edge and may fall short on the other. Each step adds 1 to width
-			// or height at random, so repeated runs can give different proportions.
+			// and a matching amount to height, so the starting proportions are kept.
 			while (temp.VisualGeometry.Bounds.Width < mcw && 
 			       temp.VisualGeometry.Bounds.Height < mch) {
 				 
-				if (r.NextDouble() < 0.5) {
-				    temp.Width += 1;
-				}
-				else {
-				    temp.Height += 1;
-				}
+				temp.Width += wStep;
+				temp.Height += hStep;
 			}
 
 			// move it to the center of the container
