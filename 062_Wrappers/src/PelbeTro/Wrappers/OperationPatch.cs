@@ -25,7 +25,6 @@ namespace PelbeTro.Wrappers
 			{
 				try
 				{
-					this.Dispose();
 					return;
 				}
 				finally
