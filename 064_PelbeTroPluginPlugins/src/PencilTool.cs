@@ -249,8 +249,9 @@ namespace PelbeTro.Plugin.Plugins
 					Scene scene = Scene.GetScene( AdornedElement as Entity );
 					// Undo is switched off while the new path's properties are set up, so only the
 					// single AddAction below is recorded.
-					bool _isEnabled = scene.UndoManager.IsEnabled;
-					scene.UndoManager.IsEnabled = false;
+					bool _isEnabled = scene != null && scene.UndoManager.IsEnabled;
+					if( scene != null )
+						scene.UndoManager.IsEnabled = false;
 
 					Project.Design.Entities.Path path = new Project.Design.Entities.Path();
 
@@ -260,15 +261,16 @@ namespace PelbeTro.Plugin.Plugins
 					path.PathGeometry = geometry;
 					path.Background = Shape.DefaultBackground.CloneCurrentValue();
 					
-					scene.UndoManager.IsEnabled = _isEnabled;
+					if( scene != null )
+						scene.UndoManager.IsEnabled = _isEnabled;
 
 					if( scene != null )
 					{
 						// Cancels the rotation and scale of the scene and the container, so the
 						// shape looks as drawn on screen.
 						path.Rotation += scene.Rotation * scene.ScaleX * scene.ScaleY - scene.ActiveContainer.Rotation * scene.ActiveContainer.ScaleX * scene.ActiveContainer.ScaleY;
-						path.ScaleX *= scene.ScaleX * scene.ActiveContainer.ScaleX;
-						path.ScaleY *= scene.ScaleY * scene.ActiveContainer.ScaleY;
+						path.ScaleX *= scene.ScaleX / scene.ActiveContainer.ScaleX;
+						path.ScaleY *= scene.ScaleY / scene.ActiveContainer.ScaleY;
 
 						GeneralTransform gt = AdornedElement.TransformToVisual( scene.ActiveContainer );
 						path.Position = gt.Transform( path.Position );
