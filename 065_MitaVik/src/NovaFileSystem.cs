@@ -133,7 +133,9 @@ namespace MitaVik
                     // as their raw bytes. The extension match is case-sensitive.
                     if ((fileExtension == ".emf") || (fileExtension == ".wmf"))
                     {
-                        return GetStreamFromLeadTool(imageData);
+                        Stream pngStream = GetStreamFromLeadTool(imageData);
+                        pngStream.Position = 0;
+                        return pngStream;
                     }
                 }
                 MemoryStream imageStream=new MemoryStream(imageData);
