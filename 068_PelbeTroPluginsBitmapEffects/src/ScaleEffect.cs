@@ -154,6 +154,8 @@ namespace PelbeTro.Plugins.BitmapEffects
         // data.
         pixels = new byte[width * height * 4];
         System.Runtime.InteropServices.Marshal.Copy(result.Data, pixels, 0, pixels.Length);
+        result.Dispose();
+        image.Dispose();
       }
     }
 
