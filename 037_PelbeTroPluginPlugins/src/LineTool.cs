@@ -92,12 +92,12 @@ namespace PelbeTro.Plugin.Plugins
                 Scene scene = Scene.GetScene(AdornedElement as Entity);
 
                 //undo / redo
-                bool undoManagerIsEnabled = scene.UndoManager.IsEnabled;
+                bool undoManagerIsEnabled = scene != null && scene.UndoManager.IsEnabled;
 
                 // Undo recording is switched off while the new line's size, position, geometry and
                 // background are set, so these initial values are not recorded as separate undo
                 // steps.
-                scene.UndoManager.IsEnabled = false; //prevent transform properties change notification
+                if (scene != null) scene.UndoManager.IsEnabled = false; //prevent transform properties change notification
 
                 //create line
                 Line line = new Line();
@@ -115,7 +115,7 @@ namespace PelbeTro.Plugin.Plugins
                
                 // Recording is restored before the rotation and scale are applied and before the
                 // line is added. The single AddAction below then stands for the whole creation.
-                scene.UndoManager.IsEnabled = undoManagerIsEnabled; //restore initial value
+                if (scene != null) scene.UndoManager.IsEnabled = undoManagerIsEnabled; //restore initial value
 
                 //apply current scene transform
                 if (scene != null)
@@ -124,8 +124,8 @@ namespace PelbeTro.Plugin.Plugins
 					// subtracted, each multiplied by its own ScaleX*ScaleY. For example, with
 					// canvas 30 and container 10, all scales 1, the result is 20.
 					line.Rotation = line.Rotation + scene.Rotation*scene.ScaleX*scene.ScaleY-scene.ActiveContainer.Rotation*scene.ActiveContainer.ScaleX*scene.ActiveContainer.ScaleY;
-					line.ScaleX = line.ScaleX*scene.ScaleX*scene.ActiveContainer.ScaleX;
-					line.ScaleY = line.ScaleY*scene.ScaleY*scene.ActiveContainer.ScaleY;
+					line.ScaleX = line.ScaleX*scene.ScaleX/scene.ActiveContainer.ScaleX;
+					line.ScaleY = line.ScaleY*scene.ScaleY/scene.ActiveContainer.ScaleY;
 					// Position was computed in the tool's coordinates, so it is mapped into the
 					// active container's coordinate space before the line becomes its child.
 					GeneralTransform transform = this.AdornedElement.TransformToVisual(scene.ActiveContainer);
