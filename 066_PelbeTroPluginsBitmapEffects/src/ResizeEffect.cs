@@ -177,6 +177,8 @@ namespace PelbeTro.Plugins.BitmapEffects
                     // from the resized image.
                     pixels = new byte[width * height * 4];
                     System.Runtime.InteropServices.Marshal.Copy(image2.Data, pixels, 0, pixels.Length);
+                    image2.Dispose();
+                    image.Dispose();
                 }
             }
         }
