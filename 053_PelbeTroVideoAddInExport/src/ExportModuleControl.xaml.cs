@@ -361,8 +361,9 @@ namespace PelbeTro.Video.AddIn.Export
                         BindingOperations.SetBinding(progressInfo, ProgressInfo.ProgressProperty, positionBinding);
 
                         // The output file is named "<folder><sep><title>.<ext>" from the title
-                        // name and the renderer's extension.
-                        renderer.OutputFilePath = outputPath + Path.DirectorySeparatorChar + title.Name + "." + renderer.OutputExtension;
+                        // name, with characters invalid in a file name replaced by '_', and the
+                        // renderer's extension.
+                        renderer.OutputFilePath = outputPath + Path.DirectorySeparatorChar + string.Join("_", title.Name.Split(Path.GetInvalidFileNameChars())) + "." + renderer.OutputExtension;
                         // GetNextFilePath picks a different name when the file already exists, so
                         // earlier exports are kept.
                         renderer.OutputFilePath = PathUtilities.GetNextFilePath(renderer.OutputFilePath);
