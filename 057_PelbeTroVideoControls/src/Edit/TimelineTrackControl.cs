@@ -73,7 +73,7 @@ namespace PelbeTro.Video.Controls.Edit
 
             TimelineTrack track = DataContext as TimelineTrack;
             double time = System.Math.Max(0, DurationToWidthConverter.PixelsToTime(e.GetPosition(this).X, (double)GetValue(TimelineObjectControl.PixelsBySecondProperty)));
-            bool copy = (e.KeyStates & DragDropKeyStates.ControlKey) != 0;
+            bool copy = (e.AllowedEffects & DragDropEffects.Move) == 0 || (e.KeyStates & DragDropKeyStates.ControlKey) != 0;
 
             TimelineTrack originalTrack = (originals != null && originals.Count > 0) ? originals[0].Parent as TimelineTrack : null;
             if (originalTrack != null)
