@@ -712,16 +712,48 @@ namespace PelbeTro.Design
                 switch (child.Name)
                 {
                     case "Entity.Background":
-                        Background = XamlReader.Parse(child.InnerXml) as Brush;
+                        Background = ParseMediaMarkup(child.InnerXml) as Brush;
                         break;
                     case "Entity.Geometry":
-                        Geometry = XamlReader.Parse(child.InnerXml) as Geometry;
+                        Geometry = ParseMediaMarkup(child.InnerXml) as Geometry;
                         break;
                     case "Entity.Photo":
                         Photo = LoadPhoto(package, child.GetAttribute("Filename"), child.GetAttribute("Part"));
                         break;
                 }
             }
+        }
+
+        /// <summary>
+        /// Parses brush or geometry markup read from a file. Markup naming anything but media
+        /// types of the presentation namespace, or holding a markup extension other than
+        /// {x:Null}, gives null, so a file cannot make the parser create other objects or run code.
+        /// </summary>
+        private static object ParseMediaMarkup(string xaml)
+        {
+            const string presentationNs = "http://schemas.microsoft.com/winfx/2006/xaml/presentation";
+            const string xamlNs = "http://schemas.microsoft.com/winfx/2006/xaml";
+            XmlDocument doc = new XmlDocument();
+            doc.XmlResolver = null;
+            doc.LoadXml(xaml);
+            foreach (XmlElement node in doc.SelectNodes("//*"))
+            {
+                string typeName = node.LocalName.Split('.')[0];
+                if (node.NamespaceURI != presentationNs
+                    || (typeof(Brush).Assembly.GetType("System.Windows.Media." + typeName) == null
+                        && typeof(Brush).Assembly.GetType("System.Windows.Media.Imaging." + typeName) == null))
+                    return null;
+                foreach (XmlAttribute attr in node.Attributes)
+                {
+                    string ns = attr.NamespaceURI;
+                    if (ns.Length > 0 && ns != presentationNs && ns != xamlNs && ns != "http://www.w3.org/2000/xmlns/" && ns != "http://www.w3.org/XML/1998/namespace")
+                        return null;
+                    string value = attr.Value.Trim();
+                    if (value.StartsWith("{") && !value.StartsWith("{}") && value != "{x:Null}")
+                        return null;
+                }
+            }
+            return XamlReader.Parse(xaml);
         }
 
         /// <summary>
