@@ -109,15 +109,15 @@ namespace Telranix.ContentBrowser.Extension
                 byte[] imageData = null;
                 if (IsESDVersion)
                 {
-                    bool fullThumbnailExisted = false;
+                    bool isDownloading = false;
                     // Strips the archive extension and appends the item name, for example
                     // "c:\x\a.aex" with name "b" gives "c:\x\a\b".
                     string contentName = Path.ChangeExtension(ContentPath, "").TrimEnd(new char[] { '.' }) + "\\" + Name;
                     ESDImageProcessor.ESDImgProcessor eip = new ESDImageProcessor.ESDImgProcessor();
-                    imageData = eip.GetThumbnailData(contentName, ContentIndex, idx, ref fullThumbnailExisted, ref updateEvent, ThumbnailUpdate);
+                    imageData = eip.GetThumbnailData(contentName, ContentIndex, idx, ref isDownloading, ref updateEvent, ThumbnailUpdate);
                     // When the full thumbnail is not there yet, a partial image is shown and
                     // updateEvent later signals that the download is done.
-                    IsThumbnailReady = !fullThumbnailExisted;
+                    IsThumbnailReady = !isDownloading;
                 }
                 else
                 {
