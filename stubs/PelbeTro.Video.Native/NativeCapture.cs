@@ -1,4 +1,4 @@
-// Stand-in for the native DirectShow capture layer of 059 (MACapture, the unmanaged graph of
+// Stand-in for the native DirectShow capture layer of PelbeTro.Video (MACapture, the unmanaged graph of
 // PelbeTro.Video.Capture.Graph). Compiled into PelbeTro.Video. It is a machine with no capture device:
 // no device, transport, camera or timecode is found, dialogs do not open, commands answer E_NOTIMPL.
 using System;

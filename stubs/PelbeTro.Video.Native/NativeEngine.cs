@@ -1,4 +1,4 @@
-// Stand-in for the native video engine of 059 (DirectShow graph, Windows Media / MPEG encoders, GDI+,
+// Stand-in for the native video engine of PelbeTro.Video (DirectShow graph, Windows Media / MPEG encoders, GDI+,
 // MFC and CRT helpers that the decompiled C++/CLI code calls). Compiled into PelbeTro.Video. Memory and
 // copy helpers work on real unmanaged memory; the engine itself has no decoder, renderer or encoder:
 // media files open with no length, playback delivers no frames and encoding writes no file.

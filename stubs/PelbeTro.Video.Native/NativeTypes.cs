@@ -1,4 +1,4 @@
-// Stand-in for the native C++ layer of the video engine (059, C++/CLI): the native structs, handles and
+// Stand-in for the native C++ layer of the video engine (PelbeTro.Video, C++/CLI): the native structs, handles and
 // C++ support types (ATL, GDI+, MFC, msclr) that the decompiled managed code names. Compiled into
 // PelbeTro.Video. Opaque types only mark pointers; the blocks the code fills field by field get the
 // fields it names, inside the sizes it allocates.

@@ -1,5 +1,5 @@
 // Stand-in for the outside SnapImport wrapper of the native licence library snapu.dll (not served):
-// the registration check the export add-in (053) makes before it offers the codec download. There is
+// the registration check the export add-in (PelbeTro.Video.AddIn.Export) makes before it offers the codec download. There is
 // no licence library behind it: the product always reads as not registered.
 
 namespace SnapImport
