@@ -39,70 +39,54 @@ namespace PelbeTro.Wrappers
 		{
 			// Each pointer is set to null after release, so a second call frees nothing twice.
 			SmartEraserObject* eraser = this._eraser;
-			bool flag = eraser != null;
-			if (flag)
+			if (eraser != null)
 			{
-				SmartEraserObject* eraserToFree = eraser;
 				// The eraser is passed to wg before its memory is deleted.
-				Module1.wg(eraserToFree);
+				Module1.wg(eraser);
 				this._objectRemover.Stop();
-				Module1.delete((void*)eraserToFree);
+				Module1.delete((void*)eraser);
 			}
 			this._eraser = null;
 			byte* unmanagedBuffer = this._unmanagedBuffer;
-			bool flag2 = unmanagedBuffer != null;
-			if (flag2)
+			if (unmanagedBuffer != null)
 			{
-				byte* block = unmanagedBuffer;
-				Module1.delete((void*)block);
+				Module1.delete((void*)unmanagedBuffer);
 			}
 			this._unmanagedBuffer = null;
 			byte* unmanagedMask = this._unmanagedMask;
-			bool flag3 = unmanagedMask != null;
-			if (flag3)
+			if (unmanagedMask != null)
 			{
-				byte* block = unmanagedMask;
-				Module1.delete((void*)block);
+				Module1.delete((void*)unmanagedMask);
 			}
 			this._unmanagedMask = null;
 			byte* subSource = this._subSource;
-			bool flag4 = subSource != null;
-			if (flag4)
+			if (subSource != null)
 			{
-				byte* block = subSource;
-				Module1.delete((void*)block);
+				Module1.delete((void*)subSource);
 				this._subSource = null;
 			}
 			byte* binarSubMask = this._binarSubMask;
-			bool flag5 = binarSubMask != null;
-			if (flag5)
+			if (binarSubMask != null)
 			{
-				byte* block = binarSubMask;
-				Module1.delete((void*)block);
+				Module1.delete((void*)binarSubMask);
 				this._binarSubMask = null;
 			}
 			byte* subSource_at_original_resolution_buffer = this._subSource_at_original_resolution_buffer; 
-			bool flag6 = subSource_at_original_resolution_buffer != null;
-			if (flag6)
+			if (subSource_at_original_resolution_buffer != null)
 			{
-				byte* block = subSource_at_original_resolution_buffer;
-				Module1.delete((void*)block);
+				Module1.delete((void*)subSource_at_original_resolution_buffer);
 				this._subSource_at_original_resolution_buffer = null;
 			}
 			byte* binarSubMaskAtOriginalResolution = this._binarSubMaskAtOriginalResolution;
-			bool flag7 = binarSubMaskAtOriginalResolution != null;
-			if (flag7)
+			if (binarSubMaskAtOriginalResolution != null)
 			{
-				byte* block = binarSubMaskAtOriginalResolution;
-				Module1.delete((void*)block);
+				Module1.delete((void*)binarSubMaskAtOriginalResolution);
 				this._binarSubMaskAtOriginalResolution = null;
 			}
 			byte* subSource_at_original_resolution_buffer2 = this._subSource_at_original_resolution_buffer;
-			bool flag8 = subSource_at_original_resolution_buffer2 != null;
-			if (flag8)
+			if (subSource_at_original_resolution_buffer2 != null)
 			{
-				byte* block = subSource_at_original_resolution_buffer2;
-				Module1.delete((void*)block);
+				Module1.delete((void*)subSource_at_original_resolution_buffer2);
 				this._subSource_at_original_resolution_buffer = null;
 			}
 		}
@@ -114,9 +98,7 @@ namespace PelbeTro.Wrappers
 			// Without a native eraser this returns 0, and TraceEdge and DoAnIteration return
 			// false. The managed eraser fills the whole area in one run; the number of patches it
 			// used is returned.
-			bool flag = (IntPtr)eraser == (IntPtr)0;
-			bool flag2 = flag;
-			if (flag2)
+			if (eraser == null)
 			{
 				result = 0;
 			}
@@ -133,11 +115,9 @@ namespace PelbeTro.Wrappers
 			SmartEraserObject* eraser = this._eraser;
 			// Chooses between writing the managed eraser's merged result over the original pixels,
 			// once it has run, and drawing the untouched working area back.
-			bool flag = this._objectRemover.IsStarted;
-			bool flag2 = flag;
 			// Both branches return a copy of the first _length bytes of the native buffer.
 			byte[] array;
-			if (flag2)
+			if (this._objectRemover.IsStarted)
 			{
 				Marshal.Copy(this._objectRemover.GetResult(), 0, new IntPtr((void*)this._unmanagedBuffer), this._length);
 				array = new byte[this._length];
@@ -168,10 +148,8 @@ namespace PelbeTro.Wrappers
 		public unsafe bool TraceEdge(byte regionColor)
 		{
 			SmartEraserObject* eraser = this._eraser;
-			bool flag = (IntPtr)eraser == (IntPtr)0;
-			bool flag2 = flag;
 			bool result;
-			if (flag2)
+			if (eraser == null)
 			{
 				result = false;
 			}
@@ -186,9 +164,7 @@ namespace PelbeTro.Wrappers
 		{
 			SmartEraserObject* eraser = this._eraser;
 			int result;
-			bool flag = (IntPtr)eraser == (IntPtr)0;
-			bool flag2 = flag;
-			if (flag2)
+			if (eraser == null)
 			{
 				result = 0;
 			}
@@ -205,9 +181,7 @@ namespace PelbeTro.Wrappers
 		{
 			SmartEraserObject* eraser = this._eraser;
 			int result;
-			bool flag = (IntPtr)eraser == (IntPtr)0;
-			bool flag2 = flag;
-			if (flag2)
+			if (eraser == null)
 			{
 				result = 0;
 			}
@@ -221,10 +195,8 @@ namespace PelbeTro.Wrappers
 		public unsafe double Progress()
 		{
 			SmartEraserObject* eraser = this._eraser;
-			bool flag = (IntPtr)eraser == (IntPtr)0;
-			bool flag2 = flag;
 			double result;
-			if (flag2)
+			if (eraser == null)
 			{
 				result = 100.0;
 			}
@@ -243,10 +215,8 @@ namespace PelbeTro.Wrappers
 		public unsafe bool DoAnIteration()
 		{
 			SmartEraserObject* eraser = this._eraser;
-			bool flag = (IntPtr)eraser == (IntPtr)0;
-			bool flag2 = flag;
 			bool result;
-			if (flag2)
+			if (eraser == null)
 			{
 				result = false;
 			}
@@ -259,9 +229,8 @@ namespace PelbeTro.Wrappers
 
 		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			bool flag = disposing;
 			// Dispose(false) frees nothing.
-			if (flag)
+			if (disposing)
 			{
 				this.FreeUnmanagedResources();
 			}
