@@ -211,21 +211,21 @@ namespace PelbeTro.Video.Project
         /// </summary>
         public static System.Windows.Size ComputeScaleFactor(System.Windows.Size availableSize, System.Windows.Size contentSize, System.Windows.Media.Stretch stretch, System.Windows.Controls.StretchDirection stretchDirection)
         {
-            double num = 1.0;
-            double num2 = 1.0;
+            double scaleX = 1.0;
+            double scaleY = 1.0;
             if (((stretch == System.Windows.Media.Stretch.Uniform) || (stretch == System.Windows.Media.Stretch.UniformToFill)) || (stretch == System.Windows.Media.Stretch.Fill))
             {
                 // A zero or negative content size gives factor 0 instead of dividing by zero.
-                num = contentSize.Width <= 0.0 ? 0.0 : (availableSize.Width / contentSize.Width);
-                num2 = contentSize.Height <= 0.0 ? 0.0 : (availableSize.Height / contentSize.Height);
+                scaleX = contentSize.Width <= 0.0 ? 0.0 : (availableSize.Width / contentSize.Width);
+                scaleY = contentSize.Height <= 0.0 ? 0.0 : (availableSize.Height / contentSize.Height);
                 switch (stretch)
                 {
                     case System.Windows.Media.Stretch.Uniform:
-                        num = num2 = Math.Min(num, num2);
+                        scaleX = scaleY = Math.Min(scaleX, scaleY);
                         break;
 
                     case System.Windows.Media.Stretch.UniformToFill:
-                        num = num2 = Math.Max(num, num2);
+                        scaleX = scaleY = Math.Max(scaleX, scaleY);
                         break;
 
                     case System.Windows.Media.Stretch.Fill:
@@ -238,39 +238,39 @@ namespace PelbeTro.Video.Project
                 {
                     if (double.IsPositiveInfinity(availableSize.Height))
                     {
-                        num2 = 1.0;
+                        scaleY = 1.0;
                     }
-                    num = num2;
+                    scaleX = scaleY;
                 }
                 else if (double.IsPositiveInfinity(availableSize.Height))
                 {
-                    num2 = num;
+                    scaleY = scaleX;
                 }
                 switch (stretchDirection)
                 {
                     case System.Windows.Controls.StretchDirection.UpOnly:
-                        if (num < 1.0)
+                        if (scaleX < 1.0)
                         {
-                            num = 1.0;
+                            scaleX = 1.0;
                         }
-                        if (num2 < 1.0)
+                        if (scaleY < 1.0)
                         {
-                            num2 = 1.0;
+                            scaleY = 1.0;
                         }
                         break;
 
                     // DownOnly caps each factor at 1 so small images are never enlarged.
                     case System.Windows.Controls.StretchDirection.DownOnly:
-                        if (num > 1)
-                            num = 1.0;
-                        if (num2 > 1.0)
+                        if (scaleX > 1)
+                            scaleX = 1.0;
+                        if (scaleY > 1.0)
                         {
-                            num2 = 1.0;
+                            scaleY = 1.0;
                         }
                         break;
                 }
             }
-            return new System.Windows.Size(num, num2);
+            return new System.Windows.Size(scaleX, scaleY);
         }
 
         public override void Dispose()

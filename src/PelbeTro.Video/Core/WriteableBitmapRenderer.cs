@@ -108,13 +108,12 @@ namespace PelbeTro.Video.Core
 		/// check and the call cannot leave a null delegate.
 		/// </summary>
 		[SpecialName]
-		protected void raise_NewSampleArrived(IntPtr value0, double value1, int value2)
+		protected void raise_NewSampleArrived(IntPtr pData, double time, int cbSize)
 		{
-			OnNewSampleHandler obj0;
-			obj0 = bmd;
-			if (obj0 != null)
+			OnNewSampleHandler handler = bmd;
+			if (handler != null)
 			{
-				obj0(value0, value1, value2);
+				handler(pData, time, cbSize);
 				return;
 			}
 
