@@ -609,12 +609,12 @@ namespace PelbeTro.Comic
 					Brush brush = null;
 					try
 					{
-						brush = ParseMediaXaml(child.InnerXml) as Brush;
+						brush = ParseMediaMarkup(child.InnerXml) as Brush;
 					}
 					catch (Exception)
 					{
 						// This try catch block is a fix for a bug in the XamlWriter.Save method.
-						brush = ParseMediaXaml(child.InnerText) as Brush;
+						brush = ParseMediaMarkup(child.InnerText) as Brush;
 					}
 					StrokeBrush = brush;
 					fillFound = true;
@@ -652,12 +652,12 @@ namespace PelbeTro.Comic
 					PathGeometry geometry = null;
 					try
 					{
-						geometry = ParseMediaXaml(child.InnerXml) as PathGeometry;
+						geometry = ParseMediaMarkup(child.InnerXml) as PathGeometry;
 					}
 					catch (Exception)
 					{
 						// This try catch block is a fix for a bug in the XamlWriter.Save method.
-						geometry = ParseMediaXaml(child.InnerText) as PathGeometry;
+						geometry = ParseMediaMarkup(child.InnerText) as PathGeometry;
 					}
 
 					PathGeometry = geometry;
@@ -709,31 +709,6 @@ namespace PelbeTro.Comic
 
 			width = (int)System.Math.Ceiling(PathGeometry.Bounds.Width);
 			height = (int)System.Math.Ceiling(PathGeometry.Bounds.Height);
-		}
-
-		/// <summary>
-		/// Parses XAML that may only contain media types (brushes, geometries, transforms) of the presentation namespace.
-		/// </summary>
-		private static object ParseMediaXaml(string xaml)
-		{
-			XmlDocument doc = new XmlDocument();
-			doc.LoadXml(xaml);
-			if (doc.SelectSingleNode("//processing-instruction()") != null)
-				throw new XamlParseException("Unsupported content.");
-			foreach (XmlElement e in doc.SelectNodes("//*"))
-			{
-				string typeName = e.LocalName.Split('.')[0];
-				if (e.NamespaceURI != "http://schemas.microsoft.com/winfx/2006/xaml/presentation" || typeof(Brush).Assembly.GetType("System.Windows.Media." + typeName) == null)
-					throw new XamlParseException("Unsupported element: " + e.Name);
-				foreach (XmlAttribute a in e.Attributes)
-				{
-					bool allowedNs = a.NamespaceURI.Length == 0 || a.NamespaceURI == "http://www.w3.org/2000/xmlns/" || a.NamespaceURI == "http://www.w3.org/XML/1998/namespace";
-					bool extension = a.Value.StartsWith("{") && !a.Value.StartsWith("{}") && a.Value != "{x:Null}";
-					if (!allowedNs || extension)
-						throw new XamlParseException("Unsupported attribute: " + a.Name);
-				}
-			}
-			return XamlReader.Parse(xaml);
 		}
 
 		private void Load(Stream stream)

@@ -729,7 +729,7 @@ namespace PelbeTro.Design
         /// types of the presentation namespace, or holding a markup extension other than
         /// {x:Null}, gives null, so a file cannot make the parser create other objects or run code.
         /// </summary>
-        private static object ParseMediaMarkup(string xaml)
+        protected static object ParseMediaMarkup(string xaml)
         {
             const string presentationNs = "http://schemas.microsoft.com/winfx/2006/xaml/presentation";
             const string xamlNs = "http://schemas.microsoft.com/winfx/2006/xaml";

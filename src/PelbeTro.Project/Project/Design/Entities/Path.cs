@@ -264,44 +264,15 @@ namespace PelbeTro.Project.Design.Entities
 					pg = null;
 					try
 					{
-						pg = ParseGeometry(xmlObject.InnerXml);
+						pg = ParseMediaMarkup(xmlObject.InnerXml) as PathGeometry;
 					}
 					catch(Exception)
 					{
-						pg = ParseGeometry(xmlObject.InnerText);
+						pg = ParseMediaMarkup(xmlObject.InnerText) as PathGeometry;
 					}
 					PathGeometry = pg;
 				}
 			}
-        }
-
-        /// <summary>
-        /// Parses geometry markup, accepting only media freezable types and plain attribute values.
-        /// </summary>
-        private static PathGeometry ParseGeometry(string xaml)
-        {
-            XmlDocument doc = new XmlDocument();
-            doc.XmlResolver = null;
-            doc.LoadXml(xaml);
-            foreach (XmlElement node in doc.SelectNodes("//*"))
-            {
-                string name = node.LocalName;
-                int dot = name.IndexOf('.');
-                if (dot >= 0)
-                    name = name.Substring(0, dot);
-                Type type = typeof(Geometry).Assembly.GetType("System.Windows.Media." + name);
-                if (node.NamespaceURI != "http://schemas.microsoft.com/winfx/2006/xaml/presentation"
-                    || type == null || !typeof(Freezable).IsAssignableFrom(type))
-                    throw new XmlException("Unsupported element in path data: " + node.Name);
-                foreach (XmlAttribute attr in node.Attributes)
-                {
-                    if (attr.NamespaceURI == "http://www.w3.org/2000/xmlns/" || attr.NamespaceURI == "http://www.w3.org/XML/1998/namespace")
-                        continue;
-                    if (attr.NamespaceURI.Length != 0 || attr.Value.TrimStart().StartsWith("{"))
-                        throw new XmlException("Unsupported attribute in path data: " + attr.Name);
-                }
-            }
-            return XamlReader.Parse(xaml) as PathGeometry;
         }
         #endregion
 

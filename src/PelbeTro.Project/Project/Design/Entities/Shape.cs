@@ -768,11 +768,11 @@ namespace PelbeTro.Project.Design.Entities
 					Brush tmp = null;
 					try
 					{
-						tmp = ParseBrush(xmlObject.InnerXml);
+						tmp = ParseMediaMarkup(xmlObject.InnerXml) as Brush;
 					}
 					catch(Exception)
 					{
-						tmp = ParseBrush(xmlObject.InnerText);
+						tmp = ParseMediaMarkup(xmlObject.InnerText) as Brush;
 					}
 					StrokeBrush = tmp;
 					flag = true;
@@ -796,37 +796,6 @@ namespace PelbeTro.Project.Design.Entities
 			{
 				BreakAtJoints = Boolean.Parse(element.GetAttribute("BreakAtJoints"));
 			}
-		}
-
-		/// <summary>
-		/// Parses brush markup, accepting only media types from the presentation namespace.
-		/// </summary>
-		private static Brush ParseBrush(string xaml)
-		{
-			const string presentationNs = "http://schemas.microsoft.com/winfx/2006/xaml/presentation";
-			const string xamlNs = "http://schemas.microsoft.com/winfx/2006/xaml";
-			const string xmlnsNs = "http://www.w3.org/2000/xmlns/";
-			XmlDocument doc = new XmlDocument();
-			doc.LoadXml(xaml);
-			foreach(XmlElement e in doc.SelectNodes("//*"))
-			{
-				if(e.NamespaceURI != presentationNs)
-					throw new XmlException("Unsupported element in brush: " + e.Name);
-				string typeName = e.LocalName.Split('.')[0];
-				Type type = typeof(Brush).Assembly.GetType("System.Windows.Media." + typeName)
-					?? typeof(Brush).Assembly.GetType("System.Windows.Media.Imaging." + typeName);
-				if(type == null || !typeof(Freezable).IsAssignableFrom(type))
-					throw new XmlException("Unsupported element in brush: " + e.Name);
-				foreach(XmlAttribute a in e.Attributes)
-				{
-					if(a.NamespaceURI != "" && a.NamespaceURI != presentationNs && a.NamespaceURI != xamlNs && a.NamespaceURI != xmlnsNs)
-						throw new XmlException("Unsupported attribute in brush: " + a.Name);
-					string value = a.Value.Trim();
-					if(value.StartsWith("{") && !value.StartsWith("{}") && value != "{x:Null}")
-						throw new XmlException("Unsupported attribute value in brush: " + a.Name);
-				}
-			}
-			return XamlReader.Parse(xaml) as Brush;
 		}
 
 		#endregion
