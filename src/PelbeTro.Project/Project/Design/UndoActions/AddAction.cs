@@ -84,19 +84,10 @@ namespace PelbeTro.Project.Design.UndoActions
             }
             else
             {
-                // Items are inserted in order of rising stored index, which rebuilds the
-                // original positions.
-                int[] sequence = new int[_order.Length];
-                for (int k = 0; k < sequence.Length; k++)
-                    sequence[k] = k;
-                Array.Sort((int[])_order.Clone(), sequence);
-                foreach (int i in sequence)
-                {
-                    _parent.Children.Insert(_order[i], (Entity)((object[])_items)[i]);
-
-                    if (((Entity)((object[])_items)[i]).Photo != null)
-                        ((Entity)((object[])_items)[i]).Photo.Reload();
-                }
+                OrderAction.InsertAtSavedIndices(_parent.Children, _order, _items);
+                foreach (Entity entity in (object[])_items)
+                    if (entity.Photo != null)
+                        entity.Photo.Reload();
             }
 
             _add = !_add;

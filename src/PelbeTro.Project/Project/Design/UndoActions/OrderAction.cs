@@ -1,3 +1,4 @@
+using System;
 using PelbeTro.Design;
 using PelbeTro.Utilities;
 using PelbeTro.Utilities.Helpers;
@@ -56,12 +57,7 @@ namespace PelbeTro.Project.Design.UndoActions
                 collection.Remove(entity2);
             }
 
-            // Inserting in ascending order of saved index keeps earlier indices valid; the indices
-            // are assumed ascending, which holds when items are passed in collection order.
-            for (int i = 0; i < _items.Length; i++)
-            {
-                collection.Insert(_order[i], (Entity)_items[i]);
-            }
+            InsertAtSavedIndices(collection, _order, _items);
 
             _order = order2;
         }
@@ -69,6 +65,20 @@ namespace PelbeTro.Project.Design.UndoActions
         public override bool CanMerge(UndoAction previousAction)
         {
             return false;
+        }
+
+        /// <summary>
+        /// Inserts each item at its saved index, in order of rising index, which keeps earlier
+        /// indices valid whatever order the items come in (a selection keeps the order of clicks).
+        /// </summary>
+        internal static void InsertAtSavedIndices(EntityCollection collection, int[] order, object[] items)
+        {
+            int[] sequence = new int[order.Length];
+            for (int k = 0; k < sequence.Length; k++)
+                sequence[k] = k;
+            Array.Sort((int[])order.Clone(), sequence);
+            foreach (int i in sequence)
+                collection.Insert(order[i], (Entity)items[i]);
         }
     }
 }

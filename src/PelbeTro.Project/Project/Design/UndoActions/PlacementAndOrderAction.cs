@@ -100,12 +100,7 @@ namespace PelbeTro.Project.Design.UndoActions
             foreach (Entity entity in (object[])_items)
                 coll.Remove(entity);
 
-            int[] sequence = new int[_order.Length];
-            for (int k = 0; k < sequence.Length; k++)
-                sequence[k] = k;
-            Array.Sort((int[])_order.Clone(), sequence);
-            foreach (int j in sequence)
-                coll.Insert(_order[j], (Entity)((object[])_items)[j]);
+            OrderAction.InsertAtSavedIndices(coll, _order, _items);
 
             _order = redoOrder;
         }
