@@ -81,11 +81,11 @@ namespace PelbeTro.Plugin.Barcode
         {
           try
           {
-            BarcodeCreator = System.Windows.Markup.XamlReader.Parse(node.InnerXml) as BarcodeCreator;
+            BarcodeCreator = PelbeTro.Utilities.Extensions.XamlReaderHelper.ParseChecked(node.InnerXml) as BarcodeCreator;
           }
           catch (System.Exception)
           {
-            BarcodeCreator = System.Windows.Markup.XamlReader.Parse(node.InnerText) as BarcodeCreator;
+            BarcodeCreator = PelbeTro.Utilities.Extensions.XamlReaderHelper.ParseChecked(node.InnerText) as BarcodeCreator;
           }                               
         }
       }

@@ -881,6 +881,23 @@ namespace PelbeTro.Design
             }
         }
 
+        /// <summary>
+        /// Loads the entity from a package file that Save(string) wrote.
+        /// </summary>
+        public void Load(string filename)
+        {
+            using (Package package = Package.Open(filename, FileMode.Open, FileAccess.Read))
+            {
+                XmlDocument document = new XmlDocument();
+                document.XmlResolver = null;
+                using (Stream stream = package.GetPart(PackUriHelper.CreatePartUri(new Uri("/Entity.xml", UriKind.Relative))).GetStream(FileMode.Open, FileAccess.Read))
+                {
+                    document.Load(stream);
+                }
+                Load(package, document.DocumentElement);
+            }
+        }
+
         #endregion
     }
 }

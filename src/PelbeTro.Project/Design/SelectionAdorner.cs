@@ -1000,7 +1000,18 @@ namespace PelbeTro.Design
                 {
                     try
                     {
-                        Entity entity = (Entity)XamlReader.Load(new XmlTextReader(new StringReader(filename)) { DtdProcessing = DtdProcessing.Prohibit });
+                        Entity entity;
+                        // A sound effect comes as the file that Entity.Save wrote, any other
+                        // entity as its markup.
+                        if (File.Exists(filename))
+                        {
+                            entity = new SoundEffectEntity();
+                            entity.Load(filename);
+                        }
+                        else
+                        {
+                            entity = (Entity)XamlReaderHelper.ParseChecked(filename);
+                        }
                         entity.Measure(new Size(Double.PositiveInfinity, Double.PositiveInfinity));
                         this.Container.Children.Add(entity);
                         entities.Add(entity);

@@ -386,9 +386,7 @@ namespace PelbeTro.Project.Design.Entities
                 {
                     case "Entity.Calendar":
                         {
-                            XmlTextReader reader = new XmlTextReader(new StringReader(itemElement.InnerXml));
-                            reader.XmlResolver = null;
-                            CalendarEntity entity = (CalendarEntity)XamlReader.Load(reader);
+                            CalendarEntity entity = (CalendarEntity)PelbeTro.Utilities.Extensions.XamlReaderHelper.ParseChecked(itemElement.InnerXml);
 
                             DateTime = entity.DateTime;
 
