@@ -143,13 +143,13 @@ namespace PelbeTro.Utilities
                 // Index 0 holds the most recently undone action. After A, B, C and two undos, the
                 // undo list is [A] and the redo list is [B, C], so Redo restores B first.
                 this._redos.Insert(0, item);
-                // Listeners run while the flag is still cleared, so they see CanUndo and CanRedo
-                // as false.
+                // The flag is set again before listeners run, so they see CanUndo and CanRedo as
+                // they now stand.
+                this._isEnable = true;
                 if (_undoManagerChanged != null)
                 {
                     _undoManagerChanged(this);
                 }
-                this._isEnable = true;
                 return item.Items;
             }
             throw new InvalidOperationException("Undo stack empty");
@@ -167,11 +167,11 @@ namespace PelbeTro.Utilities
                 this._redos.RemoveAt(0);
                 item.Commit();
                 this._undos.Add(item);
+                this._isEnable = true;
                 if (_undoManagerChanged != null)
                 {
                     _undoManagerChanged(this);
                 }
-                this._isEnable = true;
                 return item.Items;
             }
             throw new InvalidOperationException("Redo stack empty");

@@ -43,6 +43,21 @@ namespace PelbeTro.Tests
         }
 
         [Fact]
+        public void ListenersSeeWhatCanBeUndoneAndRedoneAfterUndoAndRedo()
+        {
+            var log = new List<string>();
+            var manager = new UndoManager();
+            manager.Register(new SetValue("A", log, manager));
+            manager.Register(new SetValue("B", log, manager));
+            var seen = new List<string>();
+            manager.UndoManagerChanged += sender => seen.Add(manager.CanUndo + "/" + manager.CanRedo);
+
+            manager.Undo();
+            manager.Redo();
+            Assert.Equal(new[] { "True/True", "True/False" }, seen);
+        }
+
+        [Fact]
         public void SameActionOnSameItemMerges()
         {
             var manager = new UndoManager();
