@@ -379,8 +379,8 @@ namespace PelbeTro.Math
             switch (end.IncomingCurve)
             {
                 case IncomingCurves.TcbSpline:
-                    tcbSplineC = (1 - end.Tension) * (1 + end.Continuity) * (1 + end.Bias);
-                    tcbSplineD = (1 - end.Tension) * (1 - end.Continuity) * (1 - end.Bias);
+                    tcbSplineC = (1 - end.Tension) * (1 - end.Continuity) * (1 + end.Bias);
+                    tcbSplineD = (1 - end.Tension) * (1 + end.Continuity) * (1 - end.Bias);
                     tcbSplineE = end.Value - start.Value;
                     if (key1 != _keyframes.Count - 1)
                     {
@@ -543,11 +543,11 @@ namespace PelbeTro.Math
                 KeyFrame r = _keyframes[right];
                 if (time == l.Time)
                 {
-                    value = l.Value + offset;
+                    value += l.Value + offset;
                 }
                 else if (time == r.Time)
                 {
-                    value = r.Value + offset;
+                    value += r.Value + offset;
                 }
                 else
                 {
@@ -578,9 +578,7 @@ namespace PelbeTro.Math
                             value += l.Value + offset;
                             break;
                         case IncomingCurves.Bezier:
-                            // Bezier assigns rather than adds, so modifier contributions are
-                            // dropped on Bezier segments.
-                            value = Bezier2d(left, right, time) + offset;
+                            value += Bezier2d(left, right, time) + offset;
                             break;
                     }
                 }

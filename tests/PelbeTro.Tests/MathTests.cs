@@ -111,6 +111,31 @@ namespace PelbeTro.Tests
         }
 
         [Fact]
+        public void TcbContinuityOfTheRightKeyShapesItsIncomingTangent()
+        {
+            var env = new Envelope("x");
+            env.AddKeyFrame(0, 0);
+            env.AddKeyFrame(1, 1).Continuity = 0.5;
+            env.AddKeyFrame(2, 3);
+            // Outgoing tangent of the first key is 1; the incoming one of the second is
+            // 0.5 * ((1 + c) * 2 + (1 - c) * 1) = 1.75, so at t = 0.5 the value is
+            // 0.5 * 0 + 0.5 * 1 + 0.125 * 1 - 0.125 * 1.75.
+            Assert.Equal(0.40625, env.Evaluate(0.5), 6);
+        }
+
+        [Fact]
+        public void ModifiersAddAtKeyTimesAsBetweenThem()
+        {
+            var modifier = new Envelope("m");
+            modifier.AddKeyFrame(0, 5);
+            var env = Linear(0, 0, 10, 100);
+            env.Modifiers.Add(modifier);
+            Assert.Equal(55, env.Evaluate(5), 6);
+            Assert.Equal(105, env.Evaluate(10), 6);
+            Assert.Equal(5, env.Evaluate(0), 6);
+        }
+
+        [Fact]
         public void EnvelopeXmlRoundTrip()
         {
             var env = Linear(0, 1.5, 2, 3);
