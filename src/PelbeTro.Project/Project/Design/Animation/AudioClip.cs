@@ -236,12 +236,14 @@ namespace PelbeTro.Project.Design.Animation
                 Trace.WriteLine(ex.Message);
                 try
                 {
-                    // On any failure both values fall back to 0.1, so the clip still has a length.
-                    Duration = Length = 0.1;
+                    // On any failure Duration falls back to 0.1, so the clip still has a length.
+                    // Length is a dependency property of the clip's thread, not of this loader
+                    // thread; the Duration getter copies the value into it there.
+                    Duration = 0.1;
                 }
                 catch
                 {
-                    Duration = Length = 0.1;
+                    Duration = 0.1;
                 }
             }
             finally
@@ -249,12 +251,12 @@ namespace PelbeTro.Project.Design.Animation
                 if (System.Runtime.InteropServices.Marshal.IsComObject(manager))
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(manager);
                 // This is set in finally so waiters in Duration are released whether or not the
-                // file rendered.
+                // file rendered, and undo is switched back on in any case.
                 this._event.Set();
-            }
-            if (UndoManager.Current != null)
-            {
-                UndoManager.Current.IsEnabled = old;
+                if (UndoManager.Current != null)
+                {
+                    UndoManager.Current.IsEnabled = old;
+                }
             }
         }
 
