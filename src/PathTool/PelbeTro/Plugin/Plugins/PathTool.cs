@@ -89,10 +89,9 @@ namespace PelbeTro.Plugin.Plugins
                     geom.Transform = new TranslateTransform(-v.X, -v.Y);
                     ((System.Windows.Shapes.Path)adornedElement).Data = geom.Clone();
                 }
-                // The working copy always starts at its bounds origin, whether or not Left or Top
-                // were changed. Handle positions are therefore in coordinates local to that
-                // origin.
-                g.Transform = new TranslateTransform(-x, -y);
+                // The working copy is shifted as the shape's Data was, so handle positions are in
+                // the shape's own coordinates.
+                g.Transform = new TranslateTransform(-v.X, -v.Y);
                 this.PathGeometry = new PathGeometry();
                 this.PathGeometry.AddGeometry(g);
             }
@@ -439,7 +438,7 @@ namespace PelbeTro.Plugin.Plugins
                 PathSegment ps = PathSegmentHelper.ChangeToLine(ClickedHandle.Handle.Segment, lastStart, 4);
                 if (ps != null)
                 {
-                    PathFigureHelper.ChangeSegment(ClickedSegmentFigure, ClickedHandle.Handle.Segment, ps);
+                    PathFigureHelper.ChangeSegment(ClickedHandle.Handle.Figure, ClickedHandle.Handle.Segment, ps);
                     indClickedSeg = indLastClickedSeg = indLinkSource = indlast = -1;
                     LastHandle = ClickedHandle = null;
                 }
