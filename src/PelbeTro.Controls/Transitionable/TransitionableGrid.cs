@@ -148,7 +148,7 @@ namespace PelbeTro.Controls.Transitionable
         // Keeps the grid's children in step with items added to or removed from TransitionableChildren
         void TransitionableChildren_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            if (e.Action == NotifyCollectionChangedAction.Add)
+            if (e.Action == NotifyCollectionChangedAction.Add || e.Action == NotifyCollectionChangedAction.Replace)
             {
                 // Each new wrapper takes the ContentTemplate current at add time; changing
                 // ContentTemplate afterwards leaves existing wrappers untouched.
@@ -158,15 +158,24 @@ namespace PelbeTro.Controls.Transitionable
                         Children.Add(new TransitionableChild(item as FrameworkElement) { ContentTemplate = ContentTemplate });
                 }
             }
-            else if (e.Action == NotifyCollectionChangedAction.Remove)
+            if (e.Action == NotifyCollectionChangedAction.Remove || e.Action == NotifyCollectionChangedAction.Replace)
             {
-                // Only Add and Remove are handled; Reset, Replace and Move leave Children
+                // Replace swaps the old item's wrapper for a new one; Move leaves Children
                 // unchanged.
                 foreach (object item in e.OldItems)
                 {
                     if (item is FrameworkElement)
                         Children.Remove(GetTransChild(item as FrameworkElement));
                 }
+            }
+            else if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                // Reset (Clear) names no items, so every wrapper goes and the items left are
+                // wrapped again.
+                foreach (TransitionableChild child in Children.OfType<TransitionableChild>().ToList())
+                    Children.Remove(child);
+                foreach (FrameworkElement item in TransitionableChildren)
+                    Children.Add(new TransitionableChild(item) { ContentTemplate = ContentTemplate });
             }
         }
     }
