@@ -136,6 +136,9 @@ namespace PelbeTro.Print
 					}
 					
 					doc.Save(filename);
+					// A failed save leaves the document dirty, and the call then returns false.
+					if (doc.NeedToSave)
+						result = false;
 				}
 			}
 			return result;

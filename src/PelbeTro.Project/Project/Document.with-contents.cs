@@ -1094,8 +1094,8 @@ namespace PelbeTro.Project
             try
             {
                 // The package is built fully in memory before the old file is deleted, so a failed
-                // save leaves the file as it was. Any error is swallowed, and Filename and
-                // NeedToSave then stay unchanged.
+                // save leaves the file as it was. Any error is shown to the user, and Filename and
+                // NeedToSave then stay unchanged, which tells the caller.
                 using (MemoryStream ms = new MemoryStream())
                 {
                     using (Package package = Package.Open(ms, FileMode.Create))
@@ -1134,7 +1134,7 @@ namespace PelbeTro.Project
             }
             catch (Exception e)
             {
-                
+                MessageBox.Show(e.Message);
             }
         }
 
