@@ -191,13 +191,14 @@ namespace PelbeTro.Plugin.Barcode.Gui
 
 				string message = string.Empty;
 
-				// Copies the current entity into the settings before the try block, so the Save
-				// below writes them even if building the message fails.
+				// Copies the current entity into the settings before the try block.
 				this.Settings.Set(this._entity);
 				try
 				{
 					// make sur the folder exists, else .Save will fail
 					Directory.CreateDirectory(Path.GetDirectoryName(path));
+					// creates default settings from current entity; a failure gives the failed text
+					this.Settings.Save(path);
 					PelbeTro.Plugin.Barcode.Converters.SymbologyConverter converter = new PelbeTro.Plugin.Barcode.Converters.SymbologyConverter();
 					// Gets the symbology's display name for the confirmation text, using the
 					// current culture.
@@ -209,9 +210,6 @@ namespace PelbeTro.Plugin.Barcode.Gui
 					ExceptionHelper.Trace(ex, false);
 					message = (this.Resources["SaveDefaultFailed"] as string);
 				}
-
-				// whatever happens, this Save will create default settings from current entity
-				this.Settings.Save(path);
 
 				MessageBox.Show(message, (this.Resources["SaveDefault"] as string));
 			}
