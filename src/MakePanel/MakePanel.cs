@@ -59,9 +59,8 @@ namespace PelbeTro.Plugin.Plugins
                 if(p.Parent is Comic.PanelEntity)
                 {
                     // Inside a parent panel the new panel goes to the grandparent container, and
-                    // its position is reset to half its own size, e.g. 200 by 100 gives (100, 50);
-                    // the outline's own position is dropped.
-                    panel.Position = new System.Windows.Point(panel.Width * 0.5, panel.Height * 0.5);
+                    // the outline's position is carried from the parent's frame into that one.
+                    panel.Position = ((Visual)p.Parent).TransformToVisual((Visual)((ContainerEntity)p.Parent).Parent).Transform(p.Position);
                     ((p.Parent as ContainerEntity).Parent as ContainerEntity).Children.Add(panel);
                 }
                 else
