@@ -85,7 +85,15 @@ namespace PelbeTro.Graphics.Media
             foreach (var anchorFigureInfo in AnchorFigures)
             {
                 writer.Write(anchorFigureInfo.Key);
-                anchorFigureInfo.Value.Write(writer);
+                // Load reads the repeat handles as fractions of the geometry bounds, so the
+                // absolute values are written as such and then put back.
+                AnchorFigure info = anchorFigureInfo.Value;
+                double start = info.StartRepeatHandle, end = info.EndRepeatHandle;
+                info.StartRepeatHandle = (start - _strokeGeometry.Bounds.X) / _strokeGeometry.Bounds.Width;
+                info.EndRepeatHandle = (end - _strokeGeometry.Bounds.X) / _strokeGeometry.Bounds.Width;
+                info.Write(writer);
+                info.StartRepeatHandle = start;
+                info.EndRepeatHandle = end;
             }
         }
 
