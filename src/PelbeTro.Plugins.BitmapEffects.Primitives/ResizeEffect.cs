@@ -98,19 +98,17 @@ namespace PelbeTro.Plugins.BitmapEffects
                 w2 = this.Width;
                 h2 = this.Height;
 
-                // Zero means "keep the source size". The value is written back so the control
-                // shows the size actually used.
+                // Zero means "keep the source size" of each image the effect is applied to, so the
+                // setting itself stays zero.
                 if (w2 == 0)
                 {
                     w2 = sourceWidth;
-                    this.Width = w2;
                     count++;
                 }
 
                 if (h2 == 0)
                 {
                     h2 = sourceHeight;
-                    this.Height = h2;
                     count++;
                 }
 
