@@ -126,13 +126,16 @@ namespace PelbeTro.Video.Controls.Edit
         }
 
         /// <summary>
-        /// Returns the rotation transform of the Adorner.
+        /// Returns the rotation transform of the Adorner, followed by the placement it is given.
         /// </summary>
         public override GeneralTransform GetDesiredTransform(GeneralTransform transform)
         {
             // The whole overlay, thumbs included, is rotated about the layer centre rather than
-            // each thumb being rotated alone.
-            return _rotateTransform;
+            // each thumb being rotated alone, then placed over the adorned element.
+            GeneralTransformGroup group = new GeneralTransformGroup();
+            group.Children.Add(_rotateTransform);
+            group.Children.Add(transform);
+            return group;
         }
 
         private CompositorRotateThumb BuildRotateThumb(double angle)
