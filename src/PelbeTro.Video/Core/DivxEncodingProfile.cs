@@ -8,11 +8,11 @@ namespace PelbeTro.Video.Core
         #region Properties etc...
 
         /// <summary>
-        /// No default metadata, so ProfileLevel starts at the enum's zero value and is saved as an
-        /// XML attribute.
+        /// ProfileLevel starts at the lowest level, since the enum has no zero value, and is saved
+        /// as an XML attribute.
         /// </summary>
         public static DependencyProperty ProfileLevelProperty = DependencyProperty.Register(
-            "ProfileLevel", typeof(DivxProfileLevel), typeof(DivxEncodingProfile));
+            "ProfileLevel", typeof(DivxProfileLevel), typeof(DivxEncodingProfile), new PropertyMetadata(DivxProfileLevel.QMOBILE_LOW));
 
         [XmlAttribute]
         public DivxProfileLevel ProfileLevel
