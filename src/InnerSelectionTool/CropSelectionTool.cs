@@ -108,6 +108,8 @@ namespace PelbeTro.Plugin.Plugins
         public CropSelectionTool(UIElement adornedElement)
             : base(adornedElement)
         {
+            // An own parameters object, so the ratio handler is attached and no other tool shares it.
+            Parameters = new InnerSelectionParameters();
             // Starts inset by 10% on each side. Example: a 400 by 300 element gives (40, 30, 320,
             // 240).
             _selectedRect = new Rect(adornedElement.DesiredSize);
