@@ -932,17 +932,18 @@ namespace PelbeTro.Plugin.Plugins
                 double diffY = mousePos.Y - LastMousePos.Y;
                 if (ClickedSegment != null)
                 {
+                    bool isClosedFigure = PathSegmentHelper.GetLastPoint(ClickedSegmentFigure.Segments[ClickedSegmentFigure.Segments.Count - 1]) == ClickedSegmentFigure.StartPoint;
                     // Les handles suivent les MovePoints ms pas les figure, d'ou la nécessité de MovePoints
                     PathFigureHelper.MovePoints(ClickedSegmentFigure, ClickedSegment, diffX, diffY);
-                    // After a segment is dragged, the figure's closure is kept. Moving the first
-                    // segment pulls the last segment's end onto the start point. Moving the last
-                    // segment moves the start point to its end.
+                    // After a segment is dragged, the closure of a figure whose end lay on its start
+                    // is kept. Moving the first segment pulls the last segment's end onto the start
+                    // point. Moving the last segment moves the start point to its end.
                     PathSegment ps = ClickedSegmentFigure.Segments[ClickedSegmentFigure.Segments.Count - 1];
-                    if (ClickedSegment == ClickedSegmentFigure.Segments[0])
+                    if (isClosedFigure && ClickedSegment == ClickedSegmentFigure.Segments[0])
                     {
                         PathSegmentHelper.ChangeLastPoint(ps, ClickedSegmentFigure.StartPoint);
                     }
-                    else if (ClickedSegment == ps)
+                    else if (isClosedFigure && ClickedSegment == ps)
                     {
                         ClickedSegmentFigure.StartPoint = PathSegmentHelper.GetLastPoint(ps);
                     }
