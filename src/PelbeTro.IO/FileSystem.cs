@@ -460,8 +460,8 @@ namespace PelbeTro.IO
 		{
 			List<string> r = new List<string>();
 			System.Net.WebClient client = new System.Net.WebClient();
-			// Every HTTP member uses the base Uri and ignores the path and file arguments. Here
-			// the response is read as one entry per line.
+			// Every HTTP member but Save uses the base Uri and ignores the path and file arguments.
+			// Here the response is read as one entry per line.
 			Stream stream = client.OpenRead(Uri);
 			StreamReader reader = new StreamReader(stream);
 
@@ -516,7 +516,9 @@ namespace PelbeTro.IO
 			System.Net.WebClient client = new System.Net.WebClient();
 			try
 			{
-				client.DownloadFile(Uri, path);
+				// The data is put at the path, taken from the base Uri as a local path is from its folder.
+				using (Stream upload = client.OpenWrite(new Uri(Uri, path), "PUT"))
+					file.CopyTo(upload);
 			}
 			catch (Exception)
 			{

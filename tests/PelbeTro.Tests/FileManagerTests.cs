@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Net;
+using System.Threading.Tasks;
 using PelbeTro.IO;
 using Xunit;
 
@@ -38,6 +40,39 @@ namespace PelbeTro.Tests
             {
                 FileManager.Current.Desassign("ziptest");
                 File.Delete(zip);
+            }
+        }
+
+        [Fact]
+        public void SavingThroughAnHttpSourcePutsTheDataAtThePath()
+        {
+            var port = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            port.Start();
+            string prefix = "http://localhost:" + ((IPEndPoint)port.LocalEndpoint).Port + "/photos/";
+            port.Stop();
+            var listener = new HttpListener();
+            listener.Prefixes.Add(prefix);
+            listener.Start();
+            Task<string> received = Task.Run(() =>
+            {
+                HttpListenerContext context = listener.GetContext();
+                string body;
+                using (var reader = new StreamReader(context.Request.InputStream))
+                    body = context.Request.HttpMethod + " " + context.Request.Url.AbsolutePath + " " + reader.ReadToEnd();
+                context.Response.Close();
+                return body;
+            });
+            try
+            {
+                FileManager.Current.Assign("httptest", new HttpFileSystem(new Uri(prefix)));
+                FileManager.Current.Save(new MemoryStream(new byte[] { 104, 105 }), "httptest://a.txt");
+                Assert.True(received.Wait(10000));
+                Assert.Equal("PUT /photos/a.txt hi", received.Result);
+            }
+            finally
+            {
+                FileManager.Current.Desassign("httptest");
+                listener.Close();
             }
         }
 
